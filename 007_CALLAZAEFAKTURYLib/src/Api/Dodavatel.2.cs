@@ -28,6 +28,7 @@ namespace CALLAZA.EFAKTURY.Lib.Api
         public string p_Popis { get; set; }
     }
 
+#if DODAVATEL_STARY // older copy of Dodavatel (Api/Dodavatel.cs)
     public static class Dodavatel
     {
         private const string c_sCac = "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2";
@@ -316,4 +317,5 @@ namespace CALLAZA.EFAKTURY.Lib.Api
 
         #endregion
     }
+#endif
 }

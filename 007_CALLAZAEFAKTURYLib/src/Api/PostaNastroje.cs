@@ -600,6 +600,7 @@ namespace CALLAZA.EFAKTURY.Lib.Api
 		public string p_Code     { get; set; }
 	}
 
+#if PREHLAD_STARY // older copies of PrehladSprav (Api/PrehladSprav.cs) and OrganizaciaPostara (Api/OrganizationLoggedUser.cs)
 	/// <summary>
 	/// Filtre a SQL dotazy pre prehlad odoslanych/prijatych dokladov, ich behov a priloh.
 	/// </summary>
@@ -802,4 +803,5 @@ namespace CALLAZA.EFAKTURY.Lib.Api
 		/// </summary>
 		private static string m_Alebo(string a_s) { return string.IsNullOrEmpty(a_s) ? "-" : a_s; }
 	}
+#endif
 }

@@ -36,8 +36,9 @@ namespace CALLAZA.EFAKTURY.Lib.Flow
     /// Pre EDI sa UTID drzi v subore v p_StavPath. Ak spracovanie skonci s chybou,
     /// subor zostane a dalsi beh sa spyta s tym istym UTID.
     /// </summary>
-    public class ReceiveFlow
+    public partial class ReceiveFlow
     {
+#if RECEIVEFLOW_STARY // older copy of what ReceiveFlow.cs holds
         private readonly IDbConnection              _con;
         private readonly SqlSourceProvider          _sql;
         private readonly IKurierApiClient           _kurier;
@@ -741,6 +742,7 @@ namespace CALLAZA.EFAKTURY.Lib.Flow
             return res;
         }
 
+#endif
         /// <summary>Prijate potvrdenie sa zapise do logu ECM2 k odoslanemu dokladu
         /// a podla kodu sa zmeni stav dokladu.</summary>
         private bool m_SpracujPotvrdenie(string[] a_aMlr, string a_sTrId, string a_sFileName,
@@ -1031,7 +1033,9 @@ namespace CALLAZA.EFAKTURY.Lib.Flow
 
         // Prevod typu dokladu na typ objektu SAP. Tabulka @CALLAZA_FPREVOD, skupina PEPPOL_TYP.
         // Bez zaznamu sa pouziju predvolene kody.
+#if RECEIVEFLOW_STARY // stands in ReceiveFlow.cs
         public const string c_sSkupinaTyp = "PEPPOL_TYP";
+#endif
 
         private string m_SapTyp(string a_sKod)
         {

@@ -13,7 +13,7 @@ using CALLAZA.EFAKTURY.Lib.Xml;
 
 namespace CALLAZA.EFAKTURY.Lib.Flow
 {
-    public class ReceiveFlow
+    public partial class ReceiveFlow
     {
         /// <summary>Cislo spravy pre vstupnu hlavicku.</summary>
         private const string c_sCisloSpravy = "cac:PaymentMeans/cbc:PaymentID|cbc:ID";
@@ -1213,6 +1213,7 @@ namespace CALLAZA.EFAKTURY.Lib.Flow
             }
         }
 
+#if RECEIVEFLOW_STARY // the full m_SpracujPotvrdenie stands in ReceiveFlow.2.cs
         /// <summary>Zapise potvrdenie prevzatia (MLR) do ECM2 k dokladu, ku ktoremu patri. Dohlada ho podla
         /// cisla uz odoslaneho dokladu z XML.</summary>
         private bool m_SpracujPotvrdenie(string[] a_aMlr, string a_sTrId, string a_sFileName,
@@ -1317,5 +1318,6 @@ namespace CALLAZA.EFAKTURY.Lib.Flow
             }
             return true;
         }
+#endif
     }
 }

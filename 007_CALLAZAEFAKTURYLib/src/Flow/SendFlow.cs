@@ -12,7 +12,6 @@ using CALLAZA.EFAKTURY.Lib.Config;
 using CALLAZA.EFAKTURY.Lib.Data;
 using CALLAZA.EFAKTURY.Lib.Efm;
 using CALLAZA.EFAKTURY.Lib.Kurier;
-using CALLAZA.EFAKTURY.Lib.Utils;
 using CALLAZA.EFAKTURY.Lib.Xml;
 using Newtonsoft.Json;
 

@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using System.Text;
 
-using CALLAZA.EFAKTURY.Lib.Base;
 using CALLAZA.EFAKTURY.Lib.Config;
 using CALLAZA.EFAKTURY.Lib.Data;
 
