@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using CALLAZA.EFAKTURY.UI.GENERAL;
 
 namespace CALLAZA.EFAKTURY.Mapper
 {

@@ -423,7 +423,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 			try {
 				vysledok = Lib.Efm.EfmPrehlad.m_Nacitaj(
 					_con,
-					_platform == DbPlatform.Hana ? Lib.Efm.EfmDbType.Hana : Lib.Efm.EfmDbType.SqlServer,
+					_platform == DbPlatform.Hana ? Lib.Efm.EfmDbType.Hana : Lib.Efm.EfmDbType.MsSql,
 					_platform == DbPlatform.Hana ? p_FiremnaDb : null,
 					null,
 					iObjType,

@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using CALLAZA.EFAKTURY.Lib;
 using CALLAZA.EFAKTURY.Lib.Config;
-using CALLAZA.EFAKTURY.Lib.Udaje;
 
 namespace CALLAZA.EFAKTURY.Mapper
 {

@@ -364,7 +364,7 @@ namespace CALLAZA.EFAKTURY.Mapper {
 			// farebna znacka na zaciatku rozlisi odkial hodnota pride
 			bool bMapovatelne= !a_u.m_MozeMatDeti || a_u.p_Namapovany;
 			Color znacka= bMapovatelne
-				? (a_u.p_Povod != PovodHodnoty.Nezadane ? Theme.m_FarbaPovodu(a_u.p_Povod) : a_u.p_Znacka)
+				? (a_u.p_Povod != PovodPola.Neznamy ? Theme.m_FarbaPovodu(a_u.p_Povod) : a_u.p_Znacka)
 				: Color.Empty;
 
 			if (znacka == Color.Empty && bMapovatelne && !string.IsNullOrEmpty(a_u.p_Hodnota))
@@ -379,12 +379,12 @@ namespace CALLAZA.EFAKTURY.Mapper {
 			Color farba= Theme.c_Text;
 			Font   font= Theme.f_Text;
 
-			if (a_u.p_Druh == DruhUzla.SkupinaXml) {
+			if (a_u.p_Druh == DruhUzla.Skupina) {
 				farba= Theme.c_TextSlaby;
 				font= Theme.f_Tucny;
 			} else if (!bMapovatelne)
 				farba= Theme.c_TextSlaby;
-			else if (a_u.p_Povod != PovodHodnoty.Nezadane)
+			else if (a_u.p_Povod != PovodPola.Neznamy)
 				farba= Theme.m_FarbaPovodu(a_u.p_Povod);
 			else if (a_u.p_Znacka != Color.Empty)
 				farba= a_u.p_Znacka;
@@ -409,7 +409,7 @@ namespace CALLAZA.EFAKTURY.Mapper {
 		/// <summary>oba stlpce: hodnota z dokladu a hodnota po mape</summary>
 		private void m_KresliStlpce(Graphics g, Uzol a_u, int a_y, int a_iSirka) {
 			// stlpce pevne na konci riadku
-			int iPo= Math.Max(120, (a_iSirka - p_SirkaStromu) / 2);
+			int iPo= Math.Max(120, (a_iSirka - p_SirkaStromu - 6) / 2);
 			int iZo= a_iSirka - 2 * iPo - 6;
 			int xPo= a_iSirka - iPo - 2;
 
@@ -510,7 +510,7 @@ namespace CALLAZA.EFAKTURY.Mapper {
 		}
 
 		private void m_Bublina(Uzol a_u) {
-			if (a_u == null || a_u.p_Druh == DruhUzla.SkupinaXml) {
+			if (a_u == null || a_u.p_Druh == DruhUzla.Skupina) {
 				// An empty text removes the tooltip; group nodes show none.
 				_bublina.SetToolTip(this, "");
 				return;
