@@ -26,6 +26,35 @@ namespace CALLAZA.EFAKTURY.Lib.Api
 
         public IList<string[]> p_Kandidati { get; set; }
         public string p_Popis { get; set; }
+
+        /// <summary>
+        /// Samofakturacia (typ 389/261): partnerom je odberatel zo spravy, nie dodavatel.
+        /// </summary>
+        public bool p_Samo { get; set; }
+        /// <summary>
+        /// Typ karty OP (OCRD.CardType), ktory sa k sprave hlada a zaklada: C pri samofakturacii,
+        /// inak S.
+        /// </summary>
+        public string p_ZiadanyTyp { get { return p_Samo ? "C" : "S"; } }
+
+        // Elektronicka adresa a ine identifikatory partnera (cbc:EndpointID, cac:PartyIdentification).
+        public string p_Endpoint { get; set; }
+        public string p_EndpointSchema { get; set; }
+        public string p_Gln { get; set; }
+        public string p_PartyId { get; set; }
+        public string p_PartyIdSchema { get; set; }
+
+        // Adresa (cac:PostalAddress).
+        public string p_Ulica { get; set; }
+        public string p_Mesto { get; set; }
+        public string p_Psc { get; set; }
+        public string p_Krajina { get; set; }
+
+        // Kontakt a banka (cac:Contact, cac:PaymentMeans).
+        public string p_Kontakt { get; set; }
+        public string p_Telefon { get; set; }
+        public string p_Email { get; set; }
+        public string p_Iban { get; set; }
     }
 
 #if DODAVATEL_STARY // older copy of Dodavatel (Api/Dodavatel.cs)

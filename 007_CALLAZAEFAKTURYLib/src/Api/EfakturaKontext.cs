@@ -23,6 +23,7 @@ namespace CALLAZA.EFAKTURY.Lib.Api
         private KurierApiClient _kurier;
         private SqlSourceProvider _sql;
         private Nastavenia _nastavenia;
+        private Licencie _licencie;
         /// true ak je spojenie prevzate zvonku (z UI) - toto nesmie zatvarat ani uvolnovat
         private bool _bCudziePripojenie;
         /// spojovaci retazec predany do .Net/COM casti - z firemnych nastaveni alebo z configu
@@ -192,6 +193,23 @@ namespace CALLAZA.EFAKTURY.Lib.Api
             if (_company == null)
                 throw new InvalidOperationException("Pristup cez DI-API nie je k dispozicii - chyba Company.");
             return new DiApiFirmaPristup(_company);
+        }
+
+        /// <summary>Oprávnenia prihláseného užívateľa SAP - čítajú sa pri každom volaní znova.</summary>
+        public Opravnenia m_Opravnenia()
+        {
+            string sUzivatel;
+            try { sUzivatel = (_company.UserName ?? "").Trim(); }
+            catch { sUzivatel = ""; }
+            return new Opravnenia(m_FirmaPristup(), sUzivatel);
+        }
+
+        /// <summary>Licencie segmentu pre túto firmu - lazy.</summary>
+        public Licencie m_Licencie()
+        {
+            if (_licencie == null)
+                _licencie = new Licencie(this);
+            return _licencie;
         }
 
         /// <summary>nazov servera na ktorom sa nachadza SAP databaza</summary>

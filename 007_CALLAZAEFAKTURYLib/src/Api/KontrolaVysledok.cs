@@ -40,6 +40,10 @@ namespace CALLAZA.EFAKTURY.Lib.Api
         public List<string[]> p_Riadky { get; private set; }
         public List<string> p_Varovania { get; private set; }
         public string p_Sql { get; set; }                      // spustené SQL
+        /// <summary>
+        /// True, keď stĺpce a riadky zostavil kód kontroly sám (nie je čo spúšťať cez p_Sql).
+        /// </summary>
+        public bool p_RiadkyHotove { get; set; }
 
         /// <summary>Index stĺpca závažnosti, alebo -1</summary>
         public int m_IndexZavaznosti()

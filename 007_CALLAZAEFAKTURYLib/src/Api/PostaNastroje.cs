@@ -27,6 +27,12 @@ namespace CALLAZA.EFAKTURY.Lib.Api
 		// -------------------------------------------------------------------------------------
 		public static string m_Stiahni(string a_sUrl, string a_sKluc, string[] a_aOut)
 		{
+			return m_Stiahni(a_sUrl, "X-API-KEY", a_sKluc, a_aOut);
+		}
+
+		// To iste s vlastnou hlavickou (napr. Authorization: Bearer ...); prazdna hodnota sa neposiela.
+		public static string m_Stiahni(string a_sUrl, string a_sHlavicka, string a_sKluc, string[] a_aOut)
+		{
 			// Defaults are set before the request so every exit path leaves all three slots
 			// filled; a_aOut needs at least three elements.
 			a_aOut[0] = ""; a_aOut[1] = "(ziadny)"; a_aOut[2] = "";
@@ -37,7 +43,7 @@ namespace CALLAZA.EFAKTURY.Lib.Api
 				oReq.Method           = "GET";
 				oReq.Accept           = "*/*";
 				if (!string.IsNullOrEmpty(a_sKluc))
-					oReq.Headers.Add("X-API-KEY", a_sKluc);
+					oReq.Headers.Add(a_sHlavicka, a_sKluc);
 				// Proxy is cleared so the request goes directly to the host.
 				oReq.Proxy            = null;
 				oReq.KeepAlive        = false;

@@ -75,6 +75,11 @@ namespace CALLAZA.EFAKTURY.Lib.Flow {
         public bool p_Platny { get; set; }
         public string p_Raw { get; set; }
         public KurierApiResult p_Kurier { get; set; }
+        /// <summary>Nastavi callback p_PredValidaciou, ked do ECM2/ECM3 nic nezapisal.</summary>
+        public bool p_EcmNezapisane { get; set; }
+        /// <summary>Pocet riadkov pred a po kumulacii (KumulaciaVysledok.p_Pred/p_Po).</summary>
+        public int p_KumulPred { get; set; }
+        public int p_KumulPo { get; set; }
         /// <summary>
         /// Derived rather than stored: true exactly when at least one change was recorded in
         /// p_Zmeny, so it cannot disagree with that list.

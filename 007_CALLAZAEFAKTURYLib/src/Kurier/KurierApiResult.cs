@@ -148,5 +148,24 @@ namespace CALLAZA.EFAKTURY.Lib.Kurier
             }
             return a_jt.ToString();
         }
+
+        /// <summary>
+        /// True, ak pole odpovede nesie tajnu hodnotu (heslo, token, kluc), ktora do protokolu
+        /// nepatri celá.
+        /// </summary>
+        public static bool m_JeTajomstvo(string a_sName) {
+            if (string.IsNullOrEmpty(a_sName)) return false;
+            foreach (string s in c_asTajne) {
+                if (a_sName.IndexOf(s, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+            }
+            return false;
+        }
+
+        private static readonly string[] c_asTajne = { "Tajny", "Token", "Key", "Pwd" };
+
+        /// <summary>Tajna hodnota do protokolu: len jej dlzka, nie obsah.</summary>
+        public static string m_Skrat(string a_sValue) {
+            return "*** (" + (a_sValue ?? "").Length + " zn.)";
+        }
     }
 }
