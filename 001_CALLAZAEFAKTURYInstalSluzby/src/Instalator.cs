@@ -114,7 +114,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
         bObnova = m_ObnovuVypni();
 
         // Je tu už služba alebo jej súbory? Podľa toho sa odinštaluje.
-        bool bBolaStara = m_JeSluzba() || File.Exists(Path.Combine(_par.m_Cielovy(), "telviLioFakturaSvc.exe"));
+        bool bBolaStara = m_JeSluzba() || File.Exists(Path.Combine(_par.m_Cielovy(), "dFeFakturaSvc.exe"));
 
         // Stopping first frees the .exe and .dll so the copy can overwrite them.
         m_Zastav();
@@ -214,7 +214,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
       _log.m_Riadok("  zdroj  " + _par.p_Zdroj);
       _log.m_Riadok("  cieľ   " + sCiel);
 
-      string sExe = Path.Combine(_par.p_Zdroj, "telviLioFakturaSvc.exe");
+      string sExe = Path.Combine(_par.p_Zdroj, "dFeFakturaSvc.exe");
       // Source checks come before any stop, so a bad source never leaves the service stopped.
       if (!Directory.Exists(_par.p_Zdroj))
       {
@@ -224,7 +224,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
       }
       if (!File.Exists(sExe))
       {
-        _log.m_Chyba("V zdroji nie je telviLioFakturaSvc.exe: " + sExe);
+        _log.m_Chyba("V zdroji nie je dFeFakturaSvc.exe: " + sExe);
         _log.m_Riadok("       Služba sa ani nezastavovala - nie je čím ju vymeniť.");
         return false;
       }
@@ -299,7 +299,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
     private bool m_Predpoklady()
     {
       bool bOk = true;
-      string sExe = Path.Combine(_par.p_Zdroj, "telviLioFakturaSvc.exe");
+      string sExe = Path.Combine(_par.p_Zdroj, "dFeFakturaSvc.exe");
       string sConfig = sExe + ".config";
 
       if (!Directory.Exists(_par.p_Zdroj))
@@ -309,7 +309,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
       }
       if (!File.Exists(sExe))
       {
-        _log.m_Chyba("V zdroji chýba telviLioFakturaSvc.exe: " + sExe);
+        _log.m_Chyba("V zdroji chýba dFeFakturaSvc.exe: " + sExe);
         bOk = false;
       }
       if (!File.Exists(sConfig))
@@ -317,8 +317,8 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
         _log.m_Chyba("V zdroji chýba vzor konfigurácie: " + sConfig);
         bOk = false;
       }
-      if (!File.Exists(Path.Combine(_par.p_Zdroj, "telviLioFaktura.dll")))
-        _log.m_Riadok("! v zdroji nie je telviLioFaktura.dll - heslo sa nebude dať zašifrovať");
+      if (!File.Exists(Path.Combine(_par.p_Zdroj, "dFeFaktura.dll")))
+        _log.m_Riadok("! v zdroji nie je dFeFaktura.dll - heslo sa nebude dať zašifrovať");
 
       ServiceController sc = m_Sluzba();
       if (sc != null)
@@ -620,7 +620,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
         if (sCiel.Length == 0) return;   // nevie sa, ktorá inštancia - nečaká sa na celý počítač
 
         // Cesta z registra je presná, takže zhoda podľa nej netrafí iný adresár tej istej firmy.
-        string sExe = Path.Combine(sCiel, "telviLioFakturaSvc.exe");
+        string sExe = Path.Combine(sCiel, "dFeFakturaSvc.exe");
         // Polls up to c_iProcesSekund times, waiting c_iCakanieMs each time; with 60 and 1000 ms
         // that is about one minute.
         for (int i = 1; i <= c_iProcesSekund; i++)
@@ -644,7 +644,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
     {
       Process pVysledok = null;
       // GetProcessesByName takes the name without the .exe extension.
-      foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension("telviLioFakturaSvc.exe")))
+      foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension("dFeFakturaSvc.exe")))
       {
         // Only the first match is kept; the caller disposes it, and all others are disposed here.
         if (pVysledok == null && m_JeToTento(p, a_sExe)) pVysledok = p;
@@ -655,7 +655,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
 
     /// <summary>
     /// Keď sa služba po rozumnom čakaní nezastavila, ostane jej proces a drží
-    /// telviLioFaktura.dll a kopírovanie by zlyhalo.
+    /// dFeFaktura.dll a kopírovanie by zlyhalo.
     /// Zhadzuje sa len proces presne tejto inštancie, podľa cesty jej .exe.
     /// </summary>
     private void m_ZhodProces(ServiceController a_sc)
@@ -667,12 +667,12 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
 
         _log.m_Riadok("! " + _par.m_MenoSluzby() + " sa nezastavila (" + a_sc.Status + ") - zhadzujem ju");
 
-        string sExe = Path.Combine(m_AdresarZRegistra(), "telviLioFakturaSvc.exe");
+        string sExe = Path.Combine(m_AdresarZRegistra(), "dFeFakturaSvc.exe");
         if (!File.Exists(sExe))
         { _log.m_Riadok("  nedá sa zistiť, ktorý proces to je - nezhadzuje sa nič."); return; }
 
         int iZhodeni = 0;
-        foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension("telviLioFakturaSvc.exe")))
+        foreach (Process p in Process.GetProcessesByName(Path.GetFileNameWithoutExtension("dFeFakturaSvc.exe")))
         {
           using (p)
           {
@@ -700,7 +700,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
 
     private void m_Odinstaluj(bool a_bBolaStara)
     {
-      string sExe = Path.Combine(_par.m_Cielovy(), "telviLioFakturaSvc.exe");
+      string sExe = Path.Combine(_par.m_Cielovy(), "dFeFakturaSvc.exe");
       if (a_bBolaStara)
       {
         _log.m_Riadok("  odinštalovávam starú inštanciu");
@@ -722,8 +722,8 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
     /// <summary>Povinné súbory. Keď niektorý v zdroji chýba, kopírovanie zlyhá.</summary>
     private static readonly string[] i_asPovinne = new string[]
     {
-      "telviLioFakturaSvc.exe",
-      "telviLioFaktura.dll",
+      "dFeFakturaSvc.exe",
+      "dFeFaktura.dll",
       "Newtonsoft.Json.dll",
       "Efm\\EfmDataSource.xml"
     };
@@ -1075,8 +1075,8 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
     /// <summary>Zapíše .config služby podľa vzoru zo zdroja a parametrov inštalácie.</summary>
     private void m_Konfiguracia(string a_sKurier)
     {
-      string sSablona = Path.Combine(_par.p_Zdroj, "telviLioFakturaSvc.exe.config");
-      string sCiel = Path.Combine(_par.m_Cielovy(), "telviLioFakturaSvc.exe.config");
+      string sSablona = Path.Combine(_par.p_Zdroj, "dFeFakturaSvc.exe.config");
+      string sCiel = Path.Combine(_par.m_Cielovy(), "dFeFakturaSvc.exe.config");
 
       _log.m_Riadok("  zapisujem konfiguráciu");
       XmlDocument doc = new XmlDocument();
@@ -1214,7 +1214,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
             // Trailing backslashes are trimmed so that "X" and "X\" count as the same folder.
             if (string.Equals(sAdresar.TrimEnd('\\'), sVlastny.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
               continue;
-            int iPort = m_PortZSuboru(Path.Combine(sAdresar, "telviLioFakturaSvc.exe.config"));
+            int iPort = m_PortZSuboru(Path.Combine(sAdresar, "dFeFakturaSvc.exe.config"));
             if (iPort > 0) hs.Add(iPort);
           }
         }
@@ -1283,7 +1283,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
     }
 
     /// <summary>
-    /// Zašifruje heslo knižnicou telviLioFaktura. Keď sa nepodarí, vráti null a heslo
+    /// Zašifruje heslo knižnicou dFeFaktura. Keď sa nepodarí, vráti null a heslo
     /// ostane v .config čitateľné.
     /// </summary>
     private static string m_Zasifruj(string a_sHeslo)
@@ -1301,7 +1301,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
 
     private void m_Zaregistruj()
     {
-      string sExe = Path.Combine(_par.m_Cielovy(), "telviLioFakturaSvc.exe");
+      string sExe = Path.Combine(_par.m_Cielovy(), "dFeFakturaSvc.exe");
       _log.m_Riadok("  registrujem službu " + _par.m_MenoSluzby());
 
       List<string> a = new List<string>();

@@ -69,7 +69,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
                 // Errors from parsing are dropped and rebuilt by the check after the questions, so
                 // only what is still missing after answering is reported.
                 lstChyby.Clear();
-                m_Dopytaj(par, a_log);
+                m_Dopytaj(par, a_log, lstChyby);
                 par.m_Skontroluj(lstChyby);
                 a_log.m_Blok(par.m_Popis());
             }
@@ -151,7 +151,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
         }
 
         /// <summary>
-        /// Licenčný server a SLD doplní z konfigurácie SAP klienta, ak neboli zadané (/licence: a /sld:).
+        /// Licenčný server a SLD doplní z konfigurácie SAP klienta, ak neboli zadané (/licencny= a /sld=).
         /// </summary>
         private static void m_ZoSapKlienta(Parametre a_par, LogInstalacie a_log)
         {
@@ -178,7 +178,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
             }
         }
 
-        private static void m_Dopytaj(Parametre a_par, LogInstalacie a_log)
+        private static void m_Dopytaj(Parametre a_par, LogInstalacie a_log, IList<string> a_lstChyby)
         {
             if (a_par.p_Upgrade)
             {
@@ -193,7 +193,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
                 // three separate services.
                 if (sRolyU.Length == 0) sRolyU = "SEND,STAT,RECV";
                 a_par.m_Role(m_Text("Role na upgrade (SEND,STAT,RECV,GEN alebo VSETKO = jedna služba robí všetko)", sRolyU), lst);
-                foreach (string s in lst) a_log.m_Chyba(s);
+                foreach (string s in lst) a_lstChyby.Add(s);
                 return;
             }
 
@@ -236,7 +236,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
             string sRoly = string.Join(",", m_Pole(a_par.p_Roly));
             if (sRoly.Length == 0) sRoly = "SEND,STAT,RECV";
             a_par.m_Role(m_Text("Role (SEND,STAT,RECV,GEN alebo VSETKO = jedna služba robí všetko)", sRoly), lstR);
-            foreach (string s in lstR) a_log.m_Chyba(s);
+            foreach (string s in lstR) a_lstChyby.Add(s);
         }
 
         private static string[] m_Pole(IList<string> a_lst)

@@ -736,6 +736,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
 			sb.AppendLine("  /restport=8731             port REST rozhrania -> RestPort;");
 			sb.AppendLine("                             KAŽDÁ inštancia musí mať svoj vlastný");
 			sb.AppendLine("  /platforma=MsSql|Hana");
+			sb.AppendLine("  /sapdbtyp=dst_MSSQL2019    typ DB servera pre DI-API -> SapDbServerType");
 			sb.AppendLine("  /kurierapi=C:\\...\\KurierApiDllvDotNet4.dll");
 			sb.AppendLine("  /sqluser=meno              prázdne = prihlásenie Windows");
 			sb.AppendLine("  /konto=DOMENA\\meno         prázdne = LocalSystem");
@@ -751,6 +752,7 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
 			sb.AppendLine("                             Keď služba neexistuje, NEINŠTALUJE.");
 			sb.AppendLine("                             Stačí /firma, /rola a /zdroj.");
 			sb.AppendLine("  /over                      len povie, čo by urobil");
+			sb.AppendLine("  /vynut                     inštaluje aj keď predpoklady nesedia");
 			sb.AppendLine("  /nespustat                 nainštaluje, ale nespustí");
 			sb.AppendLine("  /parametre=subor.txt       kľúč=hodnota, jeden na riadok");
 			sb.AppendLine();
@@ -759,7 +761,8 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
 			sb.AppendLine("alebo ich program vypýta na konzole.");
 			sb.AppendLine();
 			sb.AppendLine("Návratové kódy: 0 hotovo, 1 zlé parametre,");
-			sb.AppendLine("2 nebeží ako správca, 3 inštalácia zlyhala.");
+			sb.AppendLine("2 nebeží ako správca, 3 inštalácia zlyhala,");
+			sb.AppendLine("4 zastavené na predpokladoch.");
 			return sb.ToString();
 		}
 

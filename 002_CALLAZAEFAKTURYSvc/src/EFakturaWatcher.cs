@@ -48,6 +48,7 @@ namespace CALLAZA.EFAKTURY.Svc
 
         // eFaktura nad kontextom tohto behu; kontext sa v kazdom behu stavia znova.
         private Efaktura _efa = null;
+        private EfakturaKontext _kontext = null;
 
         // Chyba zapisu tepu sa do logu hlasi len raz.
         private volatile bool _bTepNahlaseny = false;
@@ -297,11 +298,11 @@ namespace CALLAZA.EFAKTURY.Svc
 
         private void m_StrazcaStart()
         {
-            if (_strazca != null) return;
-
             // Example: SvcMaxMinut 5 and SvcZabijNasobok 3 give 15 min. The multiplier is at least
             // 2, so the kill limit is always at least twice the batch cap.
             _iZabijMinut = _iMaxMinut * m_Aspon(Nastavenia.m_Cislo("SvcZabijNasobok", 3), 2);
+            // Strazca, ktory po m_Stop skoncil, sa pri dalsom m_Start zalozi znova.
+            if (_strazca != null && _strazca.IsAlive) return;
 
             _strazca = new Thread(m_StrazcaBeh);
             _strazca.IsBackground = true;
@@ -618,7 +619,7 @@ namespace CALLAZA.EFAKTURY.Svc
                     m_Robim("odosielanie");
                     m_ProcessSend();
                 }
-                else if (Nastavenia.m_SmieRobit("SEND") && oRs != null && oRs.p_SvcGenerovanie)
+                else if ((Nastavenia.m_SmieRobit("SEND") || Nastavenia.m_SmieRobit("GEN")) && oRs != null && oRs.p_SvcGenerovanie)
                 {
                     m_Robim("generovanie XML");
                     m_ProcessGen();
@@ -1566,7 +1567,7 @@ namespace CALLAZA.EFAKTURY.Svc
             try
             {
                 Dictionary<string, string> dicP = new Dictionary<string, string>();
-                dicP["CommonDB"] = string.IsNullOrEmpty(_sCommonDb) ? "" : "[" + _sCommonDb + "].dbo.";
+                dicP["CommonDB"] = string.IsNullOrEmpty(_sCommonDb) ? "" : _platform == DbPlatform.Hana ? "\"" + _sCommonDb + "\"." : "[" + _sCommonDb + "].dbo.";
                 // Doubled single quotes keep the name a single SQL string literal.
                 dicP["Nazov"] = a_sNazov.Replace("'", "''");
 

@@ -82,7 +82,8 @@ namespace CALLAZA.EFAKTURY.Svc
                     "Nie je vyplnene @CALLAZA_FSERV.U_CALLAZA_USR - sluzba sa nema ako prihlasit do SAP. " +
                     "Bez toho sa neda zapisat do ECM2/ECM3 ani poslat notifikacia.");
 
-            Company l_comp = (Company)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("632F4591-AA62-4219-8FB6-22BCF5F60100")));
+            // Interop typ Company vytvori COM objekt cez svoj CoClass (CLSID 632F4591-AA62-4219-8FB6-22BCF5F60100).
+            Company l_comp = new Company();
             l_comp.Server = _sServer;
             l_comp.CompanyDB = _sCompanyDb;
             l_comp.DbServerType = _typ;
