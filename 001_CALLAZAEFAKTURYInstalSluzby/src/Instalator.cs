@@ -86,7 +86,9 @@ namespace CALLAZA.EFAKTURY.InstalSluzby
         {
           _log.m_Riadok("");
           _log.m_Riadok("=== LEN OVERENIE - nič sa nezmenilo ===");
-          return true;
+          // Overenie s nesplnenym predpokladom konci ako zastavena instalacia (kod 4).
+          p_ZastaveneNaPredpokladoch = !bAdresareOk || !bSqlOk || !bKontoOk;
+          return !p_ZastaveneNaPredpokladoch;
         }
 
         if (!bAdresareOk || !bSqlOk || !bKontoOk)
