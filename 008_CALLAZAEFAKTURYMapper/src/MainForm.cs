@@ -136,7 +136,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 			mriezka.ColumnCount = 3;
 			mriezka.RowCount    = 2;
 			mriezka.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 42));
-			mriezka.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 110));
+			mriezka.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 150));
 			mriezka.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 58));
 			mriezka.RowStyles.Add(new RowStyle(SizeType.Absolute, 34));
 			mriezka.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
@@ -487,20 +487,25 @@ namespace CALLAZA.EFAKTURY.Mapper
 
 			string sSubor = a_sCesta.Substring(a_sCesta.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 			string sAdresar = NastaveniaMappera.p_PeppolAdresar;
-			if (sAdresar.Length == 0 && !a_bVystup)
+			string s = m_VAdresari(sAdresar, sSubor, a_bVystup);
+			if (s.Length > 0 || a_bVystup)
+				return s;
+
+			string sServer = a_sCesta.Substring(0, Math.Max(0, a_sCesta.LastIndexOfAny(new char[] { '\\', '/' })));
+			using (FormAdresar f = new FormAdresar(Texty.m_T("Nenašlo sa") + ": " + a_sCesta, sAdresar.Length > 0 ? sAdresar : NastaveniaMappera.m_OdhadUnc(sServer)))
 			{
-				string sServer = a_sCesta.Substring(0, Math.Max(0, a_sCesta.LastIndexOfAny(new char[] { '\\', '/' })));
-				using (FormAdresar f = new FormAdresar(Texty.m_T("Nenašlo sa") + ": " + a_sCesta, NastaveniaMappera.m_OdhadUnc(sServer)))
-				{
-					if (f.ShowDialog(this) != DialogResult.OK)
-						return "";
-					NastaveniaMappera.p_PeppolAdresar = f.p_Adresar;
-					sAdresar = f.p_Adresar;
-				}
+				if (f.ShowDialog(this) != DialogResult.OK)
+					return "";
+				NastaveniaMappera.p_PeppolAdresar = f.p_Adresar;
+				return m_VAdresari(f.p_Adresar, sSubor, false);
 			}
-			if (sAdresar.Length == 0)
+		}
+
+		private static string m_VAdresari(string a_sAdresar, string a_sSubor, bool a_bVystup)
+		{
+			if (String.IsNullOrEmpty(a_sAdresar))
 				return "";
-			string s = Path.Combine(a_bVystup ? Lib.Flow.PeppolPaths.m_VystupnyAdresar(sAdresar) : sAdresar, sSubor);
+			string s = Path.Combine(a_bVystup ? Lib.Flow.PeppolPaths.m_VystupnyAdresar(a_sAdresar) : a_sAdresar, a_sSubor);
 			return File.Exists(s) ? s : "";
 		}
 
