@@ -1,10 +1,17 @@
-// Stand-in of the ERP's DI API (SAPbobsCOM): only the members the project calls.
-// Not the vendor's interop: in the real DI API these are COM interfaces with coclasses
-// (CompanyClass ...); here they are plain classes of the same names, so `new Company()`,
-// `(Recordset)company.GetBusinessObject(BoObjectTypes.BoRecordset)` and the casts of the
-// service objects fit the callers. Enum values are the SDK's where the code casts numbers.
+// Stand-in of the ERP's DI API (SAPbobsCOM): only the members the project calls. Not the vendor's
+// interop: in the real DI API these are COM interfaces with coclasses (CompanyClass ...); here they
+// are plain classes of the same names, so `new Company()`, `(Recordset)company.GetBusinessObject(
+// BoObjectTypes.BoRecordset)` and the casts of the service objects fit the callers. Enum values are
+// the SDK's where the code casts numbers.
+// Behind it is the host's database on PostgreSQL, reached through the HANA provider stand-in
+// (stubs/Sap.Data.Hana): Company.Connect opens it (server type dst_HANADB only), Recordset.DoQuery
+// runs the SQL in the HANA dialect, the business objects read and write the host's tables (see
+// di_api_tables.sql). The SAP user and password are not checked; the database login is.
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace SAPbobsCOM
@@ -112,7 +119,7 @@ namespace SAPbobsCOM
 
     public enum IdentificationCodeServiceDataInterfaces
     {
-        icsIdentificationCode
+        icsIdentificationCode = 1
     }
 
     public enum IdentificationCodeTypeEnum
@@ -177,9 +184,19 @@ namespace SAPbobsCOM
 
     public class Company
     {
+        private DbConnection _con;
+        private DbTransaction _tr;
         private int _iChyba;
         private string _sChyba = "";
         private string _sNovyKluc = "";
+
+        public Company()
+        {
+            Server = ""; CompanyDB = ""; DbUserName = ""; DbPassword = ""; UserName = ""; Password = "";
+            LicenseServer = ""; SLDServer = ""; CompanyName = "";
+            DbServerType = BoDataServerTypes.dst_MSSQL2019;
+            language = BoSuppLangs.ln_English;
+        }
 
         public string Server { get; set; }
         public string CompanyDB { get; set; }
@@ -193,27 +210,76 @@ namespace SAPbobsCOM
         public string SLDServer { get; set; }
         public BoSuppLangs language { get; set; }
 
-        public bool Connected { get; private set; }
+        /// <summary>Meno firmy z OADM, po pripojení.</summary>
         public string CompanyName { get; private set; }
-        public bool InTransaction { get; private set; }
 
-        public Company()
+        /// <summary>Interný kľúč prihláseného užívateľa (OUSR.USERID podľa UserName), po pripojení.</summary>
+        public int UserSignature { get; private set; }
+
+        public bool Connected
         {
-            Server = ""; CompanyDB = ""; DbUserName = ""; DbPassword = ""; UserName = ""; Password = "";
-            LicenseServer = ""; SLDServer = ""; CompanyName = "";
-            DbServerType = BoDataServerTypes.dst_MSSQL2019;
-            language = BoSuppLangs.ln_English;
+            get { return _con != null && _con.State == ConnectionState.Open; }
         }
 
+        public bool InTransaction
+        {
+            get { return _tr != null; }
+        }
+
+        /// <summary>
+        /// Otvorí databázu firmy: schéma CompanyDB na serveri Server (HANA tvar host[:port], port HANA
+        /// sa nahradí portom PostgreSQL v náhrade providera). 0 = v poriadku, inak kód chyby.
+        /// </summary>
         public int Connect()
         {
-            Connected = true;
+            if (Connected) return 0;
+            string sFirma = (CompanyDB ?? "").Trim();
+            if (sFirma.Length == 0)
+                return m_Chyba(-104, "Nie je zadaná firemná databáza (CompanyDB).");
+            if (DbServerType != BoDataServerTypes.dst_HANADB)
+                return m_Chyba(-119, "Typ databázového servera " + DbServerType + " táto náhrada DI API nepozná, len dst_HANADB (PostgreSQL).");
+
+            DbConnection con = null;
+            try
+            {
+                con = new Sap.Data.Hana.HanaConnection(m_Retazec(sFirma));
+                con.Open();
+            }
+            catch (Exception ex)
+            {
+                if (con != null) con.Dispose();
+                return m_Chyba(-111, "Databáza sa nedá otvoriť: " + ex.Message);
+            }
+            _con = con;
+            try
+            {
+                object o = m_Skalar("SELECT COUNT(*) FROM information_schema.schemata WHERE schema_name = :p0", sFirma);
+                if (Convert.ToInt32(o, CultureInfo.InvariantCulture) == 0)
+                {
+                    m_Zavri();
+                    return m_Chyba(-104, "Firemná databáza '" + sFirma + "' neexistuje.");
+                }
+            }
+            catch (Exception ex)
+            {
+                m_Zavri();
+                return m_Chyba(-111, "Databáza sa nedá čítať: " + ex.Message);
+            }
+            CompanyName = Convert.ToString(m_Hodnota(m_PrvyRiadok("OADM"), "CompnyName", "")).Trim();
+            UserSignature = 0;
+            try
+            {
+                object o = m_Skalar("SELECT \"USERID\" FROM \"OUSR\" WHERE \"USER_CODE\" = :p0", (UserName ?? "").Trim());
+                if (o != null && o != DBNull.Value) UserSignature = Convert.ToInt32(o, CultureInfo.InvariantCulture);
+            }
+            catch { }
+            m_Chyba(0, "");
             return 0;
         }
 
         public void Disconnect()
         {
-            Connected = false;
+            m_Zavri();
         }
 
         public object GetBusinessObject(BoObjectTypes a_typ)
@@ -230,17 +296,28 @@ namespace SAPbobsCOM
 
         public CompanyService GetCompanyService()
         {
+            m_Pripojena();
             return new CompanyService(this);
         }
 
         public void StartTransaction()
         {
-            InTransaction = true;
+            m_Pripojena();
+            if (_tr != null) throw new COMException("Transakcia už beží.", -8006);
+            _tr = _con.BeginTransaction();
         }
 
         public void EndTransaction(BoWfTransOpt a_volba)
         {
-            InTransaction = false;
+            if (_tr == null) throw new COMException("Nebeží žiadna transakcia.", -8006);
+            DbTransaction tr = _tr;
+            _tr = null;
+            try
+            {
+                if (a_volba == BoWfTransOpt.wf_Commit) tr.Commit();
+                else tr.Rollback();
+            }
+            finally { tr.Dispose(); }
         }
 
         public void GetLastError(out int a_iKod, out string a_sText)
@@ -251,10 +328,213 @@ namespace SAPbobsCOM
 
         public int GetLastErrorCode() { return _iChyba; }
         public string GetLastErrorDescription() { return _sChyba; }
+
+        /// <summary>Kľúč objektu, ktorý naposledy pridal Add.</summary>
         public string GetNewObjectKey() { return _sNovyKluc; }
 
-        internal void m_Chyba(int a_iKod, string a_sText) { _iChyba = a_iKod; _sChyba = a_sText ?? ""; }
+        // ---------------------------------------------------------------- vnútro náhrady
+
+        internal int m_Chyba(int a_iKod, string a_sText)
+        {
+            _iChyba = a_iKod;
+            _sChyba = a_sText ?? "";
+            return a_iKod;
+        }
+
         internal void m_NovyKluc(string a_sKluc) { _sNovyKluc = a_sKluc ?? ""; }
+
+        internal void m_Pripojena()
+        {
+            if (!Connected) throw new COMException("Firma nie je pripojená (Connect).", -1);
+        }
+
+        private void m_Zavri()
+        {
+            if (_tr != null)
+            {
+                try { _tr.Rollback(); } catch { }
+                try { _tr.Dispose(); } catch { }
+                _tr = null;
+            }
+            if (_con != null)
+            {
+                try { _con.Dispose(); } catch { }
+                _con = null;
+            }
+        }
+
+        /// <summary>Reťazec providera HANA: server, prihlásenie do databázy, schéma firmy.</summary>
+        private string m_Retazec(string a_sFirma)
+        {
+            string sServer = (Server ?? "").Trim();
+            // NDB@host:30013 - nájomník HANA sa vynechá, port HANA tiež (nahradí ho provider)
+            int iZav = sServer.IndexOf('@');
+            if (iZav >= 0) sServer = sServer.Substring(iZav + 1);
+            int iDvoj = sServer.LastIndexOf(':');
+            if (iDvoj >= 0)
+            {
+                int iPort;
+                if (int.TryParse(sServer.Substring(iDvoj + 1), out iPort) && iPort >= 30000 && iPort <= 39999
+                    && (iPort % 100 == 13 || iPort % 100 == 15))
+                    sServer = sServer.Substring(0, iDvoj);
+            }
+            if (sServer.Length == 0) sServer = "127.0.0.1";
+            string s = "Server=" + m_Hodn(sServer) + ";";
+            if (!UseTrusted && (DbUserName ?? "").Trim().Length > 0)
+                s += "UserID=" + m_Hodn(DbUserName.Trim()) + ";Password=" + m_Hodn(DbPassword ?? "") + ";";
+            return s + "Current Schema=" + m_Hodn(a_sFirma) + ";";
+        }
+
+        private static string m_Hodn(string a_s)
+        {
+            return a_s.IndexOf(';') >= 0 || a_s.IndexOf('"') >= 0 || a_s.IndexOf('\'') >= 0
+                ? "\"" + a_s.Replace("\"", "\"\"") + "\"" : a_s;
+        }
+
+        /// <summary>Príkaz na spojení firmy (v jej transakcii); hodnoty idú ako :p0, :p1 ...</summary>
+        internal DbCommand m_Prikaz(string a_sSql, params object[] a_aoHodnoty)
+        {
+            m_Pripojena();
+            DbCommand cmd = _con.CreateCommand();
+            cmd.CommandText = a_sSql;
+            cmd.CommandTimeout = 300;
+            if (_tr != null) cmd.Transaction = _tr;
+            if (a_aoHodnoty != null)
+                for (int i = 0; i < a_aoHodnoty.Length; i++)
+                {
+                    DbParameter p = cmd.CreateParameter();
+                    p.ParameterName = "p" + i.ToString(CultureInfo.InvariantCulture);
+                    p.Value = a_aoHodnoty[i] ?? DBNull.Value;
+                    cmd.Parameters.Add(p);
+                }
+            return cmd;
+        }
+
+        internal object m_Skalar(string a_sSql, params object[] a_aoHodnoty)
+        {
+            using (DbCommand cmd = m_Prikaz(a_sSql, a_aoHodnoty))
+                return cmd.ExecuteScalar();
+        }
+
+        internal int m_Vykonaj(string a_sSql, params object[] a_aoHodnoty)
+        {
+            using (DbCommand cmd = m_Prikaz(a_sSql, a_aoHodnoty))
+                return cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>Riadky výsledku ako slovníky stĺpec -> hodnota (DBNull ako null).</summary>
+        internal List<Dictionary<string, object>> m_Riadky(string a_sSql, params object[] a_aoHodnoty)
+        {
+            List<Dictionary<string, object>> lst = new List<Dictionary<string, object>>();
+            using (DbCommand cmd = m_Prikaz(a_sSql, a_aoHodnoty))
+            using (DbDataReader rd = cmd.ExecuteReader())
+            {
+                while (rd.Read())
+                {
+                    Dictionary<string, object> r = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                    for (int i = 0; i < rd.FieldCount; i++)
+                        r[rd.GetName(i)] = rd.IsDBNull(i) ? null : rd.GetValue(i);
+                    lst.Add(r);
+                }
+            }
+            return lst;
+        }
+
+        /// <summary>Prvý riadok tabuľky hostiteľa (OADM, OADP ...), null ak nie je alebo tabuľka chýba.</summary>
+        internal Dictionary<string, object> m_PrvyRiadok(string a_sTabulka)
+        {
+            try
+            {
+                List<Dictionary<string, object>> lst = m_Riadky("SELECT * FROM \"" + a_sTabulka + "\" LIMIT 1");
+                return lst.Count > 0 ? lst[0] : null;
+            }
+            catch
+            {
+                if (_tr != null) throw;    // chyba v transakcii ju zruší, nesmie sa zamlčať
+                return null;
+            }
+        }
+
+        internal static object m_Hodnota(Dictionary<string, object> a_r, string a_sStlpec, object a_oInak)
+        {
+            object o;
+            return a_r != null && a_r.TryGetValue(a_sStlpec, out o) && o != null ? o : a_oInak;
+        }
+
+        /// <summary>Ďalšie číslo kľúča tabuľky (MAX + 1).</summary>
+        internal int m_DalsiKluc(string a_sTabulka, string a_sStlpec, string a_sKde, params object[] a_aoHodnoty)
+        {
+            object o = m_Skalar("SELECT COALESCE(MAX(\"" + a_sStlpec + "\"), 0) + 1 FROM \"" + a_sTabulka + "\""
+                + (string.IsNullOrEmpty(a_sKde) ? "" : " WHERE " + a_sKde), a_aoHodnoty);
+            return Convert.ToInt32(o, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>INSERT z dvojíc stĺpec -> hodnota.</summary>
+        internal void m_Vloz(string a_sTabulka, IList<KeyValuePair<string, object>> a_lstHodnoty)
+        {
+            List<string> stlpce = new List<string>();
+            List<string> miesta = new List<string>();
+            object[] hodnoty = new object[a_lstHodnoty.Count];
+            for (int i = 0; i < a_lstHodnoty.Count; i++)
+            {
+                stlpce.Add("\"" + a_lstHodnoty[i].Key + "\"");
+                miesta.Add(":p" + i.ToString(CultureInfo.InvariantCulture));
+                hodnoty[i] = a_lstHodnoty[i].Value;
+            }
+            m_Vykonaj("INSERT INTO \"" + a_sTabulka + "\" (" + string.Join(", ", stlpce) + ") VALUES ("
+                + string.Join(", ", miesta) + ")", hodnoty);
+        }
+
+        /// <summary>Užívateľské polia (U_*) tabuľky s dĺžkou, v poradí stĺpcov.</summary>
+        internal Fields m_UzivatelskePolia(string a_sTabulka)
+        {
+            Fields f = new Fields();
+            foreach (Dictionary<string, object> r in m_Riadky(
+                "SELECT column_name, COALESCE(character_maximum_length, 0) AS dlzka FROM information_schema.columns"
+                + " WHERE table_schema = current_schema() AND table_name = :p0 AND column_name LIKE 'U\\_%'"
+                + " ORDER BY ordinal_position", a_sTabulka))
+            {
+                f.m_Pridaj(new Field(Convert.ToString(r["column_name"]),
+                    Convert.ToInt32(r["dlzka"], CultureInfo.InvariantCulture), null));
+            }
+            return f;
+        }
+
+        /// <summary>
+        /// Vykoná prácu objektu naraz: v transakcii firmy, alebo vo vlastnej, ktorá sa pri chybe vráti.
+        /// Chyba sa zapíše do GetLastError a vráti sa jej kód.
+        /// </summary>
+        internal int m_Zapis(Action a_praca)
+        {
+            try { m_Pripojena(); }
+            catch (COMException ex) { return m_Chyba(ex.ErrorCode, ex.Message); }
+
+            bool bVlastna = _tr == null;
+            if (bVlastna) _tr = _con.BeginTransaction();
+            try
+            {
+                a_praca();
+                if (bVlastna)
+                {
+                    _tr.Commit();
+                    _tr.Dispose();
+                    _tr = null;
+                }
+                m_Chyba(0, "");
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                if (bVlastna && _tr != null)
+                {
+                    try { _tr.Rollback(); } catch { }
+                    _tr.Dispose();
+                    _tr = null;
+                }
+                COMException cex = ex as COMException;
+                return m_Chyba(cex != null ? cex.ErrorCode : -5002, ex.Message);
+            }
+        }
     }
 
     // ------------------------------------------------------------------ recordset, fields
@@ -275,9 +555,38 @@ namespace SAPbobsCOM
 
         public bool EoF { get { return _iRiadok >= _lstRiadky.Count; } }
 
+        /// <summary>Spustí SQL (dialekt HANA) a načíta celý výsledok; príkaz bez výsledku nechá EoF.</summary>
         public void DoQuery(string a_sSql)
         {
-            throw new COMException("Recordset.DoQuery: databáza ešte nie je pripojená.", -1);
+            _lstRiadky.Clear();
+            _iRiadok = 0;
+            Fields = new Fields();
+            try
+            {
+                using (DbCommand cmd = _company.m_Prikaz(a_sSql))
+                using (DbDataReader rd = cmd.ExecuteReader())
+                {
+                    Type[] typy = new Type[rd.FieldCount];
+                    for (int i = 0; i < rd.FieldCount; i++)
+                    {
+                        typy[i] = rd.GetFieldType(i);
+                        Fields.m_Pridaj(new Field(rd.GetName(i), 0, null));
+                    }
+                    while (rd.Read())
+                    {
+                        object[] ao = new object[rd.FieldCount];
+                        for (int i = 0; i < rd.FieldCount; i++)
+                            ao[i] = m_HodnotaDi(rd.IsDBNull(i) ? null : rd.GetValue(i), typy[i]);
+                        _lstRiadky.Add(ao);
+                    }
+                }
+            }
+            catch (COMException) { throw; }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.Message, -1);
+            }
+            Fields.m_Riadok(EoF ? null : _lstRiadky[0]);
         }
 
         public void MoveNext()
@@ -285,428 +594,102 @@ namespace SAPbobsCOM
             if (_iRiadok < _lstRiadky.Count) _iRiadok++;
             Fields.m_Riadok(EoF ? null : _lstRiadky[_iRiadok]);
         }
+
+        /// <summary>Hodnota tak, ako ju vracia DI API: bez null, čísla int/double, dátum namiesto prázdneho.</summary>
+        private static object m_HodnotaDi(object a_o, Type a_typ)
+        {
+            if (a_o == null)
+            {
+                if (a_typ == typeof(string) || a_typ == typeof(char)) return "";
+                if (a_typ == typeof(DateTime)) return new DateTime(1899, 12, 30);
+                if (a_typ == typeof(decimal) || a_typ == typeof(double) || a_typ == typeof(float)) return 0.0;
+                if (a_typ == typeof(int) || a_typ == typeof(long) || a_typ == typeof(short)) return 0;
+                return "";
+            }
+            if (a_o is decimal || a_o is float) return Convert.ToDouble(a_o, CultureInfo.InvariantCulture);
+            if (a_o is short) return (int)(short)a_o;
+            if (a_o is long)
+            {
+                long l = (long)a_o;
+                return l >= int.MinValue && l <= int.MaxValue ? (object)(int)l : (double)l;
+            }
+            if (a_o is char) return a_o.ToString();
+            if (a_o is Guid) return a_o.ToString();
+            return a_o;
+        }
     }
 
     public class Fields
     {
         private readonly List<Field> _lst = new List<Field>();
 
+        internal Fields() { }
+
         public int Count { get { return _lst.Count; } }
 
+        /// <summary>Pole podľa poradia alebo mena (meno bez ohľadu na veľkosť písmen).</summary>
         public Field Item(object a_index)
         {
-            if (a_index is string)
+            string sMeno = a_index as string;
+            if (sMeno != null)
             {
                 foreach (Field f in _lst)
-                    if (string.Equals(f.Name, (string)a_index, StringComparison.OrdinalIgnoreCase)) return f;
-                throw new COMException("Pole '" + a_index + "' neexistuje.", -1);
+                    if (string.Equals(f.Name, sMeno, StringComparison.OrdinalIgnoreCase)) return f;
+                throw new COMException("Pole '" + sMeno + "' neexistuje.", -1);
             }
-            int i = Convert.ToInt32(a_index);
+            int i = Convert.ToInt32(a_index, CultureInfo.InvariantCulture);
             if (i < 0 || i >= _lst.Count) throw new COMException("Pole " + i + " neexistuje.", -1);
             return _lst[i];
         }
+
+        internal IList<Field> p_Zoznam { get { return _lst; } }
 
         internal void m_Pridaj(Field a_f) { _lst.Add(a_f); }
 
         internal void m_Riadok(object[] a_ao)
         {
             for (int i = 0; i < _lst.Count; i++)
-                _lst[i].Value = a_ao == null || i >= a_ao.Length ? null : a_ao[i];
+                _lst[i].m_Nastav(a_ao == null || i >= a_ao.Length ? null : a_ao[i]);
         }
     }
 
     public class Field
     {
+        private object _oHodnota;
+
         internal Field(string a_sMeno, int a_iVelkost, object a_oHodnota)
         {
             Name = a_sMeno;
             Size = a_iVelkost;
-            Value = a_oHodnota;
+            _oHodnota = a_oHodnota;
         }
 
         public string Name { get; private set; }
         public int Size { get; private set; }
-        public object Value { get; set; }
+
+        public object Value
+        {
+            get { return _oHodnota; }
+            set
+            {
+                _oHodnota = value;
+                p_Zmenene = true;
+            }
+        }
+
+        /// <summary>Hodnotu nastavil volajúci (zapíše sa pri Add/Update).</summary>
+        internal bool p_Zmenene { get; private set; }
+
+        internal void m_Nastav(object a_o)
+        {
+            _oHodnota = a_o;
+            p_Zmenene = false;
+        }
     }
 
     public class UserFields
     {
-        internal UserFields() { Fields = new Fields(); }
+        internal UserFields(Fields a_f) { Fields = a_f; }
         public Fields Fields { get; private set; }
-    }
-
-    // ------------------------------------------------------------------ documents (drafts)
-
-    public class Documents
-    {
-        private readonly Company _company;
-
-        internal Documents(Company a_company, BoObjectTypes a_typ)
-        {
-            _company = a_company;
-            DocObjectCode = a_typ;
-            Lines = new Document_Lines();
-            DownPaymentsToDraw = new DownPaymentsToDraw();
-            CardCode = ""; NumAtCard = ""; FiscalDocNum = ""; DocCurrency = ""; Comments = ""; JournalMemo = "";
-        }
-
-        public BoObjectTypes DocObjectCode { get; set; }
-        public BoDocumentTypes DocType { get; set; }
-        public string CardCode { get; set; }
-        public BoYesNoEnum ReserveInvoice { get; set; }
-        public DownPaymentTypeEnum DownPaymentType { get; set; }
-        public string NumAtCard { get; set; }
-        public string FiscalDocNum { get; set; }
-        public DateTime TaxDate { get; set; }
-        public DateTime DocDate { get; set; }
-        public DateTime VatDate { get; set; }
-        public DateTime DocDueDate { get; set; }
-        public string DocCurrency { get; set; }
-        public string Comments { get; set; }
-        public string JournalMemo { get; set; }
-        public int AttachmentEntry { get; set; }
-        public double DocTotal { get; private set; }
-        public Document_Lines Lines { get; private set; }
-        public DownPaymentsToDraw DownPaymentsToDraw { get; private set; }
-
-        public int Add()
-        {
-            _company.m_Chyba(-1, "Documents.Add: databáza ešte nie je pripojená.");
-            return -1;
-        }
-
-        public bool GetByKey(int a_iDocEntry)
-        {
-            return false;
-        }
-    }
-
-    public class Document_Lines
-    {
-        internal Document_Lines() { }
-
-        public void Add() { }
-        public void SetCurrentLine(int a_iRiadok) { }
-
-        public string ItemCode { get; set; }
-        public string WarehouseCode { get; set; }
-        public double Quantity { get; set; }
-        public string FreeText { get; set; }
-        public string AccountCode { get; set; }
-        public string ItemDescription { get; set; }
-        public string VatGroup { get; set; }
-        public string CostingCode { get; set; }
-        public double UnitPrice { get; set; }
-        public double DiscountPercent { get; set; }
-        public double LineTotal { get; set; }
-        public int BaseType { get; set; }
-        public int BaseEntry { get; set; }
-        public int BaseLine { get; set; }
-        public UserFields UserFields { get; private set; }
-    }
-
-    public class DownPaymentsToDraw
-    {
-        internal DownPaymentsToDraw() { }
-
-        public void Add() { }
-        public int DocEntry { get; set; }
-        public double AmountToDraw { get; set; }
-    }
-
-    // ------------------------------------------------------------------ attachments
-
-    public class Attachments2
-    {
-        private readonly Company _company;
-
-        internal Attachments2(Company a_company)
-        {
-            _company = a_company;
-            Lines = new Attachments2_Lines();
-        }
-
-        public Attachments2_Lines Lines { get; private set; }
-
-        public int Add()
-        {
-            _company.m_Chyba(-1, "Attachments2.Add: databáza ešte nie je pripojená.");
-            return -1;
-        }
-    }
-
-    public class Attachments2_Lines
-    {
-        internal Attachments2_Lines() { }
-
-        public void Add() { }
-        public string SourcePath { get; set; }
-        public string FileName { get; set; }
-        public string FileExtension { get; set; }
-        public BoYesNoEnum Override { get; set; }
-    }
-
-    // ------------------------------------------------------------------ messages
-
-    public class Messages
-    {
-        private readonly Company _company;
-
-        internal Messages(Company a_company)
-        {
-            _company = a_company;
-            Recipients = new Recipients();
-            Subject = ""; MessageText = "";
-        }
-
-        public string Subject { get; set; }
-        public string MessageText { get; set; }
-        public BoMsgPriorities Priority { get; set; }
-        public Recipients Recipients { get; private set; }
-
-        public void AddDataColumn(string a_sStlpec, string a_sOdkaz, BoObjectTypes a_typ, string a_sKluc) { }
-
-        public int Add()
-        {
-            _company.m_Chyba(-1, "Messages.Add: databáza ešte nie je pripojená.");
-            return -1;
-        }
-    }
-
-    public class Recipients
-    {
-        internal Recipients() { }
-
-        public void Add() { }
-        public BoMsgRcpTypes UserType { get; set; }
-        public string NameTo { get; set; }
-        public string EmailAddress { get; set; }
-        public BoYesNoEnum SendEmail { get; set; }
-        public BoYesNoEnum SendInternal { get; set; }
-        public string UserCode { get; set; }
-    }
-
-    // ------------------------------------------------------------------ company service
-
-    public class CompanyService
-    {
-        private readonly Company _company;
-
-        internal CompanyService(Company a_company) { _company = a_company; }
-
-        public object GetBusinessService(ServiceTypes a_typ)
-        {
-            switch (a_typ)
-            {
-                case ServiceTypes.ElectronicCommunicationActionsService: return new ElectronicCommunicationActionsService(_company);
-                case ServiceTypes.ElectronicFileFormatsService: return new ElectronicFileFormatsService(_company);
-                case ServiceTypes.IdentificationCodeService: return new IdentificationCodeService(_company);
-            }
-            throw new COMException("Služba " + a_typ + " nie je v tejto náhrade DI API.", -1);
-        }
-
-        public AdminInfo GetAdminInfo()
-        {
-            return new AdminInfo();
-        }
-    }
-
-    public class AdminInfo
-    {
-        internal AdminInfo() { CompanyName = ""; Address = ""; AccountSegmentsSeparator = ""; }
-
-        public string CompanyName { get; set; }
-        public string Address { get; set; }
-        public string AccountSegmentsSeparator { get; set; }
-        public BoYesNoEnum DisplayCurrencyontheRight { get; set; }
-    }
-
-    // ------------------------------------------------------------------ ECM actions (ECM2/ECM3)
-
-    public class ElectronicCommunicationActionsService
-    {
-        private readonly Company _company;
-
-        internal ElectronicCommunicationActionsService(Company a_company) { _company = a_company; }
-
-        public object GetDataInterface(ElectronicCommunicationActionsServiceDataInterfaces a_typ)
-        {
-            switch (a_typ)
-            {
-                case ElectronicCommunicationActionsServiceDataInterfaces.ecasEcmAction: return new EcmAction();
-                case ElectronicCommunicationActionsServiceDataInterfaces.ecasEcmActionParams: return new EcmActionParams();
-                case ElectronicCommunicationActionsServiceDataInterfaces.ecasEcmActionDocParams: return new EcmActionDocParams();
-                case ElectronicCommunicationActionsServiceDataInterfaces.ecasEcmActionLog: return new EcmActionLog();
-            }
-            throw new COMException("Rozhranie " + a_typ + " nie je v tejto náhrade DI API.", -1);
-        }
-
-        public EcmAction GetEcmActionByDoc(EcmActionDocParams a_par) { throw m_Nenaslo(); }
-        public EcmAction GetEcmAction(EcmActionParams a_par) { throw m_Nenaslo(); }
-        public EcmAction AddEcmAction(EcmAction a_act) { throw m_Nenaslo(); }
-        public void UpdateEcmAction(EcmAction a_act) { throw m_Nenaslo(); }
-        public void DeleteEcmAction(EcmAction a_act) { throw m_Nenaslo(); }
-        public object AddEcmActionLog(EcmActionLog a_log) { throw m_Nenaslo(); }
-        public EcmActionLogCollection GetEcmActionLogList(EcmAction a_act) { throw m_Nenaslo(); }
-
-        internal static COMException m_Nenaslo()
-        {
-            return new COMException("No matching records found (ODBC -2028)", -2028);
-        }
-    }
-
-    public class EcmAction
-    {
-        internal EcmAction()
-        {
-            Protocol = ""; SourceType = ""; Message = ""; ObjectID = ""; AssignedID = "";
-            UserFields = new Fields();
-        }
-
-        public int ActionID { get; internal set; }
-        public string Protocol { get; set; }
-        public EcmActionTypeEnum Type { get; set; }
-        public string SourceType { get; set; }
-        public int SourceObject { get; set; }
-        public EcmActionStatusEnum Status { get; set; }
-        public string Message { get; set; }
-        public string ObjectID { get; set; }
-        public string AssignedID { get; set; }
-        public EcmActionGenerationTypeEnum GenerationType { get; set; }
-        public BoYesNoEnum IsRemoved { get; internal set; }
-        public BoYesNoEnum IsCanceled { get; internal set; }
-        public int Environment { get; set; }
-        public int BusinessPlace { get; set; }
-        public int DocumentBatchLine { get; set; }
-        public int PeriodNumber { get; set; }
-        public int PeriodYear { get; set; }
-        public Fields UserFields { get; private set; }
-    }
-
-    public class EcmActionParams
-    {
-        internal EcmActionParams() { }
-        public int ActionID { get; set; }
-    }
-
-    public class EcmActionDocParams
-    {
-        internal EcmActionDocParams() { Protocol = ""; SourceType = ""; }
-        public string Protocol { get; set; }
-        public string SourceType { get; set; }
-        public int SourceObject { get; set; }
-    }
-
-    public class EcmActionLog
-    {
-        internal EcmActionLog() { Message = ""; Data = ""; ExportFile = ""; }
-
-        public int ActionID { get; set; }
-        public int LogID { get; internal set; }
-        public EcmActionLogTypeEnum Type { get; set; }
-        public string Message { get; set; }
-        public string Data { get; set; }
-        public DateTime LogDate { get; internal set; }
-        /// <summary>EcmTracker sets it through reflection when the interop has it.</summary>
-        public string ExportFile { get; set; }
-    }
-
-    public class EcmActionLogCollection
-    {
-        private readonly List<EcmActionLog> _lst;
-
-        internal EcmActionLogCollection(List<EcmActionLog> a_lst) { _lst = a_lst; }
-
-        public int Count { get { return _lst.Count; } }
-        public EcmActionLog Item(int a_i) { return _lst[a_i]; }
-    }
-
-    // ------------------------------------------------------------------ electronic file formats
-
-    public class ElectronicFileFormatsService
-    {
-        private readonly Company _company;
-
-        internal ElectronicFileFormatsService(Company a_company) { _company = a_company; }
-
-        public object GetDataInterface(ElectronicFileFormatsServiceDataInterfaces a_typ)
-        {
-            return new ImportFileParam();
-        }
-
-        public ElectronicFileFormatsParams GetElectronicFileFormatList()
-        {
-            return new ElectronicFileFormatsParams(new List<ElectronicFileFormatParams>());
-        }
-
-        public void AddElectronicFileFormat(ImportFileParam a_par)
-        {
-            throw new COMException("AddElectronicFileFormat: databáza ešte nie je pripojená.", -1);
-        }
-    }
-
-    public class ImportFileParam
-    {
-        internal ImportFileParam() { FilePath = ""; }
-        public string FilePath { get; set; }
-    }
-
-    public class ElectronicFileFormatsParams
-    {
-        private readonly List<ElectronicFileFormatParams> _lst;
-
-        internal ElectronicFileFormatsParams(List<ElectronicFileFormatParams> a_lst) { _lst = a_lst; }
-
-        public int Count { get { return _lst.Count; } }
-        public ElectronicFileFormatParams Item(int a_i) { return _lst[a_i]; }
-    }
-
-    public class ElectronicFileFormatParams
-    {
-        internal ElectronicFileFormatParams(int a_iId, string a_sMeno) { FormatID = a_iId; Name = a_sMeno; }
-        public int FormatID { get; private set; }
-        public string Name { get; private set; }
-    }
-
-    // ------------------------------------------------------------------ identification codes
-
-    public class IdentificationCodeService
-    {
-        private readonly Company _company;
-
-        internal IdentificationCodeService(Company a_company) { _company = a_company; }
-
-        public object GetDataInterface(IdentificationCodeServiceDataInterfaces a_typ)
-        {
-            return new IdentificationCode();
-        }
-
-        public IdentificationCodes GetList()
-        {
-            return new IdentificationCodes(new List<IdentificationCode>());
-        }
-
-        public void Add(IdentificationCode a_kod)
-        {
-            throw new COMException("IdentificationCodeService.Add: databáza ešte nie je pripojená.", -1);
-        }
-    }
-
-    public class IdentificationCodes
-    {
-        private readonly List<IdentificationCode> _lst;
-
-        internal IdentificationCodes(List<IdentificationCode> a_lst) { _lst = a_lst; }
-
-        public int Count { get { return _lst.Count; } }
-        public IdentificationCode Item(int a_i) { return _lst[a_i]; }
-    }
-
-    public class IdentificationCode
-    {
-        internal IdentificationCode() { Code = ""; Description = ""; }
-        public string Code { get; set; }
-        public IdentificationCodeTypeEnum Codelist { get; set; }
-        public string Description { get; set; }
     }
 }
