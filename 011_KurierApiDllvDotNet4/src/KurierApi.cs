@@ -386,6 +386,12 @@ namespace KurierApiDllvDotNet4
 					a_sbLog.AppendLine(a_sTelo);
 					using (Stream st = req.GetRequestStream()) st.Write(arrTelo, 0, arrTelo.Length);
 				}
+				else if (a_sMetoda != "GET")
+				{
+					// prazdne telo s Content-Length: 0, inak server odmietne POST bez dlzky (411)
+					req.ContentLength = 0;
+					using (req.GetRequestStream()) { }
+				}
 
 				using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
 				{

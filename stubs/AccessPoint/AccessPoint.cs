@@ -91,7 +91,13 @@ namespace AccessPoint
 		private JObject m_Meta(string a_sSmer, string a_sId)
 		{
 			string s = m_Cesta(a_sSmer, a_sId, ".json");
-			return File.Exists(s) ? JObject.Parse(File.ReadAllText(s)) : null;
+			return File.Exists(s) ? m_Citaj(s) : null;
+		}
+
+		/// <summary>Meta zo suboru; casy ostavaju textom, ako boli zapisane.</summary>
+		private static JObject m_Citaj(string a_sSubor)
+		{
+			return JsonConvert.DeserializeObject<JObject>(File.ReadAllText(a_sSubor), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 		}
 
 		private void m_UlozMeta(string a_sSmer, JObject a_jo)
@@ -166,7 +172,7 @@ namespace AccessPoint
 		private List<JObject> m_Prijate()
 		{
 			return Directory.GetFiles(Path.Combine(_sAdr, "in"), "*.json")
-				.Select(s => JObject.Parse(File.ReadAllText(s)))
+				.Select(m_Citaj)
 				.OrderBy(jo => int.Parse((string)jo["id"], CultureInfo.InvariantCulture)).ToList();
 		}
 
@@ -352,7 +358,9 @@ namespace AccessPoint
 				try { iStav = m_Vybav(ctx); }
 				catch (Exception ex)
 				{
-					iStav = m_Json(ctx, 500, new JObject { ["errorCode"] = "SERVER", ["message"] = ex.Message });
+					// odpoved uz mohol uzavriet sam HttpListener (napr. 411 pri POST bez dlzky)
+					try { iStav = m_Json(ctx, 500, new JObject { ["errorCode"] = "SERVER", ["message"] = ex.Message }); }
+					catch (Exception) { iStav = -1; }
 				}
 				Console.WriteLine(DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture) + " " + ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath + " -> " + iStav);
 			}
