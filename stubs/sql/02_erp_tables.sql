@@ -7,7 +7,7 @@
 CREATE TABLE "OADM" ("CompnyName" VARCHAR(100), "CompnyAddr" VARCHAR(254), "PrintHeadr" VARCHAR(100), "Country" VARCHAR(3),
   "TaxIdNum" VARCHAR(32), "TaxIdNum2" VARCHAR(32), "TaxIdNum3" VARCHAR(32), "FreeZoneNo" VARCHAR(32), "DdctOffice" VARCHAR(254),
   "MainCurncy" VARCHAR(3), "SysCurrncy" VARCHAR(3), "DflBnkCode" VARCHAR(30), "DflBnkAcct" VARCHAR(50), "DflIBAN" VARCHAR(50),
-  "Phone1" VARCHAR(20), "E_Mail" VARCHAR(100), "IntrntAdrs" VARCHAR(100), "GlblLocNum" VARCHAR(50));
+  "Phone1" VARCHAR(20), "E_Mail" VARCHAR(100), "IntrntAdrs" VARCHAR(100), "GlblLocNum" VARCHAR(50), "DfltWhs" VARCHAR(8));
 CREATE TABLE "ADM1" ("Code" INTEGER, "Street" VARCHAR(100), "StreetNo" VARCHAR(100), "Block" VARCHAR(100), "Building" VARCHAR(100),
   "City" VARCHAR(100), "ZipCode" VARCHAR(20), "County" VARCHAR(100), "Country" VARCHAR(3), "IntrntAdrs" VARCHAR(100),
   "GlblLocNum" VARCHAR(50));
@@ -79,7 +79,7 @@ BEGIN
       "GroupNum" INTEGER, "PeyMethod" VARCHAR(15), "SlpCode" INTEGER, "OwnerCode" INTEGER, "CntctCode" INTEGER,
       "ShipToCode" VARCHAR(50), "PayToCode" VARCHAR(50), "Address" VARCHAR(254), "Address2" VARCHAR(254), "BankCode" VARCHAR(30),
       "BnkAccount" VARCHAR(50), "LicTradNum" VARCHAR(32), "FolioNum" INTEGER, "FolioPref" VARCHAR(4), "ReqType" INTEGER,
-      "isIns" VARCHAR(1) DEFAULT ''N'', "DpmAmnt" NUMERIC(19,6), "PaidToDate" NUMERIC(19,6), "EDocNum" VARCHAR(100),
+      "isIns" VARCHAR(1) DEFAULT ''N'', "draftKey" INTEGER, "DpmType" VARCHAR(1), "DpmAmnt" NUMERIC(19,6), "PaidToDate" NUMERIC(19,6), "EDocNum" VARCHAR(100),
       "U_CALLAZA_FKUMUL" VARCHAR(1))', 'O' || p);
     EXECUTE format('CREATE TABLE %I ("DocEntry" INTEGER, "LineNum" INTEGER, "VisOrder" INTEGER, "ObjType" VARCHAR(20),
       "ItemCode" VARCHAR(50), "Dscription" VARCHAR(200), "Quantity" NUMERIC(19,6), "Price" NUMERIC(19,6),
