@@ -119,7 +119,7 @@ namespace SAPbobsCOM
                 m_Pol(h, "SrcObjAbs", a_act.SourceObject);
                 m_Pol(h, "IsRemoved", "N");
                 m_Pol(h, "IsCanceled", "N");
-                m_Pol(h, "EnvType", a_act.Environment);
+                m_Pol(h, "Environment", a_act.Environment);
                 m_Pol(h, "BPLId", a_act.BusinessPlace);
                 m_Pol(h, "BatchLine", a_act.DocumentBatchLine);
                 m_Pol(h, "PeriodNum", a_act.PeriodNumber);
@@ -149,7 +149,7 @@ namespace SAPbobsCOM
                 for (int i = 0; i < h.Count; i++)
                 {
                     sady.Add("\"" + h[i].Key + "\" = :p" + i.ToString(CultureInfo.InvariantCulture));
-                    hodnoty[i] = h[i].Value;
+                    hodnoty[i] = _company.m_Orez("ECM2", h[i].Key, h[i].Value);
                 }
                 hodnoty[h.Count] = a_act.ActionID;
                 _company.m_Vykonaj("UPDATE \"ECM2\" SET " + string.Join(", ", sady) + " WHERE \"AbsEntry\" = :p"
@@ -235,7 +235,7 @@ namespace SAPbobsCOM
             a.GenerationType = (EcmActionGenerationTypeEnum)Math.Max(1, Array.IndexOf(c_asGen, Documents.m_Txt(r, "GenType")));
             a.IsRemoved = Documents.m_Txt(r, "IsRemoved") == "Y" ? BoYesNoEnum.tYES : BoYesNoEnum.tNO;
             a.IsCanceled = Documents.m_Txt(r, "IsCanceled") == "Y" ? BoYesNoEnum.tYES : BoYesNoEnum.tNO;
-            a.Environment = Documents.m_Int(Company.m_Hodnota(r, "EnvType", 0));
+            a.Environment = Documents.m_Int(Company.m_Hodnota(r, "Environment", 0));
             a.BusinessPlace = Documents.m_Int(Company.m_Hodnota(r, "BPLId", 0));
             a.DocumentBatchLine = Documents.m_Int(Company.m_Hodnota(r, "BatchLine", -1));
             a.PeriodNumber = Documents.m_Int(Company.m_Hodnota(r, "PeriodNum", -1));

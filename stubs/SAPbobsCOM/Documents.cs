@@ -71,7 +71,7 @@ namespace SAPbobsCOM
             ReserveInvoice = m_Txt(h, "isIns") == "Y" ? BoYesNoEnum.tYES : BoYesNoEnum.tNO;
             DownPaymentType = m_Txt(h, "DpmType") == "I" ? DownPaymentTypeEnum.dptInvoice : DownPaymentTypeEnum.dptRequest;
             NumAtCard = m_Txt(h, "NumAtCard");
-            FiscalDocNum = m_Txt(h, "FolioNum");
+            FiscalDocNum = m_Txt(h, "FiscDocNum");
             TaxDate = m_Datum(h, "TaxDate");
             DocDate = m_Datum(h, "DocDate");
             VatDate = m_Datum(h, "VatDate");
@@ -192,7 +192,7 @@ namespace SAPbobsCOM
             m_Pol(hl, "CardCode", sCard);
             m_Pol(hl, "CardName", sCardName);
             m_Pol(hl, "NumAtCard", NumAtCard ?? "");
-            m_Pol(hl, "FolioNum", FiscalDocNum ?? "");
+            m_Pol(hl, "FiscDocNum", FiscalDocNum ?? "");
             m_Pol(hl, "isIns", ReserveInvoice == BoYesNoEnum.tYES ? "Y" : "N");
             m_Pol(hl, "DpmType", DocObjectCode == BoObjectTypes.oPurchaseDownPayments
                 ? (DownPaymentType == DownPaymentTypeEnum.dptInvoice ? "I" : "R") : null);

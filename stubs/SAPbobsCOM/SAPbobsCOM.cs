@@ -469,7 +469,7 @@ namespace SAPbobsCOM
             return Convert.ToInt32(o, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>INSERT z dvojíc stĺpec -> hodnota.</summary>
+        /// <summary>INSERT z dvojíc stĺpec -> hodnota (text sa oreže na dĺžku stĺpca, ako v DI API).</summary>
         internal void m_Vloz(string a_sTabulka, IList<KeyValuePair<string, object>> a_lstHodnoty)
         {
             List<string> stlpce = new List<string>();
@@ -479,10 +479,31 @@ namespace SAPbobsCOM
             {
                 stlpce.Add("\"" + a_lstHodnoty[i].Key + "\"");
                 miesta.Add(":p" + i.ToString(CultureInfo.InvariantCulture));
-                hodnoty[i] = a_lstHodnoty[i].Value;
+                hodnoty[i] = m_Orez(a_sTabulka, a_lstHodnoty[i].Key, a_lstHodnoty[i].Value);
             }
             m_Vykonaj("INSERT INTO \"" + a_sTabulka + "\" (" + string.Join(", ", stlpce) + ") VALUES ("
                 + string.Join(", ", miesta) + ")", hodnoty);
+        }
+
+        private readonly Dictionary<string, Dictionary<string, int>> _dicDlzky = new Dictionary<string, Dictionary<string, int>>(StringComparer.Ordinal);
+
+        /// <summary>Text dlhší ako stĺpec sa oreže na jeho dĺžku.</summary>
+        internal object m_Orez(string a_sTabulka, string a_sStlpec, object a_o)
+        {
+            string s = a_o as string;
+            if (s == null) return a_o;
+            Dictionary<string, int> dic;
+            if (!_dicDlzky.TryGetValue(a_sTabulka, out dic))
+            {
+                dic = new Dictionary<string, int>(StringComparer.Ordinal);
+                foreach (Dictionary<string, object> r in m_Riadky(
+                    "SELECT column_name, character_maximum_length AS dlzka FROM information_schema.columns"
+                    + " WHERE table_schema = current_schema() AND table_name = :p0 AND character_maximum_length IS NOT NULL", a_sTabulka))
+                    dic[Convert.ToString(r["column_name"])] = Convert.ToInt32(r["dlzka"], CultureInfo.InvariantCulture);
+                _dicDlzky[a_sTabulka] = dic;
+            }
+            int iMax;
+            return dic.TryGetValue(a_sStlpec, out iMax) && iMax > 0 && s.Length > iMax ? s.Substring(0, iMax) : s;
         }
 
         /// <summary>Užívateľské polia (U_*) tabuľky s dĺžkou, v poradí stĺpcov.</summary>
