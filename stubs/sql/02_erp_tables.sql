@@ -57,12 +57,15 @@ CREATE TABLE "ATC1" ("AbsEntry" INTEGER, "Line" INTEGER, "srcPath" VARCHAR(254),
 
 -- electronic communication (EDS): settings, actions, logs, file formats
 CREATE TABLE "ECM1" ("Code" VARCHAR(20), "EDSExportBasePath" VARCHAR(254));
-CREATE TABLE "ECM2" ("AbsEntry" INTEGER PRIMARY KEY, "Protocol" VARCHAR(10), "ActType" VARCHAR(10), "ActStatus" VARCHAR(10),
+-- ECM2/ECM3 under the ERP's own column names, as the DI API stand-in (stubs/SAPbobsCOM/di_api_tables.sql)
+-- writes them: ECM2."Code" is the protocol, ActType the action type number, ECM3 holds LogMessage,
+-- LogData and the export format (ExportFmt).
+CREATE TABLE "ECM2" ("AbsEntry" INTEGER PRIMARY KEY, "Code" VARCHAR(20), "ActType" INTEGER, "ActStatus" VARCHAR(1),
   "SrcObjType" VARCHAR(20), "SrcObjAbs" INTEGER, "Message" VARCHAR(254), "ObjectID" VARCHAR(100), "AssignedID" VARCHAR(100),
-  "GenType" VARCHAR(10), "IsRemoved" VARCHAR(1), "IsCanceled" VARCHAR(1), "Environment" VARCHAR(10), "BPLId" INTEGER,
-  "BatchLine" INTEGER, "PeriodNum" INTEGER, "PeriodYear" INTEGER, "ExportFmt" INTEGER, "EDocNum" VARCHAR(100));
-CREATE TABLE "ECM3" ("AbsEntry" INTEGER, "LogNum" INTEGER, "LogType" VARCHAR(10), "Message" VARCHAR(254), "Data" TEXT,
-  "LogOpDate" TIMESTAMP, "LogOpTS" INTEGER, "ExportFile" VARCHAR(254));
+  "GenType" VARCHAR(1), "IsRemoved" VARCHAR(1), "IsCanceled" VARCHAR(1), "Environment" INTEGER, "BPLId" INTEGER,
+  "BatchLine" INTEGER, "PeriodNum" INTEGER, "PeriodYear" INTEGER, "EDocNum" VARCHAR(100));
+CREATE TABLE "ECM3" ("AbsEntry" INTEGER, "LogNum" INTEGER, "LogType" VARCHAR(1), "LogMessage" TEXT, "LogData" TEXT,
+  "LogOpDate" TIMESTAMP, "LogOpTS" INTEGER, "ExportFile" VARCHAR(254), "ExportFmt" INTEGER, PRIMARY KEY ("AbsEntry", "LogNum"));
 CREATE TABLE "OFRM" ("AbsEntry" INTEGER, "Name" VARCHAR(100), "FrmatType" VARCHAR(1), "Version" VARCHAR(20), "Hash" VARCHAR(100),
   "FileContnt" BYTEA);
 

@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in database for the ERP's HANA server (not part of the product): creates a PostgreSQL
-# database and loads the HANA built-ins, the ERP host's tables and the segment's own user tables.
+# database and loads the HANA built-ins, the ERP host's tables, the tables the DI API stand-in
+# (stubs/SAPbobsCOM/di_api_tables.sql) works on, and the segment's own user tables.
 #
 # Connection conventions shared by the HANA provider stand-in (stubs/Sap.Data.Hana) and the DI API
 # stand-in (stubs/SAPbobsCOM); every value can be overridden by the environment variable named:
@@ -61,5 +62,5 @@ export PGPASSWORD="$PWD_"
 run() { psql -X -q -v ON_ERROR_STOP=1 -h "$HOST" -p "$PORT" -U "$USR" -d "$DB" "$@"; }
 run -c "CREATE SCHEMA \"$FIRMA\"; CREATE SCHEMA \"$COMMON\";"
 run -f 01_hana_builtins.sql
-{ echo "SET search_path = \"$FIRMA\", public;"; cat 02_erp_tables.sql "$ROOT/007_CALLAZAEFAKTURYLib/SqlSource/CALLAZA_UserTables.sql"; } | run
+{ echo "SET search_path = \"$FIRMA\", public;"; cat 02_erp_tables.sql "$ROOT/stubs/SAPbobsCOM/di_api_tables.sql" "$ROOT/007_CALLAZAEFAKTURYLib/SqlSource/CALLAZA_UserTables.sql"; } | run
 echo "database $DB on $HOST:$PORT ready: schemas $FIRMA (company), $COMMON (common DB), user $USR"
