@@ -101,8 +101,8 @@ namespace CALLAZA.EFAKTURY.Lib.Efm
             // the name cannot end the quoted identifier.
             if (dbType == EfmDbType.Hana && !string.IsNullOrEmpty(schema))
                 schemaPrefix = "\"" + schema.Replace("\"", "") + "\".";
-            // Every other database type gets an empty prefix and no lock hint.
-            return sql.Replace("{S}", schemaPrefix).Replace("{NL}", dbType == EfmDbType.Mssql ? " WITH (NOLOCK)" : "");
+            // MS SQL gets the NOLOCK hint and no schema prefix; HANA gets no lock hint.
+            return sql.Replace("{S}", schemaPrefix).Replace("{NL}", dbType == EfmDbType.MsSql ? " WITH (NOLOCK)" : "");
         }
 
         /// <summary>Erste Zeile eines statischen SQLs (ohne Parameter), oder null.</summary>

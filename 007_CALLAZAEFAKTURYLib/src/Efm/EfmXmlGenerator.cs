@@ -165,7 +165,7 @@ namespace CALLAZA.EFAKTURY.Lib.Efm
                 }
                 SaveDebug(objType, docEntry, "3_Interim", working);
 
-                if (ValidationMode != EfmValidationMode.Skip && package.Validation != null)
+                if (ValidationMode != EfmValidationMode.Off && package.Validation != null)
                 {
                     step = "validácia";
                     List<string> issues = EfmValidator.Validate(package.Validation, working, functions);

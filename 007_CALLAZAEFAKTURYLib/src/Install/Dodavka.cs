@@ -457,6 +457,8 @@ namespace CALLAZA.EFAKTURY.Lib.Install
         public string p_Kurieri { get; set; }
         public string p_Suma { get; set; }
         public bool p_MaSkript { get; set; }
+        /// <summary>Rad verzie (stlpec [Mod] v KurierAPIVerzie), "" ked ho tabulka nema.</summary>
+        public string p_Mod { get; set; }
 
         public override string ToString()
         {
