@@ -44,6 +44,64 @@ namespace CALLAZA.EFAKTURY.Ui
             set { _bLadenie = value; }
         }
 
+        /// <summary>
+        /// Otvorí okno: prihlási udalosti (ak ich okno spracúva samo), pridá sa do filtra,
+        /// postaví okno s prvým výpisom a ukáže ho. Keď je už otvorené, len ho vyberie.
+        /// </summary>
+        public void m_Otvor()
+        {
+            SAP.Form oOtvorene = null;
+            try { oOtvorene = _app.Forms.Item(c_sTyp); }
+            catch { }
+            if (oOtvorene != null)
+            {
+                try { oOtvorene.Select(); }
+                catch { }
+                // Tento objekt okno nedostane - kontext, ktorý mu patrí, sa hneď uvoľní.
+                if (p_VlastnikKontextu) _kontext.Dispose();
+                return;
+            }
+
+            try
+            {
+                if (p_VlastneUdalosti && !_bOdoberam)
+                {
+                    _app.ItemEvent += m_ItemEvent;
+                    _bOdoberam = true;
+                }
+                m_DoFiltra();
+                m_Postav();
+                _form.Visible = true;
+            }
+            catch
+            {
+                m_Odpoj();
+                try { if (_form != null) _form.Close(); }
+                catch { }
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Odhlási udalosti, zatvorí pripojenie navyše a uvoľní kontext, ak patrí oknu.
+        /// Druhé volanie už nič nepokazí.
+        /// </summary>
+        public void m_Odpoj()
+        {
+            if (_bOdoberam)
+            {
+                _bOdoberam = false;
+                try { _app.ItemEvent -= m_ItemEvent; }
+                catch { }
+            }
+            m_ZavriNavyse();
+            if (p_VlastnikKontextu)
+            {
+                try { _kontext.Dispose(); }
+                catch { }
+            }
+        }
+
         private void m_ItemEvent(string a_sFormUid, ref SAP.ItemEvent a_ev, out bool a_bPokracovat)
         {
             a_bPokracovat = true;
@@ -1785,13 +1843,13 @@ namespace CALLAZA.EFAKTURY.Ui
 
                     string sPravidla = m_Pravidla(false, sb);
 
-                    int iKonflikty = oPlan.m_Pocet(Rozhodnutie.ZahodiPrichadzajuce);
+                    int iKonflikty = oPlan.m_Pocet(Rozhodnutie.Konflikt);
                     sVerdikt = oPlan.p_JeNahradit
                         ? m_T("NIČ SA NEZMENILO - NAJPRV SA ZMAŽE {0} riadkov (režim nahradiť), potom sa zapíše {1} záznamov. Pravidlá: {2}.   Keď to sedí, daj Nainštaluj.",
-                            new object[] { oPlan.p_VymazeSa, oPlan.m_Pocet(Rozhodnutie.Vloz), sPravidla })
+                            new object[] { oPlan.p_VymazeSa, oPlan.m_Pocet(Rozhodnutie.Novy), sPravidla })
                         : m_T("NIČ SA NEZMENILO - na zápis je {0} nových a {1} na prepis{2}. Pravidlá: {3}.   Keď to sedí, daj Nainštaluj.",
-                            new object[] { oPlan.m_Pocet(Rozhodnutie.Vloz),
-                                           oPlan.m_Pocet(Rozhodnutie.PrepisPrichadzajuce),
+                            new object[] { oPlan.m_Pocet(Rozhodnutie.Novy),
+                                           oPlan.m_Pocet(Rozhodnutie.Prepisat),
                                            iKonflikty > 0 ? m_T(", KONFLIKTOV {0}", new object[] { iKonflikty }) : "",
                                            sPravidla });
 

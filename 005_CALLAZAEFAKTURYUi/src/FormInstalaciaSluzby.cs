@@ -34,7 +34,7 @@ namespace CALLAZA.EFAKTURY.Ui
 
         private SAPbouiCOM.Form _form;
         /// <summary>
-        /// _bOdoberam is not read in the code shown.
+        /// true, kým sú prihlásené udalosti aplikácie (m_Otvor až m_Odpoj).
         /// </summary>
         private bool _bOdoberam;
 
@@ -81,6 +81,69 @@ namespace CALLAZA.EFAKTURY.Ui
 
         public bool p_VlastneUdalosti { get; set; }
         public bool p_VlastnikKontextu { get; set; }
+
+        /// Otvorí okno: prihlási udalosti (ak ich okno spracúva samo), pridá sa do filtra,
+        /// postaví okno s predvyplnením a ukáže ho. Keď je už otvorené, len ho vyberie.
+        public void m_Otvor()
+        {
+            SAPbouiCOM.Form oOtvorene = null;
+            try { oOtvorene = _app.Forms.Item(c_sTyp); }
+            catch { }
+            if (oOtvorene != null)
+            {
+                try { oOtvorene.Select(); }
+                catch { }
+                // Tento objekt okno nedostane - kontext, ktorý mu patrí, sa hneď uvoľní.
+                if (p_VlastnikKontextu)
+                {
+                    _kontext.Dispose();
+                }
+                return;
+            }
+
+            try
+            {
+                if (p_VlastneUdalosti && !_bOdoberam)
+                {
+                    _app.ItemEvent += m_ItemEvent;
+                    _bOdoberam = true;
+                }
+                m_DoFiltra();
+                m_Postav();
+                _form.Visible = true;
+            }
+            catch
+            {
+                m_Odpoj();
+                try
+                {
+                    if (_form != null)
+                    {
+                        _form.Close();
+                    }
+                }
+                catch
+                {
+                }
+                throw;
+            }
+        }
+
+        /// Odhlási udalosti a uvoľní kontext, ak patrí oknu. Druhé volanie už nič nepokazí.
+        public void m_Odpoj()
+        {
+            if (_bOdoberam)
+            {
+                _bOdoberam = false;
+                try { _app.ItemEvent -= m_ItemEvent; }
+                catch { }
+            }
+            if (p_VlastnikKontextu)
+            {
+                try { _kontext.Dispose(); }
+                catch { }
+            }
+        }
 
         private void m_ItemEvent(string a_sFormUid, ref ItemEvent a_ev, out bool a_bPokracovat)
         {
@@ -764,9 +827,11 @@ namespace CALLAZA.EFAKTURY.Ui
                     sb = new StringBuilder();
                     sb.AppendLine("POKRAČUJEM NAPRIEK TOMU, že predpoklady nesedia - potvrdil to človek.").AppendLine();
                     // The second run gets a new parameter file with vynut=1 and no over=1. The
-                    // first file is left on disk and is not deleted in finally, because sSubor now
-                    // points to the new one.
-                    sSubor = m_ZapisParametre(sSqlHeslo, sKontoHeslo, false, true);
+                    // first file (with the passwords) is deleted here, because sSubor now points
+                    // to the new one and finally deletes only that.
+                    try { if (File.Exists(sSubor)) File.Delete(sSubor); }
+                    catch { }
+                    sSubor = m_ZapisParametre(sSqlHeslo, sKontoHeslo, true, true);
                     try
                     {
                         if (File.Exists(sLog))

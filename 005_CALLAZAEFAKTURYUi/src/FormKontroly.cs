@@ -257,6 +257,65 @@ namespace CALLAZA.EFAKTURY.Ui
         }
 
         /// <summary>
+        /// Otvorí okno kontrol: prihlási udalosti (ak ich okno spracúva samo), pridá sa do filtra,
+        /// postaví okno s kontrolou z <see cref="p_Kontrola"/>, spraví ju a ukáže okno.
+        /// Keď je okno už otvorené (UniqueID = typ), len ho vyberie.
+        /// </summary>
+        public void m_Otvor()
+        {
+            SAPbouiCOM.Form fOtvorene = null;
+            try { fOtvorene = _app.Forms.Item(c_sTyp); }
+            catch { }
+            if (fOtvorene != null)
+            {
+                try { fOtvorene.Select(); }
+                catch { }
+                // tento objekt okno nedostane - kontext, ktorý mu patrí, sa hneď uvoľní
+                if (p_VlastnikKontextu) { _kontext.Dispose(); }
+                return;
+            }
+
+            try
+            {
+                if (p_VlastneUdalosti && !_bOdoberam)
+                {
+                    _app.ItemEvent += m_ItemEvent;
+                    _bOdoberam = true;
+                }
+                m_DoFiltra();
+                m_Postav();
+                m_Aktualizuj();
+                _form.Visible = true;
+            }
+            catch
+            {
+                m_Odpoj();
+                try { if (_form != null) { _form.Close(); } }
+                catch { }
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Odhlási udalosti a uvoľní kontext, ak patrí oknu. Chodí pri FORM_CLOSE aj FORM_UNLOAD,
+        /// druhé volanie už nič nepokazí.
+        /// </summary>
+        public void m_Odpoj()
+        {
+            if (_bOdoberam)
+            {
+                _bOdoberam = false;
+                try { _app.ItemEvent -= m_ItemEvent; }
+                catch { }
+            }
+            if (p_VlastnikKontextu)
+            {
+                try { _kontext.Dispose(); }
+                catch { }
+            }
+        }
+
+        /// <summary>
         /// Odberateľ udalostí — chyba pri obsluhe sa zachytí a ukáže v stavovom riadku.
         /// </summary>
         private void m_ItemEvent(string a_sFormUid, ref SAPbouiCOM.ItemEvent a_ev, out bool a_bPokracovat)
@@ -986,9 +1045,9 @@ namespace CALLAZA.EFAKTURY.Ui
                 return false;
             }
 
-            // Only data rows (Row > 0) in the OP listing switch to that partner's addresses.
+            // Only data rows (Row >= 0) in the OP listing switch to that partner's addresses.
             if (a_ev.EventType == SAPbouiCOM.BoEventTypes.et_DOUBLE_CLICK && a_ev.ItemUID == "GRID"
-                && a_ev.Row > 0 && m_Combo("CBKONT") == "OP")
+                && a_ev.Row >= 0 && m_Combo("CBKONT") == "OP")
             {
                 m_UkazAdresy(_browse.m_RiadokDat(a_ev.Row));
                 return false;
@@ -1001,7 +1060,7 @@ namespace CALLAZA.EFAKTURY.Ui
             }
 
             // klik na hlavičku stĺpca — triedenie
-            if (a_ev.EventType == SAPbouiCOM.BoEventTypes.et_ITEM_PRESSED && a_ev.ItemUID == "GRID" && a_ev.Row <= 0)
+            if (a_ev.EventType == SAPbouiCOM.BoEventTypes.et_ITEM_PRESSED && a_ev.ItemUID == "GRID" && a_ev.Row < 0)
             {
                 string sStlpec = (a_ev.ColUID ?? "").Trim();
                 string sTriedka = m_Combo("CBKONT");

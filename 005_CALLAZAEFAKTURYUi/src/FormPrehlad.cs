@@ -2058,6 +2058,66 @@ namespace CALLAZA.EFAKTURY.Ui
       // vlastné udalosti
       //========================================================================================
 
+      /// <summary>Otvorí prehľad: prihlási udalosti aplikácie (ak ich okno spracúva samo),
+      /// pridá sa do filtra, postaví okno, dohľadá väzby, naplní mriežky a ukáže ho.
+      /// Keď je okno už otvorené (UniqueID = typ), len ho vyberie.</summary>
+      public void m_Otvor()
+      {
+         Form fOtvorene = null;
+         try { fOtvorene = _app.Forms.Item(c_sTyp); }
+         catch { }
+         if (fOtvorene != null)
+         {
+            try { fOtvorene.Select(); }
+            catch { }
+            // tento objekt okno nedostane - kontext, ktorý mu patrí, sa hneď uvoľní
+            if (p_VlastnikKontextu) _kontext.Dispose();
+            return;
+         }
+
+         try
+         {
+            if (p_VlastneUdalosti && !_bOdoberam)
+            {
+               _app.ItemEvent += m_ItemEvent;
+               _app.RightClickEvent += m_UdalostPraveTlacidlo;
+               _app.MenuEvent += m_UdalostMenu;
+               _bOdoberam = true;
+            }
+            m_DoFiltra();
+            m_Postav();
+            m_PreviazPriVstupe();
+            m_Aktualizuj();
+            _form.Visible = true;
+         }
+         catch
+         {
+            m_Odpoj();
+            try { if (_form != null) _form.Close(); }
+            catch { }
+            throw;
+         }
+      }
+
+      /// <summary>Odhlási udalosti, uprace kontextovú ponuku a uvoľní kontext, ak patrí oknu.
+      /// Chodí pri FORM_CLOSE aj FORM_UNLOAD, druhé volanie už nič nepokazí.</summary>
+      public void m_Odpoj()
+      {
+         if (_bOdoberam)
+         {
+            _bOdoberam = false;
+            try { _app.ItemEvent -= m_ItemEvent; } catch { }
+            try { _app.RightClickEvent -= m_UdalostPraveTlacidlo; } catch { }
+            try { _app.MenuEvent -= m_UdalostMenu; } catch { }
+         }
+         m_UpracMenu();
+         if (p_VlastnikKontextu)
+         {
+            try { _kontext.Dispose(); }
+            catch { }
+         }
+      }
+
       private void m_ItemEvent(string a_sFormUid, ref ItemEvent a_ev, out bool a_bPokracovat)
       {
          a_bPokracovat = true;

@@ -714,6 +714,68 @@ namespace CALLAZA.EFAKTURY.Ui
         //   Eventy
         //  ==============================================================
 
+        /// <summary>Otvorí okno: prihlási udalosti, postaví okno, načíta riadky a ukáže ho</summary>
+        public void m_Otvor()
+        {
+            try
+            {
+                if (!_bOdoberam)
+                {
+                    _app.ItemEvent += m_ItemEvent;
+                    _app.RightClickEvent += m_UdalostPraveTlacidlo;
+                    _app.MenuEvent += m_UdalostMenu;
+                    _bOdoberam = true;
+                }
+                m_Postav();
+                m_Nacitaj();
+                _form.Visible = true;
+            }
+            catch
+            {
+                m_Odpoj();
+                try
+                {
+                    if (_form != null)
+                    {
+                        _form.Close();
+                    }
+                }
+                catch
+                {
+                }
+                throw;
+            }
+        }
+
+        /// <summary>Odhlási udalosti, uprace ponuku a uvoľní kontext, ak patrí oknu; druhé volanie nič nepokazí</summary>
+        public void m_Odpoj()
+        {
+            if (_bOdoberam)
+            {
+                _bOdoberam = false;
+                try
+                {
+                    _app.ItemEvent -= m_ItemEvent;
+                    _app.RightClickEvent -= m_UdalostPraveTlacidlo;
+                    _app.MenuEvent -= m_UdalostMenu;
+                }
+                catch
+                {
+                }
+            }
+            m_UpracMenu();
+            if (p_VlastnikKontextu && _kontext != null)
+            {
+                try
+                {
+                    _kontext.Dispose();
+                }
+                catch
+                {
+                }
+            }
+        }
+
         private void m_ItemEvent(string a_sFormUid, ref SAPbouiCOM.ItemEvent a_ev, out bool a_bPokracovat)
         {
             a_bPokracovat = true;
