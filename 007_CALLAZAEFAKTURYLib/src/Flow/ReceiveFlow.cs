@@ -302,7 +302,7 @@ namespace CALLAZA.EFAKTURY.Lib.Flow
             try
             {
                 // The message id goes in the fourth argument, where receiving passes p_InputPath.
-                KurierApiResult kur = _kurier.m_Run(sScenar, _sCompanyDb, 0, a_sId, "", 0, 0, p_LokalnaInstalacia, p_LokalnaInstalacia, "", "");
+                KurierApiResult kur = _kurier.m_Run(sScenar, _sCompanyDb, 0, a_sId, "", 0, 0, p_LokalnaInstalacia, p_ExpediciaEnd, "", "");
                 // Only a non-empty error code counts as failure; an error message alone still
                 // returns true.
                 if (!string.IsNullOrEmpty(kur.p_ErrorCode))
