@@ -97,7 +97,11 @@ namespace AccessPoint
 		/// <summary>Meta zo suboru; casy ostavaju textom, ako boli zapisane.</summary>
 		private static JObject m_Citaj(string a_sSubor)
 		{
-			return JsonConvert.DeserializeObject<JObject>(File.ReadAllText(a_sSubor), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+			using (JsonTextReader rd = new JsonTextReader(new StringReader(File.ReadAllText(a_sSubor))))
+			{
+				rd.DateParseHandling = DateParseHandling.None;
+				return JObject.Load(rd);
+			}
 		}
 
 		private void m_UlozMeta(string a_sSmer, JObject a_jo)
