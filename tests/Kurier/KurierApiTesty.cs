@@ -68,6 +68,7 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
         /// <summary>Spusti stand-in pristupoveho bodu a pocka, kym prijima spojenia.</summary>
         public void m_Spusti()
         {
+            if (m_Pocuva()) throw new InvalidOperationException("Port " + c_iPort + " uz obsadil iny proces - stand-in pristupoveho bodu sa neda spustit.");
             string sExe = Path.Combine(p_Koren, "bin", "AccessPoint.exe");
             bool bMono = Type.GetType("Mono.Runtime") != null;
             ProcessStartInfo psi = new ProcessStartInfo(bMono ? "mono" : sExe,
@@ -78,12 +79,14 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
             _proc.OutputDataReceived += delegate { };
             _proc.BeginOutputReadLine();
 
-            for (int i = 0; i < 100; i++)
-            {
-                try { using (TcpClient tc = new TcpClient("127.0.0.1", c_iPort)) return; }
-                catch (SocketException) { Thread.Sleep(100); }
-            }
-            throw new InvalidOperationException("Stand-in pristupoveho bodu sa nespustil na porte " + c_iPort);
+            for (int i = 0; i < 100 && !m_Pocuva(); i++) Thread.Sleep(100);
+            if (_proc.HasExited || !m_Pocuva()) throw new InvalidOperationException("Stand-in pristupoveho bodu sa nespustil na porte " + c_iPort);
+        }
+
+        private static bool m_Pocuva()
+        {
+            try { using (TcpClient tc = new TcpClient("127.0.0.1", c_iPort)) return true; }
+            catch (SocketException) { return false; }
         }
 
         public void m_Zastav()
