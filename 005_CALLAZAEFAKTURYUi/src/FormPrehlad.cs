@@ -867,7 +867,7 @@ namespace CALLAZA.EFAKTURY.Ui
             }
 
             if (a_info.ItemUID != "GBEH") return;
-            if (_bBehy.m_VybranyRiadok() < 0 && a_info.Row <= 0) return;
+            if (_bBehy.m_VybranyRiadok() < 0 && a_info.Row < 0) return;
             if (a_info.Row >= 0 && _bBehy.m_RiadokDat(a_info.Row) >= 0) _bBehy.m_VyberRiadok(a_info.Row);
             if (!m_SmieVybranyDoklad())
             {
