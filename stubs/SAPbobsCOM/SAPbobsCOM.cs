@@ -52,6 +52,8 @@ namespace SAPbobsCOM
         oPurchaseReturns = 21,
         oPurchaseOrders = 22,
         oMessages = 81,
+        oUserFields = 152,
+        oUserTables = 153,
         oDrafts = 112,
         oCorrectionPurchaseInvoice = 163,
         oPurchaseDownPayments = 204,
@@ -282,6 +284,8 @@ namespace SAPbobsCOM
             m_Zavri();
         }
 
+        public UserTables UserTables { get { m_Pripojena(); return new UserTables(this); } }
+
         public object GetBusinessObject(BoObjectTypes a_typ)
         {
             switch (a_typ)
@@ -290,6 +294,8 @@ namespace SAPbobsCOM
                 case BoObjectTypes.oDrafts: return new Documents(this, a_typ);
                 case BoObjectTypes.oAttachments2: return new Attachments2(this);
                 case BoObjectTypes.oMessages: return new Messages(this);
+                case BoObjectTypes.oUserTables: return new UserTablesMD(this);
+                case BoObjectTypes.oUserFields: return new UserFieldsMD(this);
             }
             throw new COMException("Objekt " + a_typ + " táto náhrada DI API nepozná.", -1);
         }
