@@ -487,7 +487,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 				Dictionary<string, string> dic = new Dictionary<string, string>();
 				dic["DB"] = m_Schema();
 				dic["DocTable"] = sTab;
-				dic["Kde"] = zdroj[1];
+				dic["Kde"] = m_Dialekt(zdroj[1]);
 				try {
 					using (IDbCommand c = m_Prikaz("SelectMapperRiadky", dic))
 					using (IDataReader rd = c.ExecuteReader()) {
@@ -513,12 +513,27 @@ namespace CALLAZA.EFAKTURY.Mapper
 			return vysledok;
 		}
 
+		/// <summary>
+		/// Podmienky vyššie sú v tvare MS SQL. HANA číta mená bez úvodzoviek veľkými písmenami
+		/// a NOLOCK nepozná, preto sa mená stĺpcov za aliasom dajú do úvodzoviek a NOLOCK vypadne.
+		/// </summary>
+		private string m_Dialekt(string a_sKde)
+		{
+			if (_platform != DbPlatform.Hana) {
+				return a_sKde;
+			}
+			// Text v apostrofoch (kód partnera) ostane, ako je.
+			return System.Text.RegularExpressions.Regex.Replace(a_sKde.Replace(" WITH (NOLOCK)", ""),
+				@"'[^']*'|\b(T0|L|D)\.([A-Za-z]\w*)",
+				m => m.Groups[1].Success ? m.Groups[1].Value + ".\"" + m.Groups[2].Value + "\"" : m.Value);
+		}
+
 		/// <summary>Heslo zámku.</summary>
 		internal string m_HesloZamku(DruhZamku a_druh)
 		{
 			string sPole = a_druh == DruhZamku.Mapovanie ? "U_CALLAZA_HESMAP" : "U_CALLAZA_HESEDS";
 			try {
-				string sSql = "SELECT " + sPole + " AS H "
+				string sSql = "SELECT " + m_C(sPole) + " AS H "
 					+ " FROM " + m_Tab("@CALLAZA_FNAS");
 				using (IDbCommand c = p_Spojenie.CreateCommand()) {
 					c.CommandText = sSql;

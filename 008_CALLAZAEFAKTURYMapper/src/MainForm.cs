@@ -206,14 +206,10 @@ namespace CALLAZA.EFAKTURY.Mapper
 		protected override void OnShown(EventArgs e)
 		{
 			base.OnShown(e);
-			m_Skus(delegate
-			{
-				if (_bSamostatne)
-					m_PripojSamostatne();
-				m_NacitajSady();
-				_cmbTyp.SelectedIndex = 0;
-			});
-			m_Titulok();
+			if (_bSamostatne)
+				m_Skus(m_PripojSamostatne);
+			m_Skus(m_NacitajSady);
+			_cmbTyp.SelectedIndex = 0;
 		}
 
 		/// <summary>
@@ -555,7 +551,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 				Uzol tab;
 				if (!dicTab.TryGetValue(r.p_Tabulka, out tab))
 				{
-					tab = new Uzol(r.p_Tabulka, DruhUzla.Skupina) { p_Doplneny = true, p_Rozbalene = false };
+					tab = new Uzol(r.p_Tabulka, DruhUzla.Skupina) { p_Doplneny = true, p_Rozbalene = dicTab.Count == 0 };
 					dicTab[r.p_Tabulka] = tab;
 					_stromSap.p_Korene.Add(tab);
 				}
@@ -932,8 +928,8 @@ namespace CALLAZA.EFAKTURY.Mapper
 			doklad.p_DocEntry = _iDocEntry;
 			FextsppRepository repo = new FextsppRepository(con, sql, _data.p_FiremnaDb);
 			repo.m_FillKeys(doklad);
-			IList<OverrideRuleSet> sady = repo.m_Load(doklad);
-			Lib.Xml.OverrideApplier applier = new Lib.Xml.OverrideApplier(new SqlValueResolver(con, sql, doklad, _data.p_FiremnaDb), new Lib.Xml.UblSequence());
+			IList<Lib.Xml.OverrideRuleSet> sady = repo.m_Load(doklad);
+			Lib.Xml.OverrideApplier applier = new Lib.Xml.OverrideApplier(new Lib.Xml.SqlValueResolver(con, sql, doklad, _data.p_FiremnaDb), new Lib.Xml.UblSequence());
 			return applier.m_Apply(_sXmlEds, sady).p_Xml ?? "";
 		}
 
