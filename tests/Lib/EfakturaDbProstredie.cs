@@ -52,8 +52,8 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
             m_Vykonaj("INSERT INTO \"@CALLAZA_FSERV\" (\"Code\", \"Name\", \"U_CALLAZA_MOD\", \"U_CALLAZA_USRS\", \"U_CALLAZA_PUSRS\","
                 + " \"U_CALLAZA_SAVEO\", \"U_CALLAZA_LOGP2\") VALUES ('1', '1', 'TEST', :p0, :p1, 'Y', :p2)", sUser, sHeslo, Path.Combine(p_Temp, "log"));
             m_Vykonaj("DELETE FROM \"@CALLAZA_FPOSTAR\" WHERE \"Code\" = :p0", c_sPostar);
-            m_Vykonaj("INSERT INTO \"@CALLAZA_FPOSTAR\" (\"Code\", \"Name\", \"U_CALLAZA_KODP\", \"U_CALLAZA_NAZP\", \"U_CALLAZA_TOK\", \"U_CALLAZA_VLD\")"
-                + " VALUES (:p0, :p0, :p0, 'Pristupovy bod (stand-in)', 'A', 'Y')", c_sPostar);
+            m_Vykonaj("INSERT INTO \"@CALLAZA_FPOSTAR\" (\"Code\", \"Name\", \"U_CALLAZA_KODP\", \"U_CALLAZA_NAZP\", \"U_CALLAZA_TOK\", \"U_CALLAZA_VLD\","
+                + " \"U_CALLAZA_SIFR\", \"U_CALLAZA_PWD\") VALUES (:p0, :p0, :p0, 'Pristupovy bod (stand-in)', 'A', 'Y', 'N', 'kluc-testu')", c_sPostar);
 
             // firma, jej adresa, odberatel s fakturacnou adresou a danova skupina dokladov
             if (m_Vykonaj("UPDATE \"OADM\" SET \"CompnyName\" = 'Dodavatel s.r.o.', \"TaxIdNum\" = 'SK2020202020', \"TaxIdNum2\" = '2020202020',"
