@@ -73,6 +73,26 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
         }
 
         [Fact]
+        public void Kontext_PrevzateSpojenieMusiBytNaDatabazeFirmy()
+        {
+            string sRetazec = _k.p_ConnectionStringPreGen.Replace("Current Schema=" + _p.p_Firma, "Current Schema=DF_Common");
+            Assert.NotEqual(_k.p_ConnectionStringPreGen, sRetazec);
+            using (IDbConnection cudzie = DbTovaren.m_Spojenie(DbPlatform.Hana, sRetazec))
+            using (IDbConnection vlastne = DbTovaren.m_Spojenie(DbPlatform.Hana, _k.p_ConnectionStringPreGen))
+            {
+                cudzie.Open();
+                InvalidOperationException e = Assert.Throws<InvalidOperationException>(() => EfakturaKontext.m_Vytvor(_p.p_Company, DbPlatform.Hana, cudzie, "DF_Common"));
+                Assert.Contains("'DF_Common'", e.Message);
+
+                vlastne.Open();
+                using (EfakturaKontext k = EfakturaKontext.m_Vytvor(_p.p_Company, DbPlatform.Hana, vlastne, "DF_Common"))
+                    Assert.Equal("SFT", k.m_Nastavenia().p_PostarOdoslanie);
+                // prevzate spojenie zatvara ten, kto ho dal
+                Assert.Equal(ConnectionState.Open, vlastne.State);
+            }
+        }
+
+        [Fact]
         public void Nastavenia_ZFnasAFserv()
         {
             Nastavenia nas = _k.m_Nastavenia();
@@ -138,6 +158,16 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
         }
 
         [Fact]
+        public void PrehladAXmlIo_BezKlucaAZlehoKoduNicNevratia()
+        {
+            PrehladSprav pre = new PrehladSprav(_k.m_SqlSource(), _k.p_CompanyDb, _k.p_Platform);
+            Assert.Empty(m_Riadky(pre.m_SqlBehy(new List<PrehladKluc>())));
+            Assert.Empty(m_Riadky(pre.m_SqlPrilohy(null)));
+            Assert.Null(m_Repo().m_Obsah("abc"));
+            Assert.Null(m_Repo().m_Obsah("-5"));
+        }
+
+        [Fact]
         public void Kontroly_HlasiZamernePokazeneUdaje()
         {
             string sZly = "CZLY" + EfakturaDbProstredie.m_NovyDocEntry();
@@ -164,6 +194,18 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
                 Assert.Equal("CHYBA", skup[dph.m_IndexZavaznosti()]);
                 Assert.Equal("dôvod oslobodenia", skup[dph.p_Stlpce.FindIndex(s => s.p_Meno == "Čo chýba")]);
                 Assert.DoesNotContain(dph.p_Riadky, r => r[1] == EfakturaDbProstredie.c_sDph);
+            }
+        }
+
+        [Fact]
+        public void Kontroly_ZleZoradenieDaVarovanieAPredvolenePoradie()
+        {
+            using (Kontroly kon = new Kontroly(_k) { p_Zoradenie = "Nie je taky stlpec", p_Vypis = "V" })
+            {
+                KontrolaVysledok dph = kon.m_DanoveSkupiny();
+                Assert.StartsWith("Zoradiť podľa \"Nie je taky stlpec\" sa nedalo", dph.p_Varovania.Single());
+                Assert.Contains(dph.p_Riadky, r => r[1] == EfakturaDbProstredie.c_sDph);
+                Assert.Equal("", kon.p_Zoradenie);
             }
         }
 

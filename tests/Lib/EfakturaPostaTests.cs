@@ -48,6 +48,9 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
             Assert.Equal("S|" + odo.p_IdDokladu + "|Y", _p.m_Skalar(c_sSelectFxmlio, iEntry));
             Assert.Equal("S", _p.m_Skalar(c_sSelectEcm2, iEntry));
             Assert.Equal(odo.p_ActionId, Convert.ToInt32(_p.m_Skalar("SELECT \"AbsEntry\" FROM \"ECM2\" WHERE \"SrcObjType\" = '13' AND \"SrcObjAbs\" = :p0", iEntry)));
+            // ECM3: vygenerovany subor (R, s menom suboru) a odoslanie (S, s id od poskytovatela)
+            Assert.Equal("SK2020202020_IN " + iEntry + ".xml", _p.m_Skalar("SELECT \"ExportFile\" FROM \"ECM3\" WHERE \"AbsEntry\" = :p0 AND \"LogType\" = 'R'", odo.p_ActionId));
+            Assert.Equal(odo.p_IdDokladu, _p.m_Skalar("SELECT \"LogData\" FROM \"ECM3\" WHERE \"AbsEntry\" = :p0 AND \"LogType\" = 'S'", odo.p_ActionId));
         }
 
         [Fact]
