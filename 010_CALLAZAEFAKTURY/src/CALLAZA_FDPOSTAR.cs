@@ -364,7 +364,7 @@ namespace CALLAZA.EFAKTURY
 					CALLAZA_p_AdditiveValues.CALLAZA_m_Add("S_CALLAZA_SIFR", callaza_i_sUserTableName, "U_CALLAZA_SIFR", "Y");
 
 					//----------------------------------------------------------- CALLAZA_p_FormDataProcess
-                    CALLAZA_RecordResult lv_RecordEstablish = CALLAZA_p_FormDataProcess.CALLAZA_m_RecordEstablish(callaza_i_sUserTableName, out lv_sPrimaryKeyValue, null, CALLAZA_p_AdditiveValues);
+                    CALLAZA_RecordResult lv_RecordEstablish = CALLAZA_p_FormDataProcess.CALLAZA_m_RecordEstablish(callaza_i_sUserTableName, ref lv_sPrimaryKeyValue, null, CALLAZA_p_AdditiveValues);
 
 					if (! lv_RecordEstablish.CALLAZA_p_IsError)
 					{
@@ -481,7 +481,7 @@ namespace CALLAZA.EFAKTURY
 				//----------------------------------------------------------------- Formalna kontrola formulara (Needed Items):
                 string lv_sErrMsg								= "";
 
-				if (CALLAZA_p_FormDataProcess.CALLAZA_m_TestMandatoryItems(out lv_sErrMsg))
+				if (CALLAZA_p_FormDataProcess.CALLAZA_m_TestMandatoryItems(ref lv_sErrMsg))
 				{
 					//------------------------------------------------------------- CALLAZA_p_AdditiveValues
 					CALLAZA_p_AdditiveValues.Clear();

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using CALLAZA.EFAKTURY.Tests.Kurier;
+using CALLAZA.EFAKTURY.Tests.Lib;
+using Xunit;
+
+namespace CALLAZA.EFAKTURY.Tests.AddOn
+{
+    /// <summary>
+    /// Polozka menu CALLAZA_EF_PrijemPosty segmentu spusteneho ako u hostitela na firme s nastaveniami
+    /// (EfakturaDbProstredie: epostar SFT v rezime TEST) a so stand-in pristupoveho bodu (KurierProstredie).
+    /// </summary>
+    public class PrijemPostyTests : IClassFixture<KurierProstredie>, IClassFixture<EfakturaDbProstredie>
+    {
+        private readonly KurierProstredie _ap;
+        private readonly EfakturaDbProstredie _p;
+
+        public PrijemPostyTests(KurierProstredie a_ap, EfakturaDbProstredie a_p)
+        {
+            _ap = a_ap;
+            _p = a_p;
+        }
+
+        [Fact]
+        public void PrijemPosty_ZMenuPrijmeSpravuZoSchranky()
+        {
+            string sCislo = "AO" + EfakturaDbProstredie.m_NovyDocEntry();
+            string sXml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<Invoice xmlns=\"urn:oasis:names:specification:ubl:schema:xsd:Invoice-2\""
+                + " xmlns:cac=\"urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2\" xmlns:cbc=\"urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2\">"
+                + "<cbc:ID>" + sCislo + "</cbc:ID><cbc:IssueDate>2026-12-01</cbc:IssueDate><cbc:InvoiceTypeCode>380</cbc:InvoiceTypeCode><cbc:DocumentCurrencyCode>EUR</cbc:DocumentCurrencyCode>"
+                + "<cac:AccountingSupplierParty><cac:Party><cac:PartyName><cbc:Name>Dodavatel segmentu s.r.o.</cbc:Name></cac:PartyName></cac:Party></cac:AccountingSupplierParty>"
+                + "<cac:AccountingCustomerParty><cac:Party><cac:PartyName><cbc:Name>Dodavatel s.r.o.</cbc:Name></cac:PartyName></cac:Party></cac:AccountingCustomerParty>"
+                + "<cac:LegalMonetaryTotal><cbc:PayableAmount currencyID=\"EUR\">12.00</cbc:PayableAmount></cac:LegalMonetaryTotal></Invoice>";
+            // id transakcii stand-inu zacinaju v novom adresari dat od 1001; na databaze z predoslych behov by boli uz stiahnute
+            File.WriteAllText(Path.Combine(_ap.p_Data, "sft", "counter.txt"), (EfakturaDbProstredie.m_NovyDocEntry() * 10L).ToString());
+            File.WriteAllText(Path.Combine(_ap.p_Data, "sft", "inbox", sCislo + ".xml"), sXml);
+
+            using (SpustenySegment s = new SpustenySegment(_p.p_Firma))
+            {
+                s.m_Spusti(null);
+                int iStav = s.p_App.p_StavovyRiadok.Count;
+
+                s.p_App.m_KlikniMenu("CALLAZA_EF_PrijemPosty");
+
+                Assert.Equal("Dodavatel segmentu s.r.o.|SFT", _p.m_Skalar("SELECT \"U_CALLAZA_NAME\" || '|' || \"U_CALLAZA_EPOST\" FROM \"@CALLAZA_FXMLIO\""
+                    + " WHERE \"U_CALLAZA_SMER\" = 'I' AND \"U_CALLAZA_XMLOUT\" LIKE :p0", "%" + sCislo + "%"));
+                Assert.True(s.p_App.p_StavovyRiadok.Count > iStav);
+                Assert.Equal(SAPbouiCOM.BoStatusBarMessageType.smt_Success, s.p_App.StatusBar.p_Typ);
+            }
+        }
+    }
+}
