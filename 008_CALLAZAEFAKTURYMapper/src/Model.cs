@@ -174,7 +174,9 @@ namespace CALLAZA.EFAKTURY.Mapper
                 // Catalogue paths are made absolute under the root name. Example: root "Invoice"
                 // with section root "cac:TaxTotal" and path "cbc:TaxAmount" gives
                 // "Invoice/cac:TaxTotal/cbc:TaxAmount".
-                string sKoren = String.IsNullOrEmpty(s.p_Koren) ? a_sKorenMeno : a_sKorenMeno + "/" + s.p_Koren;
+                // Položky dobropisu sú v cac:CreditNoteLine, nie v cac:InvoiceLine (ako vo FormNahlad).
+                string sSekcia = a_bDobropis && s.p_Koren == "cac:InvoiceLine" ? "cac:CreditNoteLine" : s.p_Koren;
+                string sKoren = String.IsNullOrEmpty(sSekcia) ? a_sKorenMeno : a_sKorenMeno + "/" + sSekcia;
 
                 foreach (PoleKatalogu p in s.p_Polia)
                 {

@@ -143,6 +143,8 @@ namespace CALLAZA.EFAKTURY.Mapper
         m_Nacitaj("UBL-CommonAggregateComponents-2.1.xsd");
         m_Nacitaj("UBL-Invoice-2.1.xsd");
         m_Nacitaj("UBL-CreditNote-2.1.xsd");
+        if (_dicDeti.Count == 0)
+          m_ZPoradia();
         // Typy detí sa dopĺňajú až po načítaní všetkých schém.
         m_DoplnTypy();
       }
@@ -329,6 +331,23 @@ namespace CALLAZA.EFAKTURY.Mapper
         if (lstDeti.Count > 0)
           _dicDeti[sMeno] = lstDeti;
       }
+    }
+
+    /// <summary>
+    /// Bez XSD: prvky a ich poradie z tabuľky Lib.Xml.UblSequence (vygenerovanej z tých istých
+    /// schém). Kardinalitu tabuľka nemá: každé dieťa je 0..n, povinné označí len PeppolPovinne.
+    /// </summary>
+    private void m_ZPoradia()
+    {
+      foreach (string sRodic in CALLAZA.EFAKTURY.Lib.Xml.UblSequence.m_Rodicia())
+      {
+        List<UblPrvok> lstDeti = new List<UblPrvok>();
+        foreach (string sDieta in CALLAZA.EFAKTURY.Lib.Xml.UblSequence.m_Deti(sRodic))
+          lstDeti.Add(new UblPrvok { p_Meno = sDieta, p_Min = 0, p_Max = -1 });
+        _dicTypPrvku[sRodic] = sRodic + "Type";
+        _dicDeti[sRodic + "Type"] = lstDeti;
+      }
+      _lstZdroje.Add("Lib.Xml.UblSequence   " + Texty.m_T("(bez XSD: poradie prvkov, bez kardinality)"));
     }
 
     /// <summary>
