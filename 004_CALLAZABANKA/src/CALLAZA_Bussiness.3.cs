@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using DataTable = System.Data.DataTable; // SAPbouiCOM has a DataTable too
 using System.Data.SqlClient;
 using System.Collections;
 using System.Security.Cryptography;

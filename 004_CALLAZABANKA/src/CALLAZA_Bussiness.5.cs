@@ -222,7 +222,7 @@ namespace CALLAZA.BANKA
 							{
 								text13 += "<PstlAdr>";
 								text = callaza_a_htBPInfo["countrycode"].ToString();
-								text13 = text13 + "<Ctry>" + text7 + "</Ctry>";
+								text13 = text13 + "<Ctry>" + text + "</Ctry>";
 								text = callaza_a_htBPInfo["street"].ToString();
 								if (text != "")
 								{

@@ -335,7 +335,7 @@ namespace CALLAZA.BANKA
 						{
 							callaza_l_sCdtTrfTxInf += "<PstlAdr>";
 							callaza_l_sUniversal = callaza_l_htBPInfo["countrycode"].ToString();
-							callaza_l_sCdtTrfTxInf += "<Ctry>" + callaza_l_sCOUNT + "</Ctry>";
+							callaza_l_sCdtTrfTxInf += "<Ctry>" + callaza_l_sUniversal + "</Ctry>";
 
 							callaza_l_sUniversal  = callaza_l_htBPInfo["street"].ToString();
 							// Empty street or city lines are skipped rather than written as empty

@@ -6,6 +6,7 @@ using System.Text;
 using SAPbouiCOM;
 using SAPbobsCOM;
 using System.Data;
+using DataTable = System.Data.DataTable; // SAPbouiCOM has a DataTable too
 
 using CALLAZA.Base;
 using CALLAZA.Base.Bussiness;
@@ -826,7 +827,11 @@ namespace CALLAZA.BANKA
 							break;
 						}
 					}
-					continue;
+					// no row from the numbering procedure: no number, no file
+					callaza_i_sErrMsg = CALLAZA_Lang.CALLAZA_m_GetErrMsgBusiness(callaza_i_clsAddOn.CALLAZA_p_AddOnCode,callaza_i_sFormName,
+						"CALLAZA_m_GetNextFileNameDB_02");
+					CALLAZA_p_AddOn.CALLAZA_p_SboApplication.MessageBox(callaza_i_sErrMsg,1,"","","");
+					break;
 				}
 			}
 			catch(Exception callaza_a_oEx)

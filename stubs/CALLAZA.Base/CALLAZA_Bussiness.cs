@@ -155,6 +155,29 @@ namespace CALLAZA.Base.Bussiness
             return res;
         }
 
+        /// <summary>
+        /// The rows of a select whose values are bound as parameters (:p0, :p1 ... in the text, in
+        /// the order of the list), on a connection of its own to the company's database.
+        /// </summary>
+        public DataTable CALLAZA_m_GetDataTable(string callaza_a_sSelect, ArrayList callaza_a_alParameters)
+        {
+            using (DbConnection con = m_Spojenie(CALLAZA_p_SboCompany))
+            using (DbCommand cmd = con.CreateCommand())
+            {
+                cmd.CommandText = callaza_a_sSelect;
+                for (int i = 0; i < (callaza_a_alParameters == null ? 0 : callaza_a_alParameters.Count); i++)
+                {
+                    DbParameter p = cmd.CreateParameter();
+                    p.ParameterName = "p" + i.ToString(CultureInfo.InvariantCulture);
+                    p.Value = callaza_a_alParameters[i] ?? DBNull.Value;
+                    cmd.Parameters.Add(p);
+                }
+                DataTable dt = new DataTable("Table");
+                using (DbDataReader rd = cmd.ExecuteReader()) dt.Load(rd);
+                return dt;
+            }
+        }
+
         /// <summary>The rows of a select through the DI API, as a table whose columns take the type of their values.</summary>
         internal static DataTable m_Tabulka(SAPbobsCOM.Company a_company, string a_sSelect)
         {

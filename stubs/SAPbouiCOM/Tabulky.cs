@@ -175,7 +175,7 @@ namespace SAPbouiCOM
             _riadky[a_iRiadok - 1][a_sStlpec] = a_sHodnota ?? "";
         }
 
-        /// <summary>The user's click into a cell: CLICK and ITEM_PRESSED with its row and column; the row gets selected.</summary>
+        /// <summary>The user's click into a cell: CLICK and ITEM_PRESSED with its row and column; the row gets selected (a check box cell toggles).</summary>
         internal void m_KlikniBunku(int a_iRiadok, string a_sStlpec, BoCellClickType a_eTyp)
         {
             m_Kontrola(a_iRiadok);
@@ -183,6 +183,13 @@ namespace SAPbouiCOM
             ApplicationClass app = f.p_App;
             if (!app.m_UdalostPolozky(f, Item.UniqueID, a_eTyp == BoCellClickType.ct_Double ? BoEventTypes.et_DOUBLE_CLICK : BoEventTypes.et_CLICK, false, a_iRiadok, a_sStlpec, null)) return;
             if (SelectionMode != BoMatrixSelect.ms_None) SelectRow(a_iRiadok, true, false);
+            Column oStlpec = Columns.Item(a_sStlpec);
+            if (a_eTyp == BoCellClickType.ct_Regular && oStlpec.Type == BoFormItemTypes.it_CHECK_BOX && oStlpec.Editable)
+            {
+                // a check box cell toggles, and a form in OK mode turns to update mode, as in the client
+                m_NastavBunku(a_iRiadok, a_sStlpec, m_Bunka(a_iRiadok, a_sStlpec) == oStlpec.ValOn ? oStlpec.ValOff : oStlpec.ValOn);
+                if (f.Mode == BoFormMode.fm_OK_MODE) f.Mode = BoFormMode.fm_UPDATE_MODE;
+            }
             if (a_eTyp == BoCellClickType.ct_Regular) app.m_UdalostPolozky(f, Item.UniqueID, BoEventTypes.et_ITEM_PRESSED, false, a_iRiadok, a_sStlpec, null);
             if (a_eTyp == BoCellClickType.ct_Linked) app.m_UdalostPolozky(f, Item.UniqueID, BoEventTypes.et_MATRIX_LINK_PRESSED, false, a_iRiadok, a_sStlpec, null);
         }

@@ -63,4 +63,5 @@ run() { psql -X -q -v ON_ERROR_STOP=1 -h "$HOST" -p "$PORT" -U "$USR" -d "$DB" "
 run -c "CREATE SCHEMA \"$FIRMA\"; CREATE SCHEMA \"$COMMON\";"
 run -f 01_hana_builtins.sql
 { echo "SET search_path = \"$FIRMA\", public;"; cat 02_erp_tables.sql "$ROOT/stubs/SAPbobsCOM/di_api_tables.sql" "$ROOT/007_CALLAZAEFAKTURYLib/SqlSource/CALLAZA_UserTables.sql"; } | run
+{ echo "SET search_path = \"$FIRMA\", public;"; cat 03_banka_tables.sql; } | run
 echo "database $DB on $HOST:$PORT ready: schemas $FIRMA (company), $COMMON (common DB), user $USR"
