@@ -6,7 +6,9 @@ export MONO_IOMAP=all
 dotnet build CALLAZAEFAKTURY.slnx -v q -nologo
 RUNNER="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 set +e
-mono "$RUNNER" tests/bin/CALLAZA.EFAKTURY.Tests.dll -noshadow -parallel none | tee /tmp/xunit.out
+# WinForms windows (mapper, dialogs) need a display: a virtual one when there is none
+XVFB=""; [ -n "${DISPLAY:-}" ] || XVFB="xvfb-run -a"
+$XVFB mono "$RUNNER" tests/bin/CALLAZA.EFAKTURY.Tests.dll -noshadow -parallel none | tee /tmp/xunit.out
 rc=${PIPESTATUS[0]}
 set -e
 total=$(grep -oE 'Total: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+' || echo 0)
