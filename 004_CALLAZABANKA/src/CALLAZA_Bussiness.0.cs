@@ -398,7 +398,7 @@ namespace CALLAZA.BANKA
 
         #region triedenia (CALLAZA_FDSRTT)
 
-        /// <summary>Fills the matrix CALLAZA_MSort with the sort definitions of the form type (Col1 code, Col2 name, Col3 columns, Col4 order, Col5 sorted, Col6 default).</summary>
+        /// <summary>Fills the matrix CALLAZA_MSort with the sort definitions of the form type (Col1 code, Col2 name, Col3 the sort, Col4 its source, Col5 default "true"/"false").</summary>
         public void m_SortTableBrowse(SAPbouiCOM.Form callaza_a_sboForm, string callaza_a_sFormType)
         {
             SAPbouiCOM.Matrix callaza_l_mx = (SAPbouiCOM.Matrix)callaza_a_sboForm.Items.Item("CALLAZA_MSort").Specific;
@@ -448,25 +448,21 @@ namespace CALLAZA.BANKA
 
         /// <summary>
         /// Saves a sort definition of the form type: with callaza_a_bRename the definition
-        /// callaza_a_sCodeOld takes the name and values, otherwise a new one is added. The columns
-        /// come quoted ("..."), they are kept without the quotes.
+        /// callaza_a_sCodeOld takes the name and values, otherwise a new one is added. The sort
+        /// comes quoted ("..."), it is kept without the quotes.
         /// </summary>
-        public bool m_SortTableUpSert(string callaza_a_sFormType, string callaza_a_sName, string callaza_a_sColumns, string callaza_a_sQuery, bool callaza_a_bSorted, bool callaza_a_bRename, string callaza_a_sCodeOld, ref string callaza_a_sErrMsg)
+        public bool m_SortTableUpSert(string callaza_a_sFormType, string callaza_a_sName, string callaza_a_sOrig, string callaza_a_sTabSrc, bool callaza_a_bDefault, bool callaza_a_bRename, string callaza_a_sCodeOld, ref string callaza_a_sErrMsg)
         {
-            string callaza_l_sStlpce = callaza_a_sColumns ?? "";
-            if (callaza_l_sStlpce.Length >= 2 && callaza_l_sStlpce.StartsWith("\"") && callaza_l_sStlpce.EndsWith("\"")) callaza_l_sStlpce = callaza_l_sStlpce.Substring(1, callaza_l_sStlpce.Length - 2);
+            string callaza_l_sOrig = callaza_a_sOrig ?? "";
+            if (callaza_l_sOrig.Length >= 2 && callaza_l_sOrig.StartsWith("\"") && callaza_l_sOrig.EndsWith("\"")) callaza_l_sOrig = callaza_l_sOrig.Substring(1, callaza_l_sOrig.Length - 2);
             SAPbobsCOM.UserTable callaza_l_ut = CALLAZA_p_SboCompany.UserTables.Item(c_sTabulkaTriedeni);
             bool callaza_l_bNovy = !(callaza_a_bRename && callaza_l_ut.GetByKey(callaza_a_sCodeOld ?? ""));
-            if (callaza_l_bNovy)
-            {
-                callaza_l_ut.Code = m_DalsiKodTriedenia();
-                callaza_l_ut.UserFields.Fields.Item("U_Dflt").Value = "N";
-            }
+            if (callaza_l_bNovy) callaza_l_ut.Code = m_DalsiKodTriedenia();
             callaza_l_ut.Name = (callaza_a_sName ?? "").Trim();
             callaza_l_ut.UserFields.Fields.Item("U_FormType").Value = callaza_a_sFormType ?? "";
-            callaza_l_ut.UserFields.Fields.Item("U_Stlpce").Value = callaza_l_sStlpce;
-            callaza_l_ut.UserFields.Fields.Item("U_Dotaz").Value = callaza_a_sQuery ?? "";
-            callaza_l_ut.UserFields.Fields.Item("U_Zorad").Value = callaza_a_bSorted ? "Y" : "N";
+            callaza_l_ut.UserFields.Fields.Item("U_Orig").Value = callaza_l_sOrig;
+            callaza_l_ut.UserFields.Fields.Item("U_TabSrc").Value = callaza_a_sTabSrc ?? "";
+            callaza_l_ut.UserFields.Fields.Item("U_Dflt").Value = callaza_a_bDefault ? "Y" : "N";
             if ((callaza_l_bNovy ? callaza_l_ut.Add() : callaza_l_ut.Update()) != 0)
             {
                 callaza_a_sErrMsg = CALLAZA_p_SboCompany.GetLastErrorDescription();
@@ -487,7 +483,7 @@ namespace CALLAZA.BANKA
                 {
                     string callaza_l_sKod = r["Col1"].ToString();
                     string callaza_l_sDflt = callaza_l_sKod == callaza_a_sCode ? "Y" : "N";
-                    if (r["Col6"].ToString() == callaza_l_sDflt) continue;
+                    if ((r["Col5"].ToString() == "true" ? "Y" : "N") == callaza_l_sDflt) continue;
                     if (!callaza_l_ut.GetByKey(callaza_l_sKod)) continue;
                     callaza_l_ut.UserFields.Fields.Item("U_Dflt").Value = callaza_l_sDflt;
                     if (callaza_l_ut.Update() != 0)

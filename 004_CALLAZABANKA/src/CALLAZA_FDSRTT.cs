@@ -176,7 +176,8 @@ namespace CALLAZA.BANKA
                     }
                     else
                     {
-                        CALLAZA_p_Bussiness.CALLAZA_m_SetMatrixCellValue(_sboMatrix, "Col3", callaza_l_iRow, _sNameOld);
+                        _sErrMsg = callaza_l_sMessage;
+                        CALLAZA_p_Bussiness.CALLAZA_m_SetMatrixCellValue(_sboMatrix, "Col2", callaza_l_iRow, _sNameOld);
                     }
                     _sCodeOld = "";
                     _sNameOld = "";
