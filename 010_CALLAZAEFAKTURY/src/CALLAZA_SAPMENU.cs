@@ -2126,6 +2126,16 @@ namespace CALLAZA.EFAKTURY {
                         }
                         break;
 
+                    case "CALLAZA_EF_SAPFORM_GXML":
+                        if ( CALLAZA_m_EnabledMenuItem( ) ) {
+                            if ( CALLAZA_DEMO.CALLAZA_m_CheckDemo( this , CALLAZA_p_Bussiness , out callaza_l_sMsg ) ) {
+                                CALLAZA_m_HandleMenuDocEFGXML( );
+                            } else {
+                                CALLAZA_p_AddOn.CALLAZA_p_SboApplication.MessageBox( callaza_l_sMsg , 1 , "" , "" , "" );
+                            }
+                        }
+                        break;
+
                 }
             } catch ( Exception ) {
             }
@@ -2405,6 +2415,44 @@ namespace CALLAZA.EFAKTURY {
             } catch ( Exception callaza_a_x ) {
                 CALLAZA_p_AddOn.CALLAZA_p_SboApplication.StatusBar.SetText( callaza_i_sFormName + ".CALLAZA_m_HandleMenuDocEFSTAV :: " + callaza_a_x.Message , BoMessageTime.bmt_Long , BoStatusBarMessageType.smt_Error );
                 CALLAZA_p_AddOn.CALLAZA_p_SboApplication.MessageBox( callaza_i_sFormName + ".CALLAZA_m_HandleMenuDocEFSTAV :: " + callaza_a_x.ToString( ) , 1 , "Ok" , "" , "" );
+            } finally {
+                if ( callaza_l_clsZahod != null ) { callaza_l_clsZahod.Dispose( ); }
+            }
+        }
+
+        /// <summary>
+        /// Generates the XML of the document the same way; generating sends nothing, so no
+        /// e-postman is needed, and progress goes through SpracovatHlasenie.
+        /// </summary>
+        private void CALLAZA_m_HandleMenuDocEFGXML( ) {
+            int[] logovaciaUlohaUziavatela = new int[] { 1 };
+            EfakturaKontext callaza_l_clsZahod = null;
+
+            try {
+                SAPbouiCOM.DBDataSource zdrojoveDatoveTabulky = CALLAZA_p_AddOn.CALLAZA_p_SboApplication.Forms.Item( CALLAZA_p_AddOn.CALLAZA_p_SAPFormUID ).DataSources.DBDataSources.Item( ( object )0 );
+                string sDocEntry = zdrojoveDatoveTabulky.GetValue( "DocEntry" , 0 ).Trim( );
+                string sObjType = "";
+                try {
+                    sObjType = zdrojoveDatoveTabulky.GetValue( "ObjType" , 0 ).Trim( );
+                } catch {
+                }
+                if ( string.IsNullOrEmpty( sObjType ) ) {
+                    sObjType = "13";
+                }
+
+                if ( string.IsNullOrEmpty( sDocEntry ) ) {
+                    CALLAZA_p_AddOn.CALLAZA_p_SboApplication.MessageBox(
+                        CALLAZA_Lang.CALLAZA_m_GetErrMsgMenu( CALLAZA_p_AddOn.CALLAZA_p_AddOnCode , callaza_i_sFormName , "CALLAZA_m_HandleMenuDocEFGXML_01" ) , 1 , "" , "" , "" );
+                } else {
+                    callaza_l_clsZahod = EfakturaKontext.m_ZConfigu( CALLAZA_p_AddOn.CALLAZA_p_SboCompany );
+                    Efaktura callaza_l_clsEfaktura = new Efaktura( callaza_l_clsZahod );
+                    callaza_l_clsEfaktura.p_UzivateliaLogu = logovaciaUlohaUziavatela;
+                    callaza_l_clsEfaktura.p_Hlasenie = SpracovatHlasenie;
+                    callaza_l_clsEfaktura.m_Generuj( sObjType , int.Parse( sDocEntry ) );
+                }
+            } catch ( Exception callaza_a_x ) {
+                CALLAZA_p_AddOn.CALLAZA_p_SboApplication.StatusBar.SetText( callaza_i_sFormName + ".CALLAZA_m_HandleMenuDocEFGXML :: " + callaza_a_x.Message , BoMessageTime.bmt_Long , BoStatusBarMessageType.smt_Error );
+                CALLAZA_p_AddOn.CALLAZA_p_SboApplication.MessageBox( callaza_i_sFormName + ".CALLAZA_m_HandleMenuDocEFGXML :: " + callaza_a_x.ToString( ) , 1 , "Ok" , "" , "" );
             } finally {
                 if ( callaza_l_clsZahod != null ) { callaza_l_clsZahod.Dispose( ); }
             }

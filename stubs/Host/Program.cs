@@ -8,11 +8,12 @@
 //
 //   mono bin/Host.exe [--segment efaktury|banka] <command>...
 //     menu <menu uid>                               the user picks a menu entry
-//     open <form type>                              the user opens one of the client's forms (e.g. 133)
+//     open <form type> [<DocEntry>]                 the user opens one of the client's forms (e.g. 133), showing that document
 //     item <form> <item uid>                        the user presses an item
 //     value <form> <item uid> <value>               the user types a value into an item and leaves it
 //     combo <form> <item uid> <value>               the user picks a value in a combo box
 //     rightclick <form> <item uid|-> [<menu uid>]   right-click on a form, and pick one of the context entries
+//     show <form>                                   print the form: mode, items and their values
 //   <form>: a form's unique id, or a form type (the last open form of that type; a client's form type
 //   that is not open is opened first).
 // The connection follows stubs/sql/setup.sh: CALLAZA_PG_HOST, CALLAZA_PG_USER, CALLAZA_PG_PASSWORD,
@@ -90,7 +91,11 @@ namespace CALLAZA.Host
                             app.m_KlikniMenu(m_Arg(prikazy, ref i));
                             break;
                         case "open":
-                            app.m_OtvorFormular(m_Arg(prikazy, ref i));
+                            {
+                                SAPbouiCOM.Form f = app.m_OtvorFormular(m_Arg(prikazy, ref i));
+                                int iDoc;
+                                if (i < prikazy.Count && int.TryParse(prikazy[i], out iDoc)) m_Doklad(f, prikazy[i++]);
+                            }
                             break;
                         case "item":
                             {
@@ -120,6 +125,9 @@ namespace CALLAZA.Host
                                 app.m_PraveTlacidlo(sForm, sItem == "-" ? "" : sItem, sVolba);
                             }
                             break;
+                        case "show":
+                            Console.Write(app.Forms.Item(m_Formular(app, m_Arg(prikazy, ref i))).m_Opis());
+                            break;
                         default:
                             throw new ArgumentException("neznámy príkaz " + sPrikaz);
                     }
@@ -142,7 +150,7 @@ namespace CALLAZA.Host
             {
                 case "efaktury":
                     return new CALLAZA.EFAKTURY.CALLAZA_AddOn("CALLAZA", a_main, "EFAKTURY", "CALLAZA_", "", Path.Combine(a_sKoren, "EFAKTURY"),
-                        "Forms", "Menu", "CodeList", "Help", "Msg", "Reports", "Rpt", "Schema", "Sql", "Img", Path.Combine(a_sKoren, "Templates"),
+                        "Forms", "Menu", "CodeList", "Help", "Msg", "Reports", "Rpt", "Schema", "Sql", "Img", "Templates",
                         "CALLAZA_", "EF", 1);
             }
             throw new ArgumentException("segment " + a_sSegment + " hostiteľ nepozná");
@@ -197,9 +205,25 @@ namespace CALLAZA.Host
             return sNajdeny ?? a_app.m_OtvorFormular(a_sForm).UniqueID;
         }
 
+        /// <summary>The client's document form shows the document: its header data source (table of the form type) holds its key.</summary>
+        private static void m_Doklad(SAPbouiCOM.Form a_form, string a_sDocEntry)
+        {
+            string sTab = "ODOC", sObj = "";
+            switch (a_form.TypeEx)
+            {
+                case "133": sTab = "OINV"; sObj = "13"; break;
+                case "179": sTab = "ORIN"; sObj = "14"; break;
+                case "65300": sTab = "ODPI"; sObj = "203"; break;
+            }
+            SAPbouiCOM.DBDataSource ds = a_form.DataSources.DBDataSources.Add(sTab);
+            ds.SetValue("DocEntry", 0, a_sDocEntry);
+            ds.SetValue("ObjType", 0, sObj);
+            Console.WriteLine("[hostiteľ] formulár " + a_form.UniqueID + " ukazuje doklad " + sTab + " " + a_sDocEntry);
+        }
+
         private static bool m_JePrikaz(string a_s)
         {
-            return a_s == "menu" || a_s == "open" || a_s == "item" || a_s == "value" || a_s == "combo" || a_s == "rightclick";
+            return a_s == "menu" || a_s == "open" || a_s == "item" || a_s == "value" || a_s == "combo" || a_s == "rightclick" || a_s == "show";
         }
 
         private static string m_Arg(List<string> a_prikazy, ref int a_i)

@@ -7,8 +7,9 @@ using Xunit;
 namespace CALLAZA.EFAKTURY.Tests.AddOn
 {
     /// <summary>
-    /// Polozka menu CALLAZA_EF_PrijemPosty segmentu spusteneho ako u hostitela na firme s nastaveniami
-    /// (EfakturaDbProstredie: epostar SFT v rezime TEST) a so stand-in pristupoveho bodu (KurierProstredie).
+    /// Polozka menu CALLAZA_EF_PrijemPosty a kontextove polozky na formulari faktury segmentu spusteneho
+    /// ako u hostitela na firme s nastaveniami (EfakturaDbProstredie: epostar SFT v rezime TEST,
+    /// generovanie XML formatom UBL21_Invoice) a so stand-in pristupoveho bodu (KurierProstredie).
     /// </summary>
     public class PrijemPostyTests : IClassFixture<KurierProstredie>, IClassFixture<EfakturaDbProstredie>
     {
@@ -46,6 +47,37 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
                     + " WHERE \"U_CALLAZA_SMER\" = 'I' AND \"U_CALLAZA_XMLOUT\" LIKE :p0", "%" + sCislo + "%"));
                 Assert.True(s.p_App.p_StavovyRiadok.Count > iStav);
                 Assert.Equal(SAPbouiCOM.BoStatusBarMessageType.smt_Success, s.p_App.StatusBar.p_Typ);
+            }
+        }
+
+        [Fact]
+        public void PravyKlik_FakturaValidaciaGenerovanieOdoslanieStav()
+        {
+            int iEntry = _p.m_Faktura(2);
+            using (SpustenySegment s = new SpustenySegment(_p.p_Firma))
+            {
+                s.m_Spusti(null);
+                // klient ukazuje fakturu: hlavickovy zdroj dat formulara 133 nesie jej kluc
+                SAPbouiCOM.Form f = s.p_App.m_OtvorFormular("133");
+                SAPbouiCOM.DBDataSource ds = f.DataSources.DBDataSources.Add("OINV");
+                ds.SetValue("DocEntry", 0, iEntry.ToString());
+                ds.SetValue("ObjType", 0, "13");
+
+                Assert.Equal(new[] { "CALLAZA_EF_SAPFORM_STAV", "CALLAZA_EF_SAPFORM_ODOS", "CALLAZA_EF_SAPFORM_VXML", "CALLAZA_EF_SAPFORM_GXML" },
+                    s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_VXML"));
+                Assert.StartsWith("eFAKTURA: Doklad je platný", s.p_App.StatusBar.p_Text);
+                // po pravom kliku su polozky z kontextovej ponuky prec
+                Assert.False(s.p_App.Menus.Exists("CALLAZA_EF_SAPFORM_GXML"));
+
+                s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_GXML");
+                Assert.StartsWith("eFAKTURA: XML vygenerované", s.p_App.StatusBar.p_Text);
+
+                s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_ODOS");
+                Assert.Equal("S", _p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = '13' AND \"SrcObjAbs\" = :p0", iEntry));
+
+                s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_STAV");
+                Assert.Equal("eFAKTURA: Stav: DELIVERED", s.p_App.StatusBar.p_Text);
+                Assert.Equal("O", _p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = '13' AND \"SrcObjAbs\" = :p0", iEntry));
             }
         }
     }

@@ -6,7 +6,7 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
 {
     /// <summary>
     /// Firma bez struktur segmentu: nova schema v databaze zo stubs/sql/setup.sh len s tabulkami klienta,
-    /// ktore segment cita alebo rozsiruje (OADM kopia, OCRD, OVTG, OINV, INV1 bez poli segmentu). Segment sa
+    /// ktore segment cita alebo rozsiruje (OADM kopia, OCRD, OVTG, OINV, INV1 bez poli segmentu, prazdne OFRM a OIDC). Segment sa
     /// v nej spusti ako u hostitela; pred aktualizaciou sa zapisu nastavenia (epostar SFT, rezim A).
     /// </summary>
     public sealed class NovaFirma : IDisposable
@@ -24,11 +24,14 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
             SpustenySegment.m_Sql(_zaklad, "CREATE TABLE " + s + ".\"OADM\" AS SELECT * FROM " + sZdroj + ".\"OADM\"");
             foreach (string sTab in new[] { "OCRD", "OVTG", "OINV", "INV1" })
                 SpustenySegment.m_Sql(_zaklad, "CREATE TABLE " + s + ".\"" + sTab + "\" (\"DocEntry\" INTEGER)");
+            // tabulky DI API: formaty elektronickych suborov a identifikacne kody (prazdne)
+            foreach (string sTab in new[] { "OFRM", "OIDC" })
+                SpustenySegment.m_Sql(_zaklad, "CREATE TABLE " + s + ".\"" + sTab + "\" AS SELECT * FROM " + sZdroj + ".\"" + sTab + "\" WHERE 1 = 0");
 
             p_Spusteny = new SpustenySegment(p_Firma);
             p_Spusteny.m_Spusti(delegate
             {
-                SpustenySegment.m_Sql(p_Spusteny.p_Company, "INSERT INTO \"@CALLAZA_FNAS\" (\"Code\", \"Name\", \"U_CALLAZA_IPO\", \"U_CALLAZA_CRIP\") VALUES ('1', '1', 'SFT', 'N')");
+                SpustenySegment.m_Sql(p_Spusteny.p_Company, "INSERT INTO \"@CALLAZA_FNAS\" (\"Code\", \"Name\", \"U_CALLAZA_IPO\", \"U_CALLAZA_IPP\", \"U_CALLAZA_CRIP\") VALUES ('1', '1', 'SFT', 'SFT', 'N')");
                 SpustenySegment.m_Sql(p_Spusteny.p_Company, "INSERT INTO \"@CALLAZA_FSERV\" (\"Code\", \"Name\", \"U_CALLAZA_RS\") VALUES ('1', '1', 'A')");
             });
         }
