@@ -14,6 +14,9 @@
 //     combo <form> <item uid> <value>               the user picks a value in a combo box
 //     rightclick <form> <item uid|-> [<menu uid>]   right-click on a form, and pick one of the context entries
 //     show <form>                                   print the form: mode, items and their values
+//     cell <form> <matrix> <row> <column>           the user clicks a matrix cell (selects the row, ticks a check box)
+//     cellvalue <form> <matrix> <row> <column> <value>   the user types a value into a matrix cell and leaves it
+//     record <form> <table> <field> <value>         the client's form shows a record with this value (e.g. 146 OPYM PayMethCod X)
 //   <form>: a form's unique id, or a form type (the last open form of that type; a client's form type
 //   that is not open is opened first).
 // The connection follows stubs/sql/setup.sh: CALLAZA_PG_HOST, CALLAZA_PG_USER, CALLAZA_PG_PASSWORD,
@@ -125,6 +128,28 @@ namespace CALLAZA.Host
                                 app.m_PraveTlacidlo(sForm, sItem == "-" ? "" : sItem, sVolba);
                             }
                             break;
+                        case "cell":
+                        case "cellvalue":
+                            {
+                                string sForm = m_Formular(app, m_Arg(prikazy, ref i));
+                                string sMatrix = m_Arg(prikazy, ref i);
+                                int iRiadok = int.Parse(m_Arg(prikazy, ref i));
+                                SAPbouiCOM.Column stlpec = ((SAPbouiCOM.Matrix)app.Forms.Item(sForm).Items.Item(sMatrix).Specific).Columns.Item(m_Arg(prikazy, ref i));
+                                if (sPrikaz == "cell") stlpec.Cells.Item(iRiadok).Click();
+                                else
+                                {
+                                    ((SAPbouiCOM.EditText)stlpec.Cells.Item(iRiadok).Specific).Value = m_Arg(prikazy, ref i);
+                                    app.m_VyvolajUdalost(sForm, sMatrix, SAPbouiCOM.BoEventTypes.et_VALIDATE, iRiadok, stlpec.UniqueID);
+                                }
+                            }
+                            break;
+                        case "record":
+                            {
+                                SAPbouiCOM.DBDataSource db = app.Forms.Item(m_Formular(app, m_Arg(prikazy, ref i))).DataSources.DBDataSources.Add(m_Arg(prikazy, ref i));
+                                string sPole = m_Arg(prikazy, ref i);
+                                db.SetValue(sPole, db.Offset, m_Arg(prikazy, ref i));
+                            }
+                            break;
                         case "show":
                             Console.Write(app.Forms.Item(m_Formular(app, m_Arg(prikazy, ref i))).m_Opis());
                             break;
@@ -152,6 +177,10 @@ namespace CALLAZA.Host
                     return new CALLAZA.EFAKTURY.CALLAZA_AddOn("CALLAZA", a_main, "EFAKTURY", "CALLAZA_", "", Path.Combine(a_sKoren, "EFAKTURY"),
                         "Forms", "Menu", "CodeList", "Help", "Msg", "Reports", "Rpt", "Schema", "Sql", "Img", "Templates",
                         "CALLAZA_", "EF", 1);
+                case "banka":
+                    return new CALLAZA.BANKA.CALLAZA_AddOn("CALLAZA", a_main, "BANKA", "CALLAZA_", "", Path.Combine(a_sKoren, "BANKA"),
+                        "Forms", "Menu", "CodeList", "Help", "Msg", "Reports", "Rpt", "Schema", "Sql", "Img", "Templates",
+                        "CALLAZA_", "BA", 1);
             }
             throw new ArgumentException("segment " + a_sSegment + " hostiteľ nepozná");
         }
@@ -223,7 +252,8 @@ namespace CALLAZA.Host
 
         private static bool m_JePrikaz(string a_s)
         {
-            return a_s == "menu" || a_s == "open" || a_s == "item" || a_s == "value" || a_s == "combo" || a_s == "rightclick" || a_s == "show";
+            return a_s == "menu" || a_s == "open" || a_s == "item" || a_s == "value" || a_s == "combo" || a_s == "rightclick" || a_s == "show"
+                || a_s == "cell" || a_s == "cellvalue" || a_s == "record";
         }
 
         private static string m_Arg(List<string> a_prikazy, ref int a_i)
