@@ -224,6 +224,7 @@ namespace SAPbouiCOM
         {
             Form oForm = _forms.m_Pridaj("F_" + (++_iPocitadloFormularov).ToString(), a_sTyp, "", BoFormBorderStyle.fbs_Sizable);
             oForm.Mode = BoFormMode.fm_OK_MODE;
+            oForm.p_Klienta = true;
             oForm.Visible = true;
             return oForm;
         }

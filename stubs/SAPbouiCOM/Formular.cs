@@ -110,6 +110,9 @@ namespace SAPbouiCOM
 
         internal ApplicationClass p_App { get { return _app; } }
 
+        /// <summary>One of the client's own forms: its screen is not rebuilt, so it holds whatever item a caller asks for.</summary>
+        internal bool p_Klienta { get; set; }
+
         public string UniqueID { get; private set; }
         public string TypeEx { get; private set; }
         public int Type { get { int i; return int.TryParse(TypeEx, out i) ? i : 0; } }
@@ -225,6 +228,7 @@ namespace SAPbouiCOM
             if (Index is string)
             {
                 Item it = _zoznam.Find(i => i.UniqueID == (string)Index);
+                if (it == null && _form.p_Klienta) it = Add((string)Index, BoFormItemTypes.it_EDIT);
                 if (it == null) throw new InvalidOperationException("Item - Invalid item [" + Index + "] on form " + _form.UniqueID);
                 return it;
             }
