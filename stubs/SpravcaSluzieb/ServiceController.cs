@@ -48,6 +48,8 @@ namespace System.ServiceProcess
             string l_sExe = m_ImagePath();
             if (m_Pid() > 0)
                 throw new InvalidOperationException("Služba " + _sMeno + " už beží.");
+            // zamok po procese, ktory uz nezije (spadol, bol zhodeny): mono-service by s nim nenastartoval
+            File.Delete(m_Zamok());
             ProcessStartInfo l_psi = new ProcessStartInfo("mono-service",
                 "-l:\"" + m_Zamok() + "\" -d:\"" + Path.GetDirectoryName(l_sExe) + "\" \"" + l_sExe + "\"");
             l_psi.UseShellExecute = false;
