@@ -89,7 +89,19 @@ namespace SAPbouiCOM
             // the data menu whose submenus form the context menu.
             _menus.Add(c_sMenuModuly, "Moduly", BoMenuType.mt_POPUP, 0);
             _menus.Add(c_sMenuUdaje, "Údaje", BoMenuType.mt_POPUP, 1);
+            foreach (KeyValuePair<string, string> kv in c_dicMenuFormulare) _menus.Add(kv.Key, "", BoMenuType.mt_STRING, -1);
         }
+
+        /// <summary>
+        /// The client's own menu entries that add-ons activate, and the type of the client's form
+        /// each one opens (its screen is not rebuilt: the form opens empty). Only the entries the
+        /// segments call; where a caller does not tell the form type, the form is of the menu's id.
+        /// </summary>
+        private static readonly Dictionary<string, string> c_dicMenuFormulare = new Dictionary<string, string>
+        {
+            { "8196", "228" },          // the settings form's hook on form 228 waits for it after this menu
+            { "53246", "53246" }, { "39702", "39702" }, { "8195", "8195" }, { "39725", "39725" }, { "8458", "8458" }, { "15999", "15999" },
+        };
 
         #region host side
 
@@ -222,9 +234,10 @@ namespace SAPbouiCOM
         /// <summary>Opens one of the client's own forms (a system form) by its type, e.g. "133".</summary>
         public Form m_OtvorFormular(string a_sTyp)
         {
-            Form oForm = _forms.m_Pridaj("F_" + (++_iPocitadloFormularov).ToString(), a_sTyp, "", BoFormBorderStyle.fbs_Sizable);
+            Form oForm = _forms.m_Pridaj("F_" + (++_iPocitadloFormularov).ToString(), a_sTyp, "", BoFormBorderStyle.fbs_Sizable, false);
             oForm.Mode = BoFormMode.fm_OK_MODE;
             oForm.p_Klienta = true;
+            _forms.m_Nacitany(oForm);
             oForm.Visible = true;
             return oForm;
         }
@@ -382,7 +395,8 @@ namespace SAPbouiCOM
             m_Pis("[menu] " + a_sMenuUid);
             MenuEvent ev = new MenuEvent(a_sMenuUid, true);
             bool bDalej = true;
-            if (MenuEvent != null && m_Prepusti(BoEventTypes.et_MENU_CLICK, ""))
+            bool bUdalost = MenuEvent != null && m_Prepusti(BoEventTypes.et_MENU_CLICK, "");
+            if (bUdalost)
             {
                 foreach (_IApplicationEvents_MenuEventEventHandler d in MenuEvent.GetInvocationList())
                 {
@@ -391,6 +405,12 @@ namespace SAPbouiCOM
                     d(ref e, out b);
                     if (!b) bDalej = false;
                 }
+            }
+            // the client's own entry does its own job between the two events: it opens its form
+            string sTyp;
+            if (bDalej && c_dicMenuFormulare.TryGetValue(a_sMenuUid, out sTyp)) m_OtvorFormular(sTyp);
+            if (bUdalost)
+            {
                 if (bDalej)
                 {
                     ev = new MenuEvent(a_sMenuUid, false);

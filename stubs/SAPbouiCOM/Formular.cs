@@ -204,7 +204,7 @@ namespace SAPbouiCOM
         public string m_Opis()
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine("Formulár " + UniqueID + " (typ " + TypeEx + ", režim " + Mode + "): " + Title);
+            sb.AppendLine("Formulár " + UniqueID + " (typ " + TypeEx + ", režim " + Mode + (_sActiveItem != "" ? ", aktívna položka " + _sActiveItem : "") + "): " + Title);
             foreach (Item it in Items)
             {
                 string sHodnota = it.m_Popis();
