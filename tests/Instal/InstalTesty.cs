@@ -125,13 +125,15 @@ namespace CALLAZA.EFAKTURY.Tests.Instal
         }
 
         [Fact]
-        public void BezKonzoly_ChybajuceParametre_Kod1ANavod()
+        public void BezKonzoly_ChybajuceParametreAZlaRola_Kod1ANavod()
         {
             string sVystup;
             Assert.Equal(1, m_Instaluj("", out sVystup));
             Assert.Contains("/firma=", sVystup);
             Assert.Equal(1, m_Instaluj("/rola=SEND /over", out sVystup));
             Assert.Contains("Návratové kódy", sVystup);
+            Assert.Equal(1, m_Instaluj("/over " + m_Parametre("callaza").Replace("/rola=SEND", "/rola=SNED"), out sVystup));
+            Assert.Contains("nie 'SNED'", sVystup);
         }
 
         [Fact]
