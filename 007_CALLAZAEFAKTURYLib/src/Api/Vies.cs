@@ -57,7 +57,7 @@ namespace CALLAZA.EFAKTURY.Lib.Api
       {
         // This sets the protocol for the whole process, not just this request.
         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-        var req = (HttpWebRequest)WebRequest.Create(string.Format(CultureInfo.InvariantCulture, c_sUrl, sStat, sCislo));
+        var req = (HttpWebRequest)WebRequest.Create(string.Format(CultureInfo.InvariantCulture, Environment.GetEnvironmentVariable("CALLAZA_VIES_URL") ?? c_sUrl, sStat, sCislo));
         req.Method = "GET";
         req.Accept = "application/json";
         req.Proxy = null;
