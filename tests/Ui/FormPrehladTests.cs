@@ -176,8 +176,8 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
 
             k.p_App.m_PraveTlacidlo(c_sForm, "GBEH", "CALLAZA_P_LOG", 0);
 
-            vyber.Wait();
-            okno.Wait();
+            Dialog.m_Pockaj(vyber);
+            Dialog.m_Pockaj(okno);
             Assert.StartsWith("eFAKTURA - Log   Logy k správe 13/" + iEntry, sTitulok);
             Assert.Contains("eFAKTURA - Odoslanie dokladu 13/" + iEntry, sLog);
             Assert.Contains("Výsledok : Odoslané, id", sLog);
@@ -283,7 +283,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
 
             k.p_App.m_PraveTlacidlo(c_sForm, "GDOK", "CALLAZA_P_IDOH", k.m_Riadok(c_sForm, "GDOK", "Code", sCode));
 
-            vyber.Wait();
+            Dialog.m_Pockaj(vyber);
             Assert.Equal("18|" + iFak, m_Fxmlio(sCode, "U_CALLAZA_OBJTYP") + "|" + m_Fxmlio(sCode, "U_CALLAZA_DOCENT"));
             Assert.Contains("Správa " + sCode + " je previazaná s dokladom 18/" + iFak, k.p_Stav);
             m_Zavri(k);
@@ -327,7 +327,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
 
             k.p_App.m_DvojklikPolozky(c_sForm, "GDOK", k.m_Riadok(c_sForm, "GDOK", "Code", sCode), "Partner");
 
-            okno.Wait();
+            Dialog.m_Pockaj(okno);
             Assert.EndsWith("Založiť kartu OP z údajov v správe?", k.p_App.p_Spravy.Last());
             // nazov, IC DPH/DIC zo spravy, ulica, mesto a PSC z VIES
             Assert.Equal(new[] { "Vies Firma s.r.o.", "", sIcDph.Substring(2), sIcDph, "Mlynska 7", "Kosice", "040 01", "SK" }, lstPolia.Take(8).ToArray());
@@ -356,7 +356,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
 
             k.p_App.m_DvojklikPolozky(c_sForm, "GDOK", k.m_Riadok(c_sForm, "GDOK", "Code", sCode), "Partner");
 
-            okno.Wait();
+            Dialog.m_Pockaj(okno);
             Assert.Equal("", sNazov);
             Assert.Contains("VIES hovori, ze take IC DPH platne nie je.", sStav);
             Assert.Contains("eFAKTURA: zrušené", k.p_Stav);

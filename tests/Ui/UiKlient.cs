@@ -126,6 +126,12 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
             });
         }
 
+        /// <summary>Pocka, kym pouzivatel pri okne skonci (chyba pri okne ide dalej).</summary>
+        public static void m_Pockaj(Task a_t)
+        {
+            a_t.Wait();
+        }
+
         private static T m_Najdi<T>() where T : WinForm
         {
             try

@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using CALLAZA.EFAKTURY.Tests.Lib;
+using CALLAZA.EFAKTURY.Ui;
+using Xunit;
+
+namespace CALLAZA.EFAKTURY.Tests.Ui
+{
+    /// <summary>
+    /// Okno instalacie (CALLAZA_INST): dodavka postarov z Install vedla testov do novej spolocnej
+    /// databazy a prevadzkove konto do nastaveni, s kontami zadanymi v okne FormKonta.
+    /// </summary>
+    public class FormInstalaciaTests : IClassFixture<EfakturaDbProstredie>
+    {
+        private const string c_sForm = "CALLAZA_INST";
+        private readonly EfakturaDbProstredie _p;
+
+        public FormInstalaciaTests(EfakturaDbProstredie a_p)
+        {
+            _p = a_p;
+        }
+
+        private UiKlient m_Otvor()
+        {
+            UiKlient k = new UiKlient(_p);
+            new FormInstalacia(k.p_App, k.m_Kontext()) { p_VlastneUdalosti = true, p_VlastnikKontextu = true }.m_Otvor();
+            return k;
+        }
+
+        /// <summary>V okne kont vyplni instalacne konto (pouzivatel databazy) a prevadzkove konto, potom Pokracovat.</summary>
+        private static Task m_Konta(string a_sPrevadzkove, string a_sHeslo, Action<Form> a_poVyplneni)
+        {
+            return Dialog.m_Odpovedz<Form>(f =>
+            {
+                TextBox[] at = Dialog.m_Ovladace<TextBox>(f).ToArray(); // server, meno, heslo, prevadzkove meno, heslo
+                at[1].Text = Environment.GetEnvironmentVariable("CALLAZA_PG_USER") ?? "callaza";
+                at[2].Text = Environment.GetEnvironmentVariable("CALLAZA_PG_PASSWORD") ?? "callaza";
+                at[3].Text = a_sPrevadzkove;
+                at[4].Text = a_sHeslo;
+                Dialog.m_Stlac(f, "Pokračovať");
+                a_poVyplneni(f);
+            });
+        }
+
+        [Fact]
+        public void Aktualizuj_DodavkaDoNovejSpolocnejDatabazy()
+        {
+            string sDb = "DF_UI" + EfakturaDbProstredie.m_NovyDocEntry();
+            UiKlient k = m_Otvor();
+            try
+            {
+                Assert.StartsWith("verzia ", k.m_Text(c_sForm, "V_DODN"));
+                k.p_App.m_ZadajHodnotu(c_sForm, "EDDB", sDb);
+                Assert.Equal("databáza neexistuje", k.m_Text(c_sForm, "V_STRI"));
+                k.p_Odpovede.Enqueue(1); // Aktualizácia ePoštárov - pokračovať
+                Task konta = m_Konta("efprev" + EfakturaDbProstredie.m_NovyDocEntry(), "Prevadzka1", f => { });
+
+                k.p_App.m_StlacPolozku(c_sForm, "BTNAKT");
+
+                Dialog.m_Pockaj(konta);
+                string sLog = k.m_Text(c_sForm, "EDLOG");
+                Assert.True(sLog.Contains(">>> ZAČÍNA - databáza " + sDb + "."), sLog);
+                Assert.True(sLog.Contains(">>> HOTOVO. Poštári: 166 záznamov do spoločnej databázy " + sDb + "."), sLog);
+                Assert.True(Convert.ToInt32(_p.m_Skalar("SELECT COUNT(*) FROM \"" + sDb + "\".\"KurierAPIWebServis\"")) > 0);
+                Assert.Equal(sDb, _p.m_Skalar("SELECT \"U_CALLAZA_DBN\" FROM \"@CALLAZA_FNAS\""));
+                Assert.StartsWith("verzia ", k.m_Text(c_sForm, "V_DODI"));
+                k.p_App.Forms.Item(c_sForm).Close();
+            }
+            finally
+            {
+                _p.m_Vykonaj("UPDATE \"@CALLAZA_FNAS\" SET \"U_CALLAZA_DBN\" = 'DF_Common'");
+                try { _p.m_Vykonaj("DROP SCHEMA \"" + sDb + "\" CASCADE"); } catch (Exception) { }
+            }
+        }
+
+        [Fact]
+        public void Aktualizuj_PrevadzkoveKontoRovnakeAkoInstalacne_NicSaNezapise()
+        {
+            string sDb = "DF_UJ" + EfakturaDbProstredie.m_NovyDocEntry();
+            UiKlient k = m_Otvor();
+            k.p_App.m_ZadajHodnotu(c_sForm, "EDDB", sDb);
+            string sChyba = null;
+            Task konta = m_Konta("callaza", "callaza", f =>
+            {
+                sChyba = Dialog.m_Ovladace<Label>(f).Last().Text;
+                Dialog.m_Stlac(f, "Zruš");
+            });
+
+            k.p_App.m_StlacPolozku(c_sForm, "BTNAKT");
+
+            Dialog.m_Pockaj(konta);
+            Assert.Equal("Prevádzkové konto nemá byť to isté, ktorým sa inštaluje - to má práva zakladať databázy.", sChyba);
+            string sLog = k.m_Text(c_sForm, "EDLOG");
+            Assert.Contains(">>> ZRUŠENÉ - nič sa nezapísalo.", sLog);
+            Assert.Contains(sChyba, sLog);
+            Assert.Equal("DF_Common", _p.m_Skalar("SELECT \"U_CALLAZA_DBN\" FROM \"@CALLAZA_FNAS\""));
+            Assert.Equal("Aktualizuj", k.m_Text(c_sForm, "BTNAKT"));
+            k.p_App.Forms.Item(c_sForm).Close();
+        }
+    }
+}
