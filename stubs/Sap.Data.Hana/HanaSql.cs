@@ -7,17 +7,29 @@
 //   x LIKE_REGEXPR 'p'                 -> x ~ 'p'
 //   :name (named parameter)            -> @name        (not '::' casts)
 //   CREATE COLUMN|ROW TABLE            -> CREATE TABLE
+// Whole statements, in the forms InstalaciaKonta, Struktura and DodavkaInstalator send them:
+//   CREATE USER u PASSWORD "p" NO FORCE_FIRST_PASSWORD_CHANGE -> CREATE USER u PASSWORD 'p' (a login role)
+//   GRANT x ON SCHEMA s TO u           -> GRANT USAGE ON SCHEMA s TO u; GRANT x ON ALL TABLES IN SCHEMA s TO u
+//   ALTER TABLE t ADD (column def)     -> ALTER TABLE t ADD column def
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Sap.Data.Hana
 {
     public static class HanaSql
     {
+        private static readonly Regex i_rxUser = new Regex(@"^\s*CREATE\s+USER\s+(\w+)\s+PASSWORD\s+""((?:[^""]|"""")*)""\s+NO\s+FORCE_FIRST_PASSWORD_CHANGE\s*$", RegexOptions.IgnoreCase);
+        private static readonly Regex i_rxSchema = new Regex(@"^\s*GRANT\s+(.+?)\s+ON\s+SCHEMA\s+(""(?:[^""]|"""")*""|\w+)\s+TO\s+(.+)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex i_rxAdd = new Regex(@"^(\s*ALTER\s+TABLE\s+.+?\s+ADD\s*)\((.*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+
         public static string m_Prepis(string a_sSql)
         {
-            string s = a_sSql ?? "";
+            string s = i_rxUser.Replace(a_sSql ?? "", m => "CREATE USER " + m.Groups[1].Value + " PASSWORD '"
+                + m.Groups[2].Value.Replace("\"\"", "\"").Replace("'", "''") + "'");
+            s = i_rxSchema.Replace(s, "GRANT USAGE ON SCHEMA $2 TO $3; GRANT $1 ON ALL TABLES IN SCHEMA $2 TO $3");
+            s = i_rxAdd.Replace(s, "$1$2");
             StringBuilder sb = new StringBuilder(s.Length + 16);
             // LIMIT cakajuci na koniec SELECTu: hlbka zatvoriek, v ktorej SELECT stoji, a pocet riadkov.
             Stack<KeyValuePair<int, string>> stkLimit = new Stack<KeyValuePair<int, string>>();

@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using CALLAZA.EFAKTURY.Lib.Data;
+using CALLAZA.EFAKTURY.Lib.Install;
 using CALLAZA.EFAKTURY.Tests.Lib;
 using CALLAZA.EFAKTURY.Ui;
 using Xunit;
@@ -48,6 +50,9 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
         public void Aktualizuj_DodavkaDoNovejSpolocnejDatabazy()
         {
             string sDb = "DF_UI" + EfakturaDbProstredie.m_NovyDocEntry();
+            string sKonto = "efprev" + EfakturaDbProstredie.m_NovyDocEntry();
+            object oUsrs = _p.m_Skalar("SELECT \"U_CALLAZA_USRS\" FROM \"@CALLAZA_FSERV\"");
+            object oPusrs = _p.m_Skalar("SELECT \"U_CALLAZA_PUSRS\" FROM \"@CALLAZA_FSERV\"");
             UiKlient k = m_Otvor();
             try
             {
@@ -55,7 +60,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
                 k.p_App.m_ZadajHodnotu(c_sForm, "EDDB", sDb);
                 Assert.Equal("databáza neexistuje", k.m_Text(c_sForm, "V_STRI"));
                 k.p_Odpovede.Enqueue(1); // Aktualizácia ePoštárov - pokračovať
-                Task konta = m_Konta("efprev" + EfakturaDbProstredie.m_NovyDocEntry(), "Prevadzka1", f => { });
+                Task konta = m_Konta(sKonto, "Prevadzka1", f => { });
 
                 k.p_App.m_StlacPolozku(c_sForm, "BTNAKT");
 
@@ -66,12 +71,23 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
                 Assert.True(Convert.ToInt32(_p.m_Skalar("SELECT COUNT(*) FROM \"" + sDb + "\".\"KurierAPIWebServis\"")) > 0);
                 Assert.Equal(sDb, _p.m_Skalar("SELECT \"U_CALLAZA_DBN\" FROM \"@CALLAZA_FNAS\""));
                 Assert.StartsWith("verzia ", k.m_Text(c_sForm, "V_DODI"));
+                // zabudovane pravidla vo firemnej databaze; prevadzkove konto zalozene, overene prihlasenim, v nastaveniach
+                Assert.True(sLog.Contains("Pravidlá do firemnej DB (samostatný krok): zapísaných 3."), sLog);
+                Assert.Equal(6, Convert.ToInt32(_p.m_Skalar("SELECT COUNT(*) FROM \"@CALLAZA_FPREV\" WHERE \"Code\" LIKE '-%' AND \"U_CALLAZA_SKUP\" = 'PEPPOL_TYP'")));
+                Assert.True(sLog.Contains(">>> HOTOVO - " + sKonto + " má práva a je v nastaveniach."), sLog);
+                Assert.Equal(sKonto, _p.m_Skalar("SELECT \"U_CALLAZA_USRS\" FROM \"@CALLAZA_FSERV\""));
+                Assert.Equal("", InstalaciaKonta.m_OverPrihlasenim(_p.p_Kontext.p_SqlServer, sKonto, "Prevadzka1", sDb, _p.p_Firma, DbPlatform.Hana));
+                Assert.NotEqual("", InstalaciaKonta.m_OverPrihlasenim(_p.p_Kontext.p_SqlServer, sKonto, "Ine", sDb, _p.p_Firma, DbPlatform.Hana));
                 k.p_App.Forms.Item(c_sForm).Close();
             }
             finally
             {
                 _p.m_Vykonaj("UPDATE \"@CALLAZA_FNAS\" SET \"U_CALLAZA_DBN\" = 'DF_Common'");
+                _p.m_Vykonaj("UPDATE \"@CALLAZA_FSERV\" SET \"U_CALLAZA_USRS\" = :p0, \"U_CALLAZA_PUSRS\" = :p1", oUsrs, oPusrs);
+                _p.m_Vykonaj("DELETE FROM \"@CALLAZA_FPREV\" WHERE \"Code\" LIKE '-%'");
                 try { _p.m_Vykonaj("DROP SCHEMA \"" + sDb + "\" CASCADE"); } catch (Exception) { }
+                // rola PostgreSQL plati pre cely klaster: zmaze sa aj s pravami v tejto databaze
+                try { _p.m_Vykonaj("GRANT " + sKonto + " TO CURRENT_USER; DROP OWNED BY " + sKonto + "; DROP ROLE " + sKonto); } catch (Exception) { }
             }
         }
 
