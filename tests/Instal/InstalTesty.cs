@@ -162,6 +162,11 @@ namespace CALLAZA.EFAKTURY.Tests.Instal
                 {
                     // spolocna databaza je ponuknuta z nastaveni firmy, ktore zadane SQL konto precitalo
                     Assert.True(m_Cakaj(delegate { lock (sb) return sb.ToString().Contains(asOdpovede[i]); }, 30), sb.ToString());
+                    // Mono's terminal driver asks the terminal for the cursor position (ESC[6n) before it reads a
+                    // line; no terminal answers here, so the answer is typed only after the driver stops waiting
+                    // for it (about a second), or the driver would take its first character
+                    if (m_Cakaj(delegate { lock (sb) { string sVystup = sb.ToString(); return sVystup.IndexOf("\u001b[6n", sVystup.LastIndexOf(asOdpovede[i], StringComparison.Ordinal), StringComparison.Ordinal) >= 0; } }, 2))
+                        Thread.Sleep(1500);
                     p.StandardInput.Write(asOdpovede[i + 1] + "\n");
                     p.StandardInput.Flush();
                 }
