@@ -8,12 +8,22 @@ RUNNER="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 set +e
 # WinForms windows (mapper, dialogs) need a display: a virtual one when there is none
 XVFB=""; [ -n "${DISPLAY:-}" ] || XVFB="xvfb-run -a"
-$XVFB mono "$RUNNER" tests/bin/CALLAZA.EFAKTURY.Tests.dll -noshadow -parallel none | tee /tmp/xunit.out
+# Mono may hang unloading the test domain while a window thread is still going down: the runner is
+# given 30 minutes (the suite takes about one), and the per-test lines count when its summary is cut off
+timeout -k 10 1800 $XVFB mono "$RUNNER" tests/bin/CALLAZA.EFAKTURY.Tests.dll -noshadow -parallel none -verbose | tee /tmp/xunit.out
 rc=${PIPESTATUS[0]}
 set -e
-total=$(grep -oE 'Total: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+' || echo 0)
-failed=$(grep -oE 'Failed: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+' || echo 0)
-errors=$(grep -oE 'Errors: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+' || echo 0)
-skipped=$(grep -oE 'Skipped: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+' || echo 0)
-echo "$((total - failed - skipped)) passed, $((failed + errors)) failed"
-[ "$rc" -eq 0 ] && [ "$total" -gt 0 ]
+if grep -q 'Total: [0-9]' /tmp/xunit.out; then
+  total=$(grep -oE 'Total: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+')
+  failed=$(( $(grep -oE 'Failed: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+') + $(grep -oE 'Errors: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+') ))
+  skipped=$(grep -oE 'Skipped: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+')
+  passed=$((total - failed - skipped))
+elif grep -q '^  Finished:' /tmp/xunit.out; then
+  failed=$(grep -c '\[FAIL\]$' /tmp/xunit.out || true)
+  passed=$(( $(grep -c '\[FINISHED\]' /tmp/xunit.out || true) - failed ))
+  rc=$([ "$failed" -eq 0 ] && echo 0 || echo 1)
+else
+  passed=0; failed=1
+fi
+echo "$passed passed, $failed failed"
+[ "$rc" -eq 0 ] && [ "$failed" -eq 0 ] && [ "$passed" -gt 0 ]
