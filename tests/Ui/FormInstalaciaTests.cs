@@ -43,7 +43,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
                 at[4].Text = a_sHeslo;
                 Dialog.m_Stlac(f, "Pokračovať");
                 a_poVyplneni(f);
-            });
+            }, 60, "FormKonta"); // the accounts dialog (internal to the UI library), not a window left by another test
         }
 
         [Fact]

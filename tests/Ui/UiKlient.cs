@@ -99,7 +99,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
     /// </summary>
     public static class Dialog
     {
-        public static Task m_Odpovedz<T>(Action<T> a_akcia, int a_iSekund = 60) where T : WinForm
+        public static Task m_Odpovedz<T>(Action<T> a_akcia, int a_iSekund = 60, string a_sMenoTypu = null) where T : WinForm
         {
             // typy WinForms sa inicializuju na vlakne testu, nie naraz s nim na vlakne cakania
             if (System.Windows.Forms.Application.OpenForms.Count < 0) throw new InvalidOperationException();
@@ -108,7 +108,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
                 DateTime dtKoniec = DateTime.Now.AddSeconds(a_iSekund);
                 while (DateTime.Now < dtKoniec)
                 {
-                    T f = m_Najdi<T>();
+                    T f = m_Najdi<T>(a_sMenoTypu);
                     if (f != null)
                     {
                         Exception chyba = null;
@@ -132,13 +132,13 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
             a_t.Wait();
         }
 
-        private static T m_Najdi<T>() where T : WinForm
+        private static T m_Najdi<T>(string a_sMenoTypu) where T : WinForm
         {
             try
             {
                 foreach (WinForm f in System.Windows.Forms.Application.OpenForms.Cast<WinForm>().ToArray())
                 {
-                    if (f is T && f.IsHandleCreated && f.Visible) return (T)f;
+                    if (f is T && f.IsHandleCreated && f.Visible && (a_sMenoTypu == null || f.GetType().Name == a_sMenoTypu)) return (T)f;
                 }
             }
             catch (InvalidOperationException) { }
