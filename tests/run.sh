@@ -8,10 +8,19 @@ RUNNER="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 set +e
 # WinForms windows (mapper, dialogs) need a display: a virtual one when there is none
 XVFB=""; [ -n "${DISPLAY:-}" ] || XVFB="xvfb-run -a"
-# Mono may hang unloading the test domain while a window thread is still going down: the runner is
-# given 30 minutes (the suite takes about one), and the per-test lines count when its summary is cut off
-timeout -k 10 1800 $XVFB mono "$RUNNER" tests/bin/CALLAZA.EFAKTURY.Tests.dll -noshadow -parallel none -verbose | tee /tmp/xunit.out
-rc=${PIPESTATUS[0]}
+# Mono may hang unloading the test domain while a window thread of the UI is still going down: once
+# the runner has said "Finished", it gets a minute to print its summary, then the per-test lines count
+# (the whole run gets 30 minutes; it takes about two)
+$XVFB mono "$RUNNER" tests/bin/CALLAZA.EFAKTURY.Tests.dll -noshadow -parallel none -verbose > /tmp/xunit.out 2>&1 &
+pid=$!
+tail -f /tmp/xunit.out --pid=$pid &
+waited=0; elapsed=0
+while kill -0 $pid 2>/dev/null; do
+  sleep 2; elapsed=$((elapsed + 2))
+  if grep -q '^  Finished:' /tmp/xunit.out; then waited=$((waited + 2)); fi
+  if [ $waited -ge 60 ] || [ $elapsed -ge 1800 ]; then pkill -KILL -P $pid 2>/dev/null; kill -KILL $pid 2>/dev/null; pkill -KILL -f "xunit.console.exe tests/bin/CALLAZA.EFAKTURY.Tests.dll" 2>/dev/null; break; fi
+done
+wait $pid; rc=$?
 set -e
 if grep -q 'Total: [0-9]' /tmp/xunit.out; then
   total=$(grep -oE 'Total: [0-9]+' /tmp/xunit.out | tail -1 | grep -oE '[0-9]+')
