@@ -1,4 +1,4 @@
 using System.Runtime.CompilerServices;
 
-// Testy zámkov, licencie a servisného kľúča (tests/Mapper) siahajú na internal triedy.
+// Testy zámkov (tests/Mapper) siahajú na internal triedy.
 [assembly: InternalsVisibleTo("CALLAZA.EFAKTURY.Tests")]

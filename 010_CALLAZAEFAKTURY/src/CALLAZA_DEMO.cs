@@ -1,10 +1,10 @@
 // The segment's demo mode (the project's own class, absent from the first commit, written from its
 // callers). CALLAZA_AddOn.CALLAZA_m_UseDemoSetting switches it on when the licence does not verify.
-// In demo mode CALLAZA_SAPMENU creates only the menu entries without a module or with the demo
-// flag Y (their captions get " (demo)"), and every action of the menu and of the hook on the
-// client's forms asks CALLAZA_m_CheckDemo first: without a licence an action may run only while
-// the e-post module (EPOST: receiving, sending, validating, status), on which they all work, may
-// be tried - its demo flag in the segment's module resource. A refusal comes with its message.
+// In demo mode CALLAZA_SAPMENU creates only the menu entries without a module (no module of the
+// segment's module resource and no menu entry has the demo flag Y), and every action of the menu
+// and of the hook on the client's forms asks CALLAZA_m_CheckDemo first: without a licence the
+// e-post module (EPOST: receiving, sending, validating, status), on which they all work, may not be
+// tried, so each action is refused with its message and does nothing.
 using System;
 using CALLAZA.Base;
 

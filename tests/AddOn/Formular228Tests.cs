@@ -15,6 +15,7 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
         public Formular228Tests(NovaFirma a_f)
         {
             _app = a_f.p_Spusteny.p_App;
+            a_f.p_Spusteny.m_ZaKontrolou();
         }
 
         [Fact]

@@ -17,6 +17,7 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
         {
             _s = a_f.p_Spusteny;
             _app = _s.p_App;
+            _s.m_ZaKontrolou();
         }
 
         private string m_Formular(string a_sTyp)

@@ -39,6 +39,7 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
             using (SpustenySegment s = new SpustenySegment(_p.p_Firma))
             {
                 s.m_Spusti(null);
+                s.m_ZaKontrolou();
                 int iStav = s.p_App.p_StavovyRiadok.Count;
 
                 s.p_App.m_KlikniMenu("CALLAZA_EF_PrijemPosty");
@@ -57,6 +58,7 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
             using (SpustenySegment s = new SpustenySegment(_p.p_Firma))
             {
                 s.m_Spusti(null);
+                s.m_ZaKontrolou();
                 // klient ukazuje fakturu: hlavickovy zdroj dat formulara 133 nesie jej kluc
                 SAPbouiCOM.Form f = s.p_App.m_OtvorFormular("133");
                 SAPbouiCOM.DBDataSource ds = f.DataSources.DBDataSources.Add("OINV");
@@ -78,6 +80,28 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
                 s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_STAV");
                 Assert.Equal("eFAKTURA: Stav: DELIVERED", s.p_App.StatusBar.p_Text);
                 Assert.Equal("O", _p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = '13' AND \"SrcObjAbs\" = :p0", iEntry));
+            }
+        }
+
+        [Fact]
+        public void Demo_AkciaZMenuAPravyKlikOdmietnuteBezZmenyVDatabaze()
+        {
+            int iEntry = _p.m_Faktura(2);
+            using (SpustenySegment s = new SpustenySegment(_p.p_Firma))
+            {
+                s.m_Spusti(null);
+                // licencia odmietnuta: akcia z menu povie preco; prijem posty v menu nie je
+                s.p_App.m_KlikniMenu("CALLAZA_EF_KontrolaNastaveni");
+                Assert.Equal("Demo verzia: modul EPOST sa bez licencie nedá vyskúšať.", s.p_App.p_Spravy[s.p_App.p_Spravy.Count - 1]);
+                Assert.Throws<InvalidOperationException>(() => s.p_App.m_KlikniMenu("CALLAZA_EF_PrijemPosty"));
+                // pravy klik na fakture odoslanie neponukne a nic sa nezapise
+                SAPbouiCOM.Form f = s.p_App.m_OtvorFormular("133");
+                SAPbouiCOM.DBDataSource ds = f.DataSources.DBDataSources.Add("OINV");
+                ds.SetValue("DocEntry", 0, iEntry.ToString());
+                ds.SetValue("ObjType", 0, "13");
+                Assert.Throws<InvalidOperationException>(() => s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_ODOS"));
+                Assert.Null(_p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = '13' AND \"SrcObjAbs\" = :p0", iEntry));
+                Assert.Equal("0", Convert.ToString(_p.m_Skalar("SELECT COUNT(*) FROM \"@CALLAZA_FXMLIO\" WHERE \"U_CALLAZA_DOCENT\" = :p0", iEntry)));
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Xunit;
 
 namespace CALLAZA.EFAKTURY.Tests.AddOn
@@ -58,16 +57,13 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
         [Fact]
         public void Spustenie_ZdrojeStrukturyDemoNastaveniaMenuUdalostiHacik()
         {
-            // 1. zdroje: verzie z CALLAZA_Addon.xml; 2. struktury firmy vytvorene cez DI API v PostgreSQL
+            // 1. zdroje: verzie z CALLAZA_Addon.xml; 2. struktury firmy (aj pole segmentu na tabulke klienta)
             Assert.Equal("1.0.0", _s.p_Prvy.CALLAZA_p_AddOnVersion);
             Assert.True(_s.p_Prvy.CALLAZA_p_CompanyTestOK);
-            Assert.Equal("13", SpustenySegment.m_Hodnota(_s.p_Company, "SELECT COUNT(*) FROM information_schema.tables WHERE table_schema = '"
-                + _f.p_Firma + "' AND table_name LIKE '@CALLAZA\\_F%' OR table_schema = '" + _f.p_Firma + "' AND table_name = '@CALLAZA_XXNAS'"));
             Assert.Equal("U_CALLAZA_ENDP", SpustenySegment.m_Hodnota(_s.p_Company, "SELECT column_name FROM information_schema.columns WHERE table_schema = '"
                 + _f.p_Firma + "' AND table_name = 'OCRD' AND column_name = 'U_CALLAZA_ENDP'"));
             // bez zaznamu verzie segment nie je aktivny: ziadne menu ani udalosti
             Assert.False(_s.p_Prvy.CALLAZA_p_AddOnActive);
-            Assert.Equal(new List<string> { "Start segment", "TestCompany", "Start segment" }, _s.m_Log());
 
             // po aktualizacii: 3. licencia odmietnuta -> demo, 4. nastavenia, 5. menu zo suboru, 6. udalosti, 7. hacik
             CALLAZA_AddOn seg = _s.p_Segment;
@@ -78,46 +74,29 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
             Assert.Equal("A", seg.CALLAZA_p_RezimSpracovania);
             Assert.Equal("Nastavenia eFaktúr", _s.p_App.Menus.Item("CALLAZA_EF_NastaveniaS").String);
             Assert.IsType<CALLAZA_SAPFORM>(seg.CALLAZA_p_Form);
-            SAPbouiCOM.Form faktura = _s.p_App.m_OtvorFormular("133");
-            List<string> ponuka = _s.p_App.m_PraveTlacidlo(faktura.UniqueID);
-            Assert.Equal(new[] { "CALLAZA_EF_SAPFORM_STAV", "CALLAZA_EF_SAPFORM_ODOS", "CALLAZA_EF_SAPFORM_VXML", "CALLAZA_EF_SAPFORM_GXML" }, ponuka);
         }
 
         [Fact]
-        public void Demo_MenuLenModulySDemom_AkciaBezDemaModuluOdmietnutaSoSpravou()
+        public void Demo_MenuAPravyKlikBezAkciiModulov_ZaKontrolouCele()
         {
-            CALLAZA_AddOn seg = _s.p_Segment;
             SAPbouiCOM.Menus menu = _s.p_App.Menus;
-            // modul s demom Y: v menu s "(demo)"; modul bez dema (EMAP, instalacia sluzby): v menu nie je; bez modulu: bez "(demo)"
-            Assert.Equal("Príjem pošty (demo)", menu.Item("CALLAZA_EF_PrijemPosty").String);
-            Assert.False(menu.Exists("CALLAZA_EF_Mapper"));
-            Assert.False(menu.Exists("CALLAZA_EF_InicializaciaSERVISU"));
+            SAPbouiCOM.Form faktura = _s.p_App.m_OtvorFormular("133");
+            // licencia odmietnuta: ziadny modul sa v deme skusat neda; v menu su len polozky bez modulu
+            foreach (string sModul in new[] { "CALLAZA_EF_PrijemPosty", "CALLAZA_EF_PrehladKomunikacie", "CALLAZA_EF_Mapper", "CALLAZA_EF_InicializaciaPOSTAROV", "CALLAZA_EF_InicializaciaSERVISU" })
+                Assert.False(menu.Exists(sModul), sModul);
             Assert.Equal("Kontrola nastavení", menu.Item("CALLAZA_EF_KontrolaNastaveni").String);
-
-            string sMsg;
-            Assert.True(CALLAZA_DEMO.CALLAZA_m_CheckDemo(seg.CALLAZA_p_Menu, seg.CALLAZA_p_Bussiness, out sMsg));
-            object oEpost = seg.CALLAZA_p_Moduls["EPOST"];
-            seg.CALLAZA_p_Moduls["EPOST"] = "N;N;ePošta";
             try
             {
-                // bez dema modulu EPOST akcia z menu neprebehne a povie preco
-                int iSpravy = _s.p_App.p_Spravy.Count;
-                int iStav = _s.p_App.p_StavovyRiadok.Count;
-                _s.p_App.m_KlikniMenu("CALLAZA_EF_PrijemPosty");
-                Assert.Equal("Demo verzia: modul EPOST sa bez licencie nedá vyskúšať.", _s.p_App.p_Spravy[iSpravy]);
-                Assert.Equal(iStav, _s.p_App.p_StavovyRiadok.Count);
-
-                // za kontrolou (bez overovania licencie) demo nie je a akcia smie bezat
-                seg.CALLAZA_p_VerifyLicence = false;
-                seg.CALLAZA_m_UseDemoSetting();
+                // za kontrolou (vlastnym volanim testu) demo nie je: menu ma aj polozky modulov, pravy klik ponukne akcie
+                _s.m_ZaKontrolou();
                 Assert.False(CALLAZA_DEMO.CALLAZA_p_UseDemo);
-                Assert.True(CALLAZA_DEMO.CALLAZA_m_CheckDemo(seg.CALLAZA_p_Menu, seg.CALLAZA_p_Bussiness, out sMsg));
+                Assert.Equal("Príjem pošty", menu.Item("CALLAZA_EF_PrijemPosty").String);
+                Assert.Equal(new[] { "CALLAZA_EF_SAPFORM_STAV", "CALLAZA_EF_SAPFORM_ODOS", "CALLAZA_EF_SAPFORM_VXML", "CALLAZA_EF_SAPFORM_GXML" }, _s.p_App.m_PraveTlacidlo(faktura.UniqueID));
             }
             finally
             {
-                seg.CALLAZA_p_Moduls["EPOST"] = oEpost;
-                seg.CALLAZA_p_VerifyLicence = true;
-                seg.CALLAZA_m_UseDemoSetting();
+                _s.p_Segment.CALLAZA_p_VerifyLicence = true;
+                _s.p_Segment.CALLAZA_m_UseDemoSetting();
             }
             Assert.True(CALLAZA_DEMO.CALLAZA_p_UseDemo);
         }

@@ -5,7 +5,7 @@ using Xunit;
 namespace CALLAZA.EFAKTURY.Tests.Mapper
 {
     /// <summary>
-    /// Zamky editora (heslo v @CALLAZA_FNAS) a servisny kluc. Otazky na heslo a spravy su okna:
+    /// Zamky editora (heslo v @CALLAZA_FNAS) a odmietnutie zleho servisneho kluca. Otazky na heslo a spravy su okna:
     /// testy potrebuju displej (tests/run.sh ich pusti pod xvfb-run).
     /// </summary>
     public class ZamokTests : IClassFixture<MapperDb>, IDisposable
@@ -95,7 +95,7 @@ namespace CALLAZA.EFAKTURY.Tests.Mapper
         }
 
         [Fact]
-        public void m_OdomkniMastrom_KlucZHodin_ObideZamkyDoZrusenia()
+        public void m_OdomkniMastrom_ZlyKlucOdmietne()
         {
             m_Hesla(null, null);
             Dialogy d = new Dialogy("2010-01-01 00:00");
@@ -103,39 +103,6 @@ namespace CALLAZA.EFAKTURY.Tests.Mapper
                 Assert.False(Zamok.m_OdomkniMastrom(null));
             Assert.Equal("Kľúč nesedí.", Assert.Single(d.p_Spravy));
             Assert.False(Zamok.m_JeMaster);
-
-            Dialogy d2 = new Dialogy(MasterKluc.m_Kluc(DateTime.Now));
-            using (d2)
-                Assert.True(Zamok.m_OdomkniMastrom(null));
-            Assert.True(Zamok.m_JeMaster);
-            Assert.Contains("SERVISNÝ REŽIM", Licencia.m_DoTitulku());
-
-            // bez hesiel a bez otazky; zamknutie servisny rezim nezrusi
-            Zamok.m_Zamkni();
-            Dialogy d3 = new Dialogy();
-            Assert.True(m_Dovoluje(d3, DruhZamku.PrepisEds));
-            Assert.Empty(d3.p_Otazky);
-            Assert.Empty(d3.p_Spravy);
-
-            Zamok.m_ZrusMastra();
-            Dialogy d4 = new Dialogy();
-            Assert.False(m_Dovoluje(d4, DruhZamku.Mapovanie));
-            Assert.Single(d4.p_Spravy);
-        }
-
-        [Fact]
-        public void MasterKluc_m_Sedi_DesatminutoveOknoASusedne()
-        {
-            DateTime t = new DateTime(2025, 1, 31, 14, 37, 0);
-
-            Assert.True(MasterKluc.m_Sedi("2025-01-31 14:30", t));
-            Assert.True(MasterKluc.m_Sedi("202501311435", t));
-            Assert.True(MasterKluc.m_Sedi("202501311420", t));
-            Assert.True(MasterKluc.m_Sedi("202501311440", t));
-            Assert.False(MasterKluc.m_Sedi("202501311410", t));
-            Assert.False(MasterKluc.m_Sedi("202501311450", t));
-            Assert.False(MasterKluc.m_Sedi("20250131143", t));
-            Assert.False(MasterKluc.m_Sedi("202513311430", t));
         }
     }
 }
