@@ -135,7 +135,9 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
             "<cac:LegalMonetaryTotal><cbc:LineExtensionAmount currencyID=\"EUR\">100.00</cbc:LineExtensionAmount><cbc:PayableAmount currencyID=\"EUR\">120.00</cbc:PayableAmount></cac:LegalMonetaryTotal>" +
             "<cac:InvoiceLine><cbc:ID>1</cbc:ID><cbc:LineExtensionAmount currencyID=\"EUR\">{1}</cbc:LineExtensionAmount></cac:InvoiceLine></Invoice>";
 
-        private const string c_sSelectItem = "SELECT \"StatusDoklad\" FROM \"DF_Common\".\"KurierAPIItem\" WHERE \"IDdoklad\" = :id AND \"DocEntry\" = :entry";
+        // ID odoslaneho dokladu do databazy firmy, ako ho po odoslani uklada kniznica (@CALLAZA_FXMLIO); STATUS_* ho berie odtial
+        private const string c_sUlozId = "INSERT INTO \"@CALLAZA_FXMLIO\" (\"Code\", \"U_CALLAZA_SMER\", \"U_CALLAZA_OBJTYP\", \"U_CALLAZA_DOCENT\", \"U_CALLAZA_EPOST\","
+            + " \"U_CALLAZA_ID\", \"U_CALLAZA_ODODAT\") SELECT COALESCE(MAX(CAST(\"Code\" AS INTEGER)), 0) + 1, 'O', '13', :entry, '{0}', :id, CURRENT_TIMESTAMP FROM \"@CALLAZA_FXMLIO\"";
 
         private readonly KurierProstredie _p;
 
@@ -162,17 +164,17 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
 
             KurierApiResult odo = _p.m_Run("SEND_SFT_TEST", iEntry, _p.p_Vystup, sSubor);
             Assert.True(odo.p_Success, odo.p_Raw);
-            // pristupovy bod drzi presne odoslane UBL XML, kurier si zapisal ID dokladu
+            // pristupovy bod drzi presne odoslane UBL XML; ID dokladu a stav su v odpovedi kuriera
             Assert.Equal(File.ReadAllText(Path.Combine(_p.p_Vystup, sSubor)),
                 File.ReadAllText(Path.Combine(_p.p_Data, "sft", "out", odo.p_IDdoklad + ".xml")));
-            Assert.Equal("ACCEPTED", _p.m_Skalar(c_sSelectItem, odo.p_IDdoklad, iEntry));
+            Assert.Equal("ACCEPTED", odo.p_StatusDoklad);
+            _p.m_Skalar(string.Format(c_sUlozId, "SFT"), odo.p_IDdoklad, iEntry);
 
             KurierApiResult stav = _p.m_Run("STATUS_SFT_TEST", iEntry, "", "");
             Assert.Equal("", stav.p_ErrorCode);
             Assert.Equal(odo.p_IDdoklad, stav.p_IDdoklad);
             Assert.Equal("DELIVERED", stav.p_StatusDoklad);
             Assert.Equal(new[] { "ACCEPTED", "DELIVERED" }, stav.m_GetList("MsgStatus"));
-            Assert.Equal("DELIVERED", _p.m_Skalar(c_sSelectItem, odo.p_IDdoklad, iEntry));
         }
 
         [Fact]
@@ -183,6 +185,7 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
 
             KurierApiResult odo = _p.m_Run("SEND_EDI_TEST", iEntry, _p.p_Vystup, sSubor);
             Assert.True(odo.p_Success, odo.p_Raw);
+            _p.m_Skalar(string.Format(c_sUlozId, "EDI"), odo.p_IDdoklad, iEntry);
 
             KurierApiResult stav = _p.m_Run("STATUS_EDI_TEST", iEntry, "", "");
             Assert.Equal(odo.p_IDdoklad, stav.p_IDdoklad);

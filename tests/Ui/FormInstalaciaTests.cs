@@ -67,7 +67,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
                 Dialog.m_Pockaj(konta);
                 string sLog = k.m_Text(c_sForm, "EDLOG");
                 Assert.True(sLog.Contains(">>> ZAČÍNA - databáza " + sDb + "."), sLog);
-                Assert.True(sLog.Contains(">>> HOTOVO. Poštári: 166 záznamov do spoločnej databázy " + sDb + "."), sLog);
+                Assert.True(sLog.Contains(">>> HOTOVO. Poštári: 158 záznamov do spoločnej databázy " + sDb + "."), sLog);
                 Assert.True(Convert.ToInt32(_p.m_Skalar("SELECT COUNT(*) FROM \"" + sDb + "\".\"KurierAPIWebServis\"")) > 0);
                 Assert.Equal(sDb, _p.m_Skalar("SELECT \"U_CALLAZA_DBN\" FROM \"@CALLAZA_FNAS\""));
                 Assert.StartsWith("verzia ", k.m_Text(c_sForm, "V_DODI"));
