@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Stand-in database for the ERP's HANA server (not part of the product): creates a PostgreSQL
 # database and loads the HANA built-ins, the ERP host's tables, the tables the DI API stand-in
-# (stubs/SAPbobsCOM/di_api_tables.sql) works on, and the segment's own user tables.
+# (stubs/SAPbobsCOM/di_api_tables.sql) works on, the segment's own user tables, and the ERP's own account of the
+# company schema (B1_<hex>_RW) with its read/write role.
 #
 # Connection conventions shared by the HANA provider stand-in (stubs/Sap.Data.Hana) and the DI API
 # stand-in (stubs/SAPbobsCOM); every value can be overridden by the environment variable named:
@@ -64,4 +65,17 @@ run -c "CREATE SCHEMA \"$FIRMA\"; CREATE SCHEMA \"$COMMON\";"
 run -f 01_hana_builtins.sql
 { echo "SET search_path = \"$FIRMA\", public;"; cat 02_erp_tables.sql "$ROOT/stubs/SAPbobsCOM/di_api_tables.sql" "$ROOT/007_CALLAZAEFAKTURYLib/SqlSource/CALLAZA_UserTables.sql"; } | run
 { echo "SET search_path = \"$FIRMA\", public;"; cat 03_banka_tables.sql; } | run
+
+# the ERP's own account of the company schema, B1_<hex of the schema name>_RW, with its role holding the
+# schema's read and write (SYS.GRANTED_ROLES shows it; InstalaciaKonta copies it to the operating account).
+# The account is named unquoted (PostgreSQL keeps it in lower case), the role in capitals as the catalogue
+# view gives it; roles are the cluster's, so they are made once and only given the rights of this database.
+SAP="B1_$(printf '%s' "$FIRMA" | od -An -tx1 | tr -d ' \n' | tr a-f A-F)_RW"
+run -c "DO \$\$ BEGIN
+  IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = lower('$SAP')) THEN CREATE ROLE $SAP LOGIN; END IF;
+  IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = '${SAP}_ROLE') THEN CREATE ROLE \"${SAP}_ROLE\"; END IF; END \$\$;
+  GRANT \"${SAP}_ROLE\" TO $SAP;
+  GRANT USAGE ON SCHEMA \"$FIRMA\" TO \"${SAP}_ROLE\";
+  GRANT SELECT, INSERT, UPDATE, DELETE ON ALL TABLES IN SCHEMA \"$FIRMA\" TO \"${SAP}_ROLE\";
+  ALTER DEFAULT PRIVILEGES IN SCHEMA \"$FIRMA\" GRANT SELECT, INSERT, UPDATE, DELETE ON TABLES TO \"${SAP}_ROLE\";"
 echo "database $DB on $HOST:$PORT ready: schemas $FIRMA (company), $COMMON (common DB), user $USR"

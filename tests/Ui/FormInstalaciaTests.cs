@@ -16,7 +16,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
     /// </summary>
     public class FormInstalaciaTests : IClassFixture<EfakturaDbProstredie>
     {
-        private const string c_sForm = "CALLAZA_INST";
+        internal const string c_sForm = "CALLAZA_INST";
         private readonly EfakturaDbProstredie _p;
 
         public FormInstalaciaTests(EfakturaDbProstredie a_p)
@@ -32,7 +32,7 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
         }
 
         /// <summary>V okne kont vyplni instalacne konto (pouzivatel databazy) a prevadzkove konto, potom Pokracovat.</summary>
-        private static Task m_Konta(string a_sPrevadzkove, string a_sHeslo, Action<Form> a_poVyplneni)
+        internal static Task m_Konta(string a_sPrevadzkove, string a_sHeslo, Action<Form> a_poVyplneni)
         {
             return Dialog.m_Odpovedz<Form>(f =>
             {
@@ -49,45 +49,27 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
         [Fact]
         public void Aktualizuj_DodavkaDoNovejSpolocnejDatabazy()
         {
-            string sDb = "DF_UI" + EfakturaDbProstredie.m_NovyDocEntry();
-            string sKonto = "efprev" + EfakturaDbProstredie.m_NovyDocEntry();
-            object oUsrs = _p.m_Skalar("SELECT \"U_CALLAZA_USRS\" FROM \"@CALLAZA_FSERV\"");
-            object oPusrs = _p.m_Skalar("SELECT \"U_CALLAZA_PUSRS\" FROM \"@CALLAZA_FSERV\"");
-            UiKlient k = m_Otvor();
-            try
+            using (PrevadzkoveKonto pk = new PrevadzkoveKonto(_p, k =>
             {
                 Assert.StartsWith("verzia ", k.m_Text(c_sForm, "V_DODN"));
-                k.p_App.m_ZadajHodnotu(c_sForm, "EDDB", sDb);
                 Assert.Equal("databáza neexistuje", k.m_Text(c_sForm, "V_STRI"));
-                k.p_Odpovede.Enqueue(1); // Aktualizácia ePoštárov - pokračovať
-                Task konta = m_Konta(sKonto, "Prevadzka1", f => { });
-
-                k.p_App.m_StlacPolozku(c_sForm, "BTNAKT");
-
-                Dialog.m_Pockaj(konta);
-                string sLog = k.m_Text(c_sForm, "EDLOG");
+            }))
+            {
+                string sDb = pk.p_Db, sKonto = pk.p_Konto, sLog = pk.p_Klient.m_Text(c_sForm, "EDLOG");
                 Assert.True(sLog.Contains(">>> ZAČÍNA - databáza " + sDb + "."), sLog);
                 Assert.True(sLog.Contains(">>> HOTOVO. Poštári: 158 záznamov do spoločnej databázy " + sDb + "."), sLog);
                 Assert.True(Convert.ToInt32(_p.m_Skalar("SELECT COUNT(*) FROM \"" + sDb + "\".\"KurierAPIWebServis\"")) > 0);
                 Assert.Equal(sDb, _p.m_Skalar("SELECT \"U_CALLAZA_DBN\" FROM \"@CALLAZA_FNAS\""));
-                Assert.StartsWith("verzia ", k.m_Text(c_sForm, "V_DODI"));
+                Assert.StartsWith("verzia ", pk.p_Klient.m_Text(c_sForm, "V_DODI"));
                 // zabudovane pravidla vo firemnej databaze; prevadzkove konto zalozene, overene prihlasenim, v nastaveniach
                 Assert.True(sLog.Contains("Pravidlá do firemnej DB (samostatný krok): zapísaných 3."), sLog);
                 Assert.Equal(6, Convert.ToInt32(_p.m_Skalar("SELECT COUNT(*) FROM \"@CALLAZA_FPREV\" WHERE \"Code\" LIKE '-%' AND \"U_CALLAZA_SKUP\" = 'PEPPOL_TYP'")));
                 Assert.True(sLog.Contains(">>> HOTOVO - " + sKonto + " má práva a je v nastaveniach."), sLog);
+                // roly vlastneho konta ERP firmy (citanie a zapis firemnej schemy) ma aj prevadzkove konto
+                Assert.True(sLog.Contains("PRIDELENÁ (podľa " + InstalaciaKonta.m_SapRwKonto(_p.p_Firma) + ")"), sLog);
                 Assert.Equal(sKonto, _p.m_Skalar("SELECT \"U_CALLAZA_USRS\" FROM \"@CALLAZA_FSERV\""));
-                Assert.Equal("", InstalaciaKonta.m_OverPrihlasenim(_p.p_Kontext.p_SqlServer, sKonto, "Prevadzka1", sDb, _p.p_Firma, DbPlatform.Hana));
+                Assert.Equal("", InstalaciaKonta.m_OverPrihlasenim(_p.p_Kontext.p_SqlServer, sKonto, PrevadzkoveKonto.c_sHeslo, sDb, _p.p_Firma, DbPlatform.Hana));
                 Assert.NotEqual("", InstalaciaKonta.m_OverPrihlasenim(_p.p_Kontext.p_SqlServer, sKonto, "Ine", sDb, _p.p_Firma, DbPlatform.Hana));
-                k.p_App.Forms.Item(c_sForm).Close();
-            }
-            finally
-            {
-                _p.m_Vykonaj("UPDATE \"@CALLAZA_FNAS\" SET \"U_CALLAZA_DBN\" = 'DF_Common'");
-                _p.m_Vykonaj("UPDATE \"@CALLAZA_FSERV\" SET \"U_CALLAZA_USRS\" = :p0, \"U_CALLAZA_PUSRS\" = :p1", oUsrs, oPusrs);
-                _p.m_Vykonaj("DELETE FROM \"@CALLAZA_FPREV\" WHERE \"Code\" LIKE '-%'");
-                try { _p.m_Vykonaj("DROP SCHEMA \"" + sDb + "\" CASCADE"); } catch (Exception) { }
-                // rola PostgreSQL plati pre cely klaster: zmaze sa aj s pravami v tejto databaze
-                try { _p.m_Vykonaj("GRANT " + sKonto + " TO CURRENT_USER; DROP OWNED BY " + sKonto + "; DROP ROLE " + sKonto); } catch (Exception) { }
             }
         }
 
@@ -114,6 +96,55 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
             Assert.Equal("DF_Common", _p.m_Skalar("SELECT \"U_CALLAZA_DBN\" FROM \"@CALLAZA_FNAS\""));
             Assert.Equal("Aktualizuj", k.m_Text(c_sForm, "BTNAKT"));
             k.p_App.Forms.Item(c_sForm).Close();
+        }
+    }
+
+    /// <summary>
+    /// Inicializacia ePostarov v okne CALLAZA_INST: dodavka do novej spolocnej databazy a nove prevadzkove konto
+    /// (okno kont vyplnene ako v FormInstalaciaTests), ktore potom nastavenia firmy menuju. Okno ostane otvorene;
+    /// Dispose vrati nastavenia a zmaze databazu aj konto.
+    /// </summary>
+    public sealed class PrevadzkoveKonto : IDisposable
+    {
+        public const string c_sHeslo = "Prevadzka1";
+        public readonly string p_Db = "DF_UI" + EfakturaDbProstredie.m_NovyDocEntry();
+        public readonly string p_Konto = "efprev" + EfakturaDbProstredie.m_NovyDocEntry();
+        public readonly UiKlient p_Klient;
+        private readonly EfakturaDbProstredie _p;
+        private readonly object _oUsrs, _oPusrs;
+
+        public PrevadzkoveKonto(EfakturaDbProstredie a_p, Action<UiKlient> a_predAktualizaciou = null)
+        {
+            _p = a_p;
+            _oUsrs = a_p.m_Skalar("SELECT \"U_CALLAZA_USRS\" FROM \"@CALLAZA_FSERV\"");
+            _oPusrs = a_p.m_Skalar("SELECT \"U_CALLAZA_PUSRS\" FROM \"@CALLAZA_FSERV\"");
+            p_Klient = new UiKlient(a_p);
+            try
+            {
+                new FormInstalacia(p_Klient.p_App, p_Klient.m_Kontext()) { p_VlastneUdalosti = true, p_VlastnikKontextu = true }.m_Otvor();
+                p_Klient.p_App.m_ZadajHodnotu(FormInstalaciaTests.c_sForm, "EDDB", p_Db);
+                if (a_predAktualizaciou != null) a_predAktualizaciou(p_Klient);
+                p_Klient.p_Odpovede.Enqueue(1); // Aktualizácia ePoštárov - pokračovať
+                Task konta = FormInstalaciaTests.m_Konta(p_Konto, c_sHeslo, f => { });
+                p_Klient.p_App.m_StlacPolozku(FormInstalaciaTests.c_sForm, "BTNAKT");
+                Dialog.m_Pockaj(konta);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (p_Klient.p_App.Forms.Count > 0) p_Klient.p_App.Forms.Item(FormInstalaciaTests.c_sForm).Close();
+            _p.m_Vykonaj("UPDATE \"@CALLAZA_FNAS\" SET \"U_CALLAZA_DBN\" = 'DF_Common'");
+            _p.m_Vykonaj("UPDATE \"@CALLAZA_FSERV\" SET \"U_CALLAZA_USRS\" = :p0, \"U_CALLAZA_PUSRS\" = :p1", _oUsrs, _oPusrs);
+            _p.m_Vykonaj("DELETE FROM \"@CALLAZA_FPREV\" WHERE \"Code\" LIKE '-%'");
+            try { _p.m_Vykonaj("DROP SCHEMA \"" + p_Db + "\" CASCADE"); } catch (Exception) { }
+            // rola PostgreSQL plati pre cely klaster: zmaze sa aj s pravami v tejto databaze
+            try { _p.m_Vykonaj("GRANT " + p_Konto + " TO CURRENT_USER; DROP OWNED BY " + p_Konto + "; DROP ROLE " + p_Konto); } catch (Exception) { }
         }
     }
 }

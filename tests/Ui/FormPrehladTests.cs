@@ -268,6 +268,23 @@ namespace CALLAZA.EFAKTURY.Tests.Ui
         }
 
         [Fact]
+        public void Riadky_PrevadzkovymKontomZInicializacie()
+        {
+            string sCislo = "PK" + EfakturaDbProstredie.m_NovyDocEntry();
+            m_DoSchranky(sCislo, m_Strana("Dodavatel prijem s.r.o.", m_NoveIcDph()));
+            string sCode = m_Prijmi(sCislo);
+            // prehlad a okno riadkov pracuju s prevadzkovym kontom, ktore nastavenia menuju po inicializacii
+            using (new PrevadzkoveKonto(_p))
+            {
+                UiKlient k = m_Otvor();
+                k.p_App.m_PraveTlacidlo(c_sForm, "GDOK", "CALLAZA_P_IROZ", k.m_Riadok(c_sForm, "GDOK", "Code", sCode));
+
+                Assert.Equal(new[] { "Kancelarsky papier", "Doprava" }, k.m_Stlpec("CALLAZA_RIAD", "GRID", "Popis"));
+                m_Zavri(k);
+            }
+        }
+
+        [Fact]
         public void Previazanie_SpravySDoslouFakturouDodavatela()
         {
             string sIcDph = m_NoveIcDph();
