@@ -116,11 +116,12 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
             _app.m_KlikniMenu("CALLAZA_EF_NastaveniaS");
             string f = m_Formular("CALLAZA_FDEFNAS");
             _app.m_ZadajHodnotu(f, "CALLAZA_ESPPM", "UBL21_Invoice");
+            _app.m_ZadajHodnotu(f, "CALLAZA_ESPPD", "UBL21_CreditNote");
             int iSpravy = _app.p_Spravy.Count;
             _app.m_StlacPolozku(f, "CALLAZA_BMS");
 
-            Assert.StartsWith("Pridané formáty elektronických súborov: \"UBL21_Invoice\"", _app.p_Spravy[iSpravy]);
-            Assert.Equal("UBL21_Invoice|P", m_Db("SELECT \"Name\" || '|' || \"FrmatType\" FROM \"OFRM\""));
+            Assert.StartsWith("Pridané formáty elektronických súborov: \"UBL21_Invoice\" \"UBL21_CreditNote\"", _app.p_Spravy[iSpravy]);
+            Assert.Equal("UBL21_CreditNote|P,UBL21_Invoice|P", m_Db("SELECT STRING_AGG(\"Name\" || '|' || \"FrmatType\", ',' ORDER BY \"Name\") FROM \"OFRM\""));
             _app.m_StlacPolozku(f, "2");
         }
 

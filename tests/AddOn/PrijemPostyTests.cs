@@ -80,5 +80,35 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
                 Assert.Equal("O", _p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = '13' AND \"SrcObjAbs\" = :p0", iEntry));
             }
         }
+
+        [Fact]
+        public void PravyKlik_PrevadzkovymKontom_FakturaADobropisOdoslaneAStavDoruceny()
+        {
+            using (new Ui.PrevadzkoveKonto(_p))
+            using (SpustenySegment s = new SpustenySegment(_p.p_Firma))
+            {
+                s.m_Spusti(null);
+                s.p_Segment.CALLAZA_p_VerifyLicence = false;
+                // formular faktury (133) a dobropisu (179): doklad v hlavickovom zdroji dat, v pristupovom bode UBL s kodom typu
+                foreach (string[] a in new[] { new[] { "133", "INV", "13", "Invoice", "380" }, new[] { "179", "RIN", "14", "CreditNote", "381" } })
+                {
+                    int iEntry = _p.m_Faktura(1, a[2] == "14");
+                    SAPbouiCOM.Form f = s.p_App.m_OtvorFormular(a[0]);
+                    SAPbouiCOM.DBDataSource ds = f.DataSources.DBDataSources.Add("O" + a[1]);
+                    ds.SetValue("DocEntry", 0, iEntry.ToString());
+                    ds.SetValue("ObjType", 0, a[2]);
+
+                    s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_ODOS");
+                    object oId = _p.m_Skalar("SELECT \"U_CALLAZA_ID\" FROM \"@CALLAZA_FXMLIO\" WHERE \"U_CALLAZA_OBJTYP\" = :p0 AND \"U_CALLAZA_DOCENT\" = :p1", a[2], iEntry);
+                    Assert.True(oId != null, s.p_App.StatusBar.p_Text);
+                    string sUbl = File.ReadAllText(Path.Combine(_ap.p_Data, "sft", "out", oId + ".xml"));
+                    Assert.Contains("<" + a[3] + " xmlns=\"urn:oasis:names:specification:ubl:schema:xsd:" + a[3] + "-2\"", sUbl);
+                    Assert.Contains("<cbc:" + a[3] + "TypeCode>" + a[4] + "</cbc:" + a[3] + "TypeCode>", sUbl);
+
+                    s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_STAV");
+                    Assert.Equal("eFAKTURA: Stav: DELIVERED", s.p_App.StatusBar.p_Text);
+                }
+            }
+        }
     }
 }

@@ -13,13 +13,14 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
     /// <summary>
     /// Firma na databaze zo stubs/sql/setup.sh tak, ako ju otvara program: DI API (stand-in) pripojene
     /// na schemu firmy, nastavenia segmentu v @CALLAZA_FNAS/@CALLAZA_FSERV (SQL pouzivatel, server,
-    /// spolocna databaza, epostar SFT v rezime TEST, generovanie XML formatom UBL21_Invoice) a kontext
+    /// spolocna databaza, epostar SFT v rezime TEST, generovanie XML formatmi UBL21_Invoice a UBL21_CreditNote) a kontext
     /// EfakturaKontext.m_ZConfigu, ktory si z nich postavi spojenie cez provider HANA.
     /// </summary>
     public sealed class EfakturaDbProstredie : IDisposable
     {
         public const string c_sPostar = "SFT";
         public const string c_sSpp = "UBL21_Invoice";
+        public const string c_sSppDobropis = "UBL21_CreditNote";
         public const string c_sPartner = "CTESTEF";
         public const string c_sDph = "TEST20";
 
@@ -46,8 +47,8 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
             // nastavenia segmentu: jeden riadok v kazdej tabulke
             m_Vykonaj("DELETE FROM \"@CALLAZA_FNAS\"");
             m_Vykonaj("INSERT INTO \"@CALLAZA_FNAS\" (\"Code\", \"Name\", \"U_CALLAZA_IPO\", \"U_CALLAZA_IPP\", \"U_CALLAZA_PRIL\", \"U_CALLAZA_CRIP\","
-                + " \"U_CALLAZA_GENXML\", \"U_CALLAZA_SPPM\", \"U_CALLAZA_PATHO\", \"U_CALLAZA_SQLS\", \"U_CALLAZA_DBN\")"
-                + " VALUES ('1', '1', :p0, :p0, 'N', 'N', 'Y', :p1, :p2, :p3, 'DF_Common')", c_sPostar, c_sSpp, p_Temp, sHost);
+                + " \"U_CALLAZA_GENXML\", \"U_CALLAZA_SPPM\", \"U_CALLAZA_SPPD\", \"U_CALLAZA_PATHO\", \"U_CALLAZA_SQLS\", \"U_CALLAZA_DBN\")"
+                + " VALUES ('1', '1', :p0, :p0, 'N', 'N', 'Y', :p1, :p4, :p2, :p3, 'DF_Common')", c_sPostar, c_sSpp, p_Temp, sHost, c_sSppDobropis);
             m_Vykonaj("DELETE FROM \"@CALLAZA_FSERV\"");
             m_Vykonaj("INSERT INTO \"@CALLAZA_FSERV\" (\"Code\", \"Name\", \"U_CALLAZA_MOD\", \"U_CALLAZA_USRS\", \"U_CALLAZA_PUSRS\","
                 + " \"U_CALLAZA_SAVEO\", \"U_CALLAZA_LOGP2\") VALUES ('1', '1', 'TEST', :p0, :p1, 'Y', :p2)", sUser, sHeslo, Path.Combine(p_Temp, "log"));
@@ -82,22 +83,23 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
         }
 
         /// <summary>
-        /// Vystavena faktura (OINV/INV1) odberatela c_sPartner; riadky 2 x 50 a 1 x 100 so sadzbou 20 %.
-        /// a_iRiadkov 0 = doklad bez riadkov.
+        /// Vystavena faktura (OINV/INV1), s a_bDobropis dobropis (ORIN/RIN1), odberatela c_sPartner; riadky 2 x 50
+        /// a 1 x 100 so sadzbou 20 %. a_iRiadkov 0 = doklad bez riadkov.
         /// </summary>
-        public int m_Faktura(int a_iRiadkov)
+        public int m_Faktura(int a_iRiadkov, bool a_bDobropis = false)
         {
+            string sTab = a_bDobropis ? "RIN" : "INV", sObj = a_bDobropis ? "14" : "13";
             int iEntry = m_NovyDocEntry();
             decimal dZaklad = a_iRiadkov == 0 ? 0m : a_iRiadkov == 1 ? 100m : 200m;
-            m_Vykonaj("INSERT INTO \"OINV\" (\"DocEntry\", \"DocNum\", \"ObjType\", \"DocType\", \"CardCode\", \"CardName\", \"DocDate\", \"DocDueDate\","
+            m_Vykonaj("INSERT INTO \"O" + sTab + "\" (\"DocEntry\", \"DocNum\", \"ObjType\", \"DocType\", \"CardCode\", \"CardName\", \"DocDate\", \"DocDueDate\","
                 + " \"TaxDate\", \"VatDate\", \"DocTotal\", \"VatSum\", \"DocCur\", \"NumAtCard\")"
-                + " VALUES (:p0, :p0, '13', 'I', :p1, 'Odberatel a.s.', :p2, :p3, :p2, :p2, :p4, :p5, 'EUR', 'OBJ-7')",
-                iEntry, c_sPartner, DateTime.Today, DateTime.Today.AddDays(14), dZaklad * 1.2m, dZaklad * 0.2m);
+                + " VALUES (:p0, :p0, :p6, 'I', :p1, 'Odberatel a.s.', :p2, :p3, :p2, :p2, :p4, :p5, 'EUR', 'OBJ-7')",
+                iEntry, c_sPartner, DateTime.Today, DateTime.Today.AddDays(14), dZaklad * 1.2m, dZaklad * 0.2m, sObj);
             for (int i = 0; i < a_iRiadkov; i++)
             {
-                m_Vykonaj("INSERT INTO \"INV1\" (\"DocEntry\", \"LineNum\", \"VisOrder\", \"ObjType\", \"ItemCode\", \"Dscription\", \"Quantity\", \"Price\","
-                    + " \"LineTotal\", \"VatGroup\", \"VatPrcnt\", \"VatSum\", \"UomCode\") VALUES (:p0, :p1, :p1, '13', :p2, :p3, :p4, :p5, 100, :p6, 20, 20, 'H87')",
-                    iEntry, i, "ITEM" + i, i == 0 ? "Tovar A" : "Sluzba B", i == 0 ? 2m : 1m, i == 0 ? 50m : 100m, c_sDph);
+                m_Vykonaj("INSERT INTO \"" + sTab + "1\" (\"DocEntry\", \"LineNum\", \"VisOrder\", \"ObjType\", \"ItemCode\", \"Dscription\", \"Quantity\", \"Price\","
+                    + " \"LineTotal\", \"VatGroup\", \"VatPrcnt\", \"VatSum\", \"UomCode\") VALUES (:p0, :p1, :p1, :p7, :p2, :p3, :p4, :p5, 100, :p6, 20, 20, 'H87')",
+                    iEntry, i, "ITEM" + i, i == 0 ? "Tovar A" : "Sluzba B", i == 0 ? 2m : 1m, i == 0 ? 50m : 100m, c_sDph, sObj);
             }
             return iEntry;
         }
