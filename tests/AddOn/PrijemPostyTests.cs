@@ -52,34 +52,44 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
         }
 
         [Fact]
-        public void PravyKlik_FakturaValidaciaGenerovanieOdoslanieStav()
+        public void PravyKlik_PrevadzkovymKontom_FakturaADobropisValidaciaGenerovanieOdoslanieStav()
         {
-            int iEntry = _p.m_Faktura(2);
+            using (new Ui.PrevadzkoveKonto(_p))
             using (SpustenySegment s = new SpustenySegment(_p.p_Firma))
             {
                 s.m_Spusti(null);
                 s.m_ZaKontrolou();
-                // klient ukazuje fakturu: hlavickovy zdroj dat formulara 133 nesie jej kluc
-                SAPbouiCOM.Form f = s.p_App.m_OtvorFormular("133");
-                SAPbouiCOM.DBDataSource ds = f.DataSources.DBDataSources.Add("OINV");
-                ds.SetValue("DocEntry", 0, iEntry.ToString());
-                ds.SetValue("ObjType", 0, "13");
+                // formular faktury (133) a dobropisu (179): klient ukazuje doklad, jeho kluc nesie hlavickovy zdroj dat
+                foreach (string[] a in new[] { new[] { "133", "INV", "13", "Invoice", "380" }, new[] { "179", "RIN", "14", "CreditNote", "381" } })
+                {
+                    int iEntry = _p.m_Faktura(2, a[2] == "14");
+                    SAPbouiCOM.Form f = s.p_App.m_OtvorFormular(a[0]);
+                    SAPbouiCOM.DBDataSource ds = f.DataSources.DBDataSources.Add("O" + a[1]);
+                    ds.SetValue("DocEntry", 0, iEntry.ToString());
+                    ds.SetValue("ObjType", 0, a[2]);
 
-                Assert.Equal(new[] { "CALLAZA_EF_SAPFORM_STAV", "CALLAZA_EF_SAPFORM_ODOS", "CALLAZA_EF_SAPFORM_VXML", "CALLAZA_EF_SAPFORM_GXML" },
-                    s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_VXML"));
-                Assert.StartsWith("eFAKTURA: Doklad je platný", s.p_App.StatusBar.p_Text);
-                // po pravom kliku su polozky z kontextovej ponuky prec
-                Assert.False(s.p_App.Menus.Exists("CALLAZA_EF_SAPFORM_GXML"));
+                    Assert.Equal(new[] { "CALLAZA_EF_SAPFORM_STAV", "CALLAZA_EF_SAPFORM_ODOS", "CALLAZA_EF_SAPFORM_VXML", "CALLAZA_EF_SAPFORM_GXML" },
+                        s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_VXML"));
+                    Assert.StartsWith("eFAKTURA: Doklad je platný", s.p_App.StatusBar.p_Text);
+                    // po pravom kliku su polozky z kontextovej ponuky prec
+                    Assert.False(s.p_App.Menus.Exists("CALLAZA_EF_SAPFORM_GXML"));
 
-                s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_GXML");
-                Assert.StartsWith("eFAKTURA: XML vygenerované", s.p_App.StatusBar.p_Text);
+                    s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_GXML");
+                    Assert.StartsWith("eFAKTURA: XML vygenerované", s.p_App.StatusBar.p_Text);
 
-                s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_ODOS");
-                Assert.Equal("S", _p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = '13' AND \"SrcObjAbs\" = :p0", iEntry));
+                    // odoslanie: v pristupovom bode UBL s korenom a kodom typu dokladu
+                    s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_ODOS");
+                    Assert.Equal("S", _p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = :p0 AND \"SrcObjAbs\" = :p1", a[2], iEntry));
+                    object oId = _p.m_Skalar("SELECT \"U_CALLAZA_ID\" FROM \"@CALLAZA_FXMLIO\" WHERE \"U_CALLAZA_OBJTYP\" = :p0 AND \"U_CALLAZA_DOCENT\" = :p1 AND \"U_CALLAZA_ID\" IS NOT NULL", a[2], iEntry);
+                    Assert.True(oId != null, s.p_App.StatusBar.p_Text);
+                    string sUbl = File.ReadAllText(Path.Combine(_ap.p_Data, "sft", "out", oId + ".xml"));
+                    Assert.Contains("<" + a[3] + " xmlns=\"urn:oasis:names:specification:ubl:schema:xsd:" + a[3] + "-2\"", sUbl);
+                    Assert.Contains("<cbc:" + a[3] + "TypeCode>" + a[4] + "</cbc:" + a[3] + "TypeCode>", sUbl);
 
-                s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_STAV");
-                Assert.Equal("eFAKTURA: Stav: DELIVERED", s.p_App.StatusBar.p_Text);
-                Assert.Equal("O", _p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = '13' AND \"SrcObjAbs\" = :p0", iEntry));
+                    s.p_App.m_PraveTlacidlo(f.UniqueID, "", "CALLAZA_EF_SAPFORM_STAV");
+                    Assert.Equal("eFAKTURA: Stav: DELIVERED", s.p_App.StatusBar.p_Text);
+                    Assert.Equal("O", _p.m_Skalar("SELECT \"ActStatus\" FROM \"ECM2\" WHERE \"SrcObjType\" = :p0 AND \"SrcObjAbs\" = :p1", a[2], iEntry));
+                }
             }
         }
 
