@@ -2,9 +2,8 @@
 // (SboGuiApi), status bar, message boxes, event filters and the events the code subscribes to.
 // Everything lives in memory. A host drives the user's side through the public m_* methods of
 // ApplicationClass (menu click, item press, typing, combo choice, right-click, opening a system
-// form, application events) and sets p_Dotaz so that DataTable.ExecuteQuery can reach a database.
+// form) and sets p_Dotaz so that DataTable.ExecuteQuery can reach a database.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
@@ -13,7 +12,6 @@ namespace SAPbouiCOM
     public delegate void _IApplicationEvents_ItemEventEventHandler(string FormUID, ref ItemEvent pVal, out bool BubbleEvent);
     public delegate void _IApplicationEvents_MenuEventEventHandler(ref MenuEvent pVal, out bool BubbleEvent);
     public delegate void _IApplicationEvents_RightClickEventEventHandler(ref ContextMenuInfo eventInfo, out bool BubbleEvent);
-    public delegate void _IApplicationEvents_FormDataEventEventHandler(ref BusinessObjectInfo BusinessObjectInfo, out bool BubbleEvent);
     public delegate void _IApplicationEvents_AppEventEventHandler(BoAppEventTypes EventType);
 
     public interface IApplication
@@ -26,8 +24,6 @@ namespace SAPbouiCOM
         int MessageBox(string Text, int DefaultBtn = 1, string Btn1Caption = "Ok", string Btn2Caption = "", string Btn3Caption = "");
         void ActivateMenuItem(string MenuUID);
         Form OpenForm(BoFormObjectEnum FormType, string ObjectType, string ObjectKey);
-        void LoadBatchActions(ref string XmlStr);
-        string GetLastBatchResults();
         EventFilters GetFilter();
         void SetFilter(EventFilters oFilters);
         void SendKeys(string Keys);
@@ -40,7 +36,6 @@ namespace SAPbouiCOM
         event _IApplicationEvents_ItemEventEventHandler ItemEvent;
         event _IApplicationEvents_MenuEventEventHandler MenuEvent;
         event _IApplicationEvents_RightClickEventEventHandler RightClickEvent;
-        event _IApplicationEvents_FormDataEventEventHandler FormDataEvent;
         event _IApplicationEvents_AppEventEventHandler AppEvent;
     }
 
@@ -63,22 +58,21 @@ namespace SAPbouiCOM
 
     public class ApplicationClass : Application
     {
-        public const string c_sMenuModuly = "43520";
-        public const string c_sMenuUdaje = "1280";
+        private const string c_sMenuModuly = "43520";
+        private const string c_sMenuUdaje = "1280";
 
         private readonly Forms _forms;
         private readonly Menus _menus;
         private readonly StatusBar _statusBar;
         private readonly Desktop _desktop = new Desktop();
         private EventFilters _filtre = new EventFilters();
-        private string _sPoslednaDavka = "";
         private int _iPocitadloFormularov;
 
         public event _IApplicationEvents_ItemEventEventHandler ItemEvent;
         public event _IApplicationEvents_MenuEventEventHandler MenuEvent;
         public event _IApplicationEvents_RightClickEventEventHandler RightClickEvent;
-        public event _IApplicationEvents_FormDataEventEventHandler FormDataEvent;
-        public event _IApplicationEvents_AppEventEventHandler AppEvent;
+        /// <summary>No host raises the client's application events (language change, shut-down): the subscription is kept nowhere.</summary>
+        public event _IApplicationEvents_AppEventEventHandler AppEvent { add { } remove { } }
 
         public ApplicationClass()
         {
@@ -181,11 +175,11 @@ namespace SAPbouiCOM
         /// entries under menu 1280; a_sVolba picks one of them (its menu event is raised), then the
         /// after-action event follows. Returns the context entries that were offered.
         /// </summary>
-        public List<string> m_PraveTlacidlo(string a_sFormUid, string a_sItemUid = "", string a_sVolba = null, int a_iRiadok = -1, string a_sStlpec = "")
+        public List<string> m_PraveTlacidlo(string a_sFormUid, string a_sItemUid = "", string a_sVolba = null, int a_iRiadok = -1)
         {
             Form oForm = Forms.Item(a_sFormUid);
             List<string> lstPonuka = new List<string>();
-            ContextMenuInfo oInfo = new ContextMenuInfo(a_sFormUid, a_sItemUid, a_sStlpec, a_iRiadok, true);
+            ContextMenuInfo oInfo = new ContextMenuInfo(a_sFormUid, a_sItemUid, a_iRiadok, true);
             bool bDalej = m_VyvolajPraveTlacidlo(oForm, oInfo);
             if (!bDalej) return lstPonuka;
             foreach (MenuItem oMenu in _menus.Item(c_sMenuUdaje).SubMenus) lstPonuka.Add(oMenu.UID);
@@ -195,7 +189,7 @@ namespace SAPbouiCOM
                 if (!lstPonuka.Contains(a_sVolba)) throw new InvalidOperationException("Kontextová ponuka nemá položku " + a_sVolba);
                 m_VyvolajMenu(a_sVolba);
             }
-            oInfo = new ContextMenuInfo(a_sFormUid, a_sItemUid, a_sStlpec, a_iRiadok, false);
+            oInfo = new ContextMenuInfo(a_sFormUid, a_sItemUid, a_iRiadok, false);
             m_VyvolajPraveTlacidlo(oForm, oInfo);
             return lstPonuka;
         }
@@ -210,55 +204,15 @@ namespace SAPbouiCOM
             return m_UdalostPolozky(oForm, a_sItemUid, a_eTyp, false, a_iRiadok, a_sStlpec, null);
         }
 
-        /// <summary>
-        /// The user picks a row in the choose-from-list of an edit item: the event pair with the
-        /// chosen values (column → value); after it passes, the item gets the value of the list's alias.
-        /// </summary>
-        public bool m_VyberZoZoznamu(string a_sFormUid, string a_sItemUid, IDictionary<string, string> a_dicHodnoty)
-        {
-            Form oForm = Forms.Item(a_sFormUid);
-            Item oItem = oForm.Items.Item(a_sItemUid);
-            EditText et = oItem.Specific as EditText;
-            string sCfl = et != null ? et.ChooseFromListUID : "";
-            DataTable dt = new DataTable(this, "CFL_" + sCfl);
-            foreach (KeyValuePair<string, string> kv in a_dicHodnoty) dt.Columns.Add(kv.Key, BoFieldsType.ft_AlphaNumeric, 254);
-            dt.Rows.Add(1);
-            foreach (KeyValuePair<string, string> kv in a_dicHodnoty) dt.SetValue(kv.Key, 0, kv.Value);
-            if (!m_VyvolajPolozku(new ChooseFromListEvent(oForm, a_sItemUid, true, sCfl, dt))) return false;
-            string sHodnota;
-            if (et != null && et.ChooseFromListAlias != "" && a_dicHodnoty.TryGetValue(et.ChooseFromListAlias, out sHodnota)) et.Value = sHodnota;
-            m_VyvolajPolozku(new ChooseFromListEvent(oForm, a_sItemUid, false, sCfl, dt));
-            return true;
-        }
-
         /// <summary>Opens one of the client's own forms (a system form) by its type, e.g. "133".</summary>
         public Form m_OtvorFormular(string a_sTyp)
         {
-            Form oForm = _forms.m_Pridaj("F_" + (++_iPocitadloFormularov).ToString(), a_sTyp, "", BoFormBorderStyle.fbs_Sizable, false);
+            Form oForm = _forms.m_Pridaj("F_" + (++_iPocitadloFormularov).ToString(), a_sTyp, "", false);
             oForm.Mode = BoFormMode.fm_OK_MODE;
             oForm.p_Klienta = true;
             _forms.m_Nacitany(oForm);
             oForm.Visible = true;
             return oForm;
-        }
-
-        /// <summary>Raises an application event (e.g. the user changes the language or quits).</summary>
-        public void m_VyvolajAppEvent(BoAppEventTypes a_eTyp)
-        {
-            if (AppEvent == null) return;
-            foreach (_IApplicationEvents_AppEventEventHandler d in AppEvent.GetInvocationList()) d(a_eTyp);
-        }
-
-        /// <summary>Raises the form-data event pair (e.g. the user saves a document on a system form).</summary>
-        public bool m_VyvolajFormData(string a_sFormUid, BoEventTypes a_eTyp, string a_sKluc)
-        {
-            Form oForm = Forms.Item(a_sFormUid);
-            BusinessObjectInfo oInfo = new BusinessObjectInfo(a_sFormUid, oForm.TypeEx, a_eTyp, true, a_sKluc);
-            bool bDalej = m_VyvolajFormDataRaz(oForm, oInfo);
-            if (!bDalej) return false;
-            oInfo = new BusinessObjectInfo(a_sFormUid, oForm.TypeEx, a_eTyp, false, a_sKluc);
-            m_VyvolajFormDataRaz(oForm, oInfo);
-            return true;
         }
 
         #endregion
@@ -307,16 +261,6 @@ namespace SAPbouiCOM
             Form oForm = m_OtvorFormular(((int)FormType).ToString());
             m_Pis("[otvorený formulár klienta " + oForm.UniqueID + "] objekt " + (int)FormType + (string.IsNullOrEmpty(ObjectKey) ? "" : " kľúč " + ObjectKey));
             return oForm;
-        }
-
-        public void LoadBatchActions(ref string XmlStr)
-        {
-            _sPoslednaDavka = FormXml.m_Nacitaj(this, XmlStr);
-        }
-
-        public string GetLastBatchResults()
-        {
-            return _sPoslednaDavka;
         }
 
         public EventFilters GetFilter()
@@ -439,20 +383,6 @@ namespace SAPbouiCOM
             return bDalej;
         }
 
-        private bool m_VyvolajFormDataRaz(Form a_oForm, BusinessObjectInfo a_info)
-        {
-            if (FormDataEvent == null || !m_Prepusti(a_info.EventType, a_oForm.TypeEx)) return true;
-            bool bDalej = true;
-            foreach (_IApplicationEvents_FormDataEventEventHandler d in FormDataEvent.GetInvocationList())
-            {
-                BusinessObjectInfo e = a_info;
-                bool b;
-                d(ref e, out b);
-                if (a_info.BeforeAction && !b) bDalej = false;
-            }
-            return bDalej;
-        }
-
         #endregion
     }
 
@@ -479,14 +409,13 @@ namespace SAPbouiCOM
     {
         internal Desktop() { }
         public int Width { get; set; } = 1280;
-        public int Height { get; set; } = 1024;
     }
 
-    public class EventFilters : IEnumerable
+    public class EventFilters
     {
         private readonly List<EventFilter> _zoznam = new List<EventFilter>();
 
-        public EventFilters() { }
+        internal EventFilters() { }
 
         public int Count { get { return _zoznam.Count; } }
 
@@ -510,17 +439,10 @@ namespace SAPbouiCOM
             return _zoznam[Convert.ToInt32(Index)];
         }
 
-        public void Remove(object Index)
-        {
-            _zoznam.Remove(Item(Index));
-        }
-
         internal EventFilter m_Najdi(BoEventTypes a_eTyp)
         {
             return _zoznam.Find(f => f.EventType == a_eTyp);
         }
-
-        public IEnumerator GetEnumerator() { return _zoznam.GetEnumerator(); }
     }
 
     public class EventFilter
@@ -529,16 +451,11 @@ namespace SAPbouiCOM
 
         internal EventFilter(BoEventTypes a_eTyp) { EventType = a_eTyp; }
 
-        public BoEventTypes EventType { get; private set; }
+        internal BoEventTypes EventType { get; private set; }
 
         public void AddEx(string FormType)
         {
             if (!_typy.Contains(FormType)) _typy.Add(FormType);
-        }
-
-        public void Add(int FormType)
-        {
-            AddEx(FormType.ToString());
         }
 
         internal bool m_Obsahuje(string a_sTyp)
@@ -552,8 +469,6 @@ namespace SAPbouiCOM
         string ChooseFromListUID { get; }
         DataTable SelectedObjects { get; }
         bool BeforeAction { get; }
-        string ItemUID { get; }
-        string FormUID { get; }
     }
 
     public class ItemEvent
@@ -562,46 +477,24 @@ namespace SAPbouiCOM
         {
             FormUID = a_oForm.UniqueID;
             FormTypeEx = a_oForm.TypeEx;
-            int iTyp;
-            FormType = int.TryParse(a_oForm.TypeEx, out iTyp) ? iTyp : 0;
             FormMode = (int)a_oForm.Mode;
             ItemUID = a_sItemUid ?? "";
             ColUID = a_sStlpec ?? "";
             Row = a_iRiadok;
             EventType = a_eTyp;
             BeforeAction = a_bPred;
-            ActionSuccess = !a_bPred;
             ItemChanged = a_bZmena;
         }
 
         public string FormUID { get; private set; }
         public string FormTypeEx { get; private set; }
-        public int FormType { get; private set; }
-        public int FormTypeCount { get { return 1; } }
         public int FormMode { get; private set; }
         public string ItemUID { get; private set; }
         public string ColUID { get; private set; }
         public int Row { get; private set; }
         public BoEventTypes EventType { get; private set; }
         public bool BeforeAction { get; private set; }
-        public bool ActionSuccess { get; private set; }
         public bool ItemChanged { get; private set; }
-        public bool InnerEvent { get; private set; }
-        public int CharPressed { get; private set; }
-    }
-
-    /// <summary>The item event of a choose-from-list; SelectedObjects holds the chosen rows.</summary>
-    public class ChooseFromListEvent : ItemEvent, IChooseFromListEvent
-    {
-        internal ChooseFromListEvent(Form a_oForm, string a_sItemUid, bool a_bPred, string a_sCfl, DataTable a_dtVybrane)
-            : base(a_oForm, a_sItemUid, BoEventTypes.et_CHOOSE_FROM_LIST, a_bPred, false, -1, "")
-        {
-            ChooseFromListUID = a_sCfl;
-            SelectedObjects = a_dtVybrane;
-        }
-
-        public string ChooseFromListUID { get; private set; }
-        public DataTable SelectedObjects { get; private set; }
     }
 
     public class MenuEvent
@@ -614,48 +507,21 @@ namespace SAPbouiCOM
 
         public string MenuUID { get; private set; }
         public bool BeforeAction { get; private set; }
-        public bool InnerEvent { get; private set; }
     }
 
     public class ContextMenuInfo
     {
-        internal ContextMenuInfo(string a_sFormUid, string a_sItemUid, string a_sStlpec, int a_iRiadok, bool a_bPred)
+        internal ContextMenuInfo(string a_sFormUid, string a_sItemUid, int a_iRiadok, bool a_bPred)
         {
             FormUID = a_sFormUid;
             ItemUID = a_sItemUid ?? "";
-            ColUID = a_sStlpec ?? "";
             Row = a_iRiadok;
             BeforeAction = a_bPred;
-            ActionSuccess = !a_bPred;
         }
 
         public string FormUID { get; private set; }
         public string ItemUID { get; private set; }
-        public string ColUID { get; private set; }
         public int Row { get; private set; }
         public bool BeforeAction { get; private set; }
-        public bool ActionSuccess { get; private set; }
-        public BoEventTypes EventType { get { return BoEventTypes.et_RIGHT_CLICK; } }
-    }
-
-    public class BusinessObjectInfo
-    {
-        internal BusinessObjectInfo(string a_sFormUid, string a_sTyp, BoEventTypes a_eTyp, bool a_bPred, string a_sKluc)
-        {
-            FormUID = a_sFormUid;
-            FormTypeEx = a_sTyp;
-            EventType = a_eTyp;
-            BeforeAction = a_bPred;
-            ActionSuccess = !a_bPred;
-            ObjectKey = a_sKluc ?? "";
-        }
-
-        public string FormUID { get; private set; }
-        public string FormTypeEx { get; private set; }
-        public BoEventTypes EventType { get; private set; }
-        public bool BeforeAction { get; private set; }
-        public bool ActionSuccess { get; private set; }
-        public string ObjectKey { get; private set; }
-        public string Type { get { return FormTypeEx; } }
     }
 }

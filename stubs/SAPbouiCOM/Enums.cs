@@ -1,19 +1,16 @@
 // Stand-in of the ERP client's UI API (SAPbouiCOM): the enumerations the project uses, with the
-// numeric values of the vendor's SDK help where they are known (the code casts some of them).
+// numeric values of the vendor's SDK help where they are known (the code casts some of them): the
+// values the code names, and every value of those a form XML gives by number.
 namespace SAPbouiCOM
 {
     public enum BoEventTypes
     {
-        et_ALL_EVENTS = 0, et_ITEM_PRESSED = 1, et_KEY_DOWN = 2, et_GOT_FOCUS = 3, et_LOST_FOCUS = 4,
-        et_COMBO_SELECT = 5, et_CLICK = 6, et_DOUBLE_CLICK = 7, et_MATRIX_LINK_PRESSED = 8,
-        et_MATRIX_COLLAPSE_PRESSED = 9, et_VALIDATE = 10, et_MATRIX_LOAD = 11, et_DATASOURCE_LOAD = 12,
-        et_FORM_LOAD = 16, et_FORM_UNLOAD = 17, et_FORM_ACTIVATE = 18, et_FORM_DEACTIVATE = 19,
-        et_FORM_CLOSE = 20, et_FORM_RESIZE = 21, et_FORM_KEY_DOWN = 22, et_CHOOSE_FROM_LIST = 27,
-        et_RIGHT_CLICK = 28, et_MENU_CLICK = 32, et_FORM_DATA_ADD = 33, et_FORM_DATA_UPDATE = 34,
-        et_FORM_DATA_DELETE = 35, et_FORM_DATA_LOAD = 36, et_GRID_SORT = 38
+        et_ALL_EVENTS = 0, et_ITEM_PRESSED = 1, et_COMBO_SELECT = 5, et_CLICK = 6, et_DOUBLE_CLICK = 7,
+        et_MATRIX_LINK_PRESSED = 8, et_VALIDATE = 10, et_FORM_LOAD = 16, et_FORM_UNLOAD = 17, et_FORM_CLOSE = 20,
+        et_FORM_RESIZE = 21, et_CHOOSE_FROM_LIST = 27, et_RIGHT_CLICK = 28, et_MENU_CLICK = 32, et_GRID_SORT = 38
     }
 
-    public enum BoAppEventTypes { aet_ShutDown = 1, aet_CompanyChanged = 2, aet_LanguageChanged = 3, aet_ServerTerminition = 4, aet_FontChanged = 5 }
+    public enum BoAppEventTypes { aet_LanguageChanged = 3 }
 
     public enum BoFormMode { fm_FIND_MODE = 0, fm_OK_MODE = 1, fm_UPDATE_MODE = 2, fm_ADD_MODE = 3, fm_VIEW_MODE = 4, fm_PRINT_MODE = 5, fm_EDIT_MODE = 6 }
 
@@ -24,11 +21,11 @@ namespace SAPbouiCOM
         it_CHECK_BOX = 121, it_OPTION_BUTTON = 122, it_MATRIX = 127, it_GRID = 128, it_BUTTON_COMBO = 129
     }
 
-    public enum BoFormBorderStyle { fbs_Fixed = 0, fbs_Sizable = 1, fbs_FixedNoTitle = 2, fbs_Floating = 3, fbs_None = 4 }
+    public enum BoFormBorderStyle { fbs_Fixed = 0, fbs_Sizable = 1 }
 
     public enum BoMessageTime { bmt_Short = 5, bmt_Medium = 20, bmt_Long = 50 }
 
-    public enum BoStatusBarMessageType { smt_None = 0, smt_Warning = 1, smt_Error = 2, smt_Success = 3 }
+    public enum BoStatusBarMessageType { smt_Warning = 1, smt_Error = 2, smt_Success = 3 }
 
     public enum BoMenuType { mt_STRING = 1, mt_POPUP = 2, mt_SEPERATOR = 3 }
 
@@ -51,30 +48,22 @@ namespace SAPbouiCOM
 
     public enum BoSearchKey { psk_Index = 0, psk_ByValue = 1, psk_ByDescription = 2 }
 
-    public enum BoExpandType { et_ValueOnly = 0, et_DescriptionOnly = 1, et_ValueDescription = 2 }
+    public enum BoExpandType { et_ValueOnly = 0, et_DescriptionOnly = 1 }
 
-    public enum BoCellClickType { ct_Regular = 1, ct_Double = 2, ct_Collapsed = 3, ct_Linked = 4 }
+    public enum BoCellClickType { ct_Regular = 1, ct_Double = 2, ct_Linked = 4 }
 
     public enum BoOrderType { ot_SelectionOrder = 0, ot_RowOrder = 1 }
 
     public enum BoMatrixSelect { ms_None = 0, ms_Single = 1, ms_Auto = 2, ms_NotSupported = 3 }
 
-    public enum BoGridColumnType { gct_EditText = 16, gct_ComboBox = 113, gct_Picture = 117, gct_CheckBox = 121 }
+    public enum BoGridColumnType { gct_EditText = 16, gct_ComboBox = 113, gct_CheckBox = 121 }
 
-    public enum BoConditionOperation
-    {
-        co_NONE = 0, co_EQUAL = 1, co_GRATER_THAN = 2, co_LESS_THAN = 3, co_GRATER_EQUAL = 4, co_LESS_EQUAL = 5,
-        co_NOT_EQUAL = 6, co_CONTAIN = 7, co_NOT_CONTAIN = 8, co_START = 9, co_END = 10, co_BETWEEN = 11,
-        co_NOT_BETWEEN = 12, co_IS_NULL = 13, co_NOT_NULL = 14
-    }
-
-    public enum BoConditionRelationship { cr_NONE = 0, cr_AND = 1, cr_OR = 2 }
+    public enum BoConditionOperation { co_EQUAL = 1, co_NOT_NULL = 14 }
 
     /// <summary>Object types of the client's own forms; the code also casts any ObjType number into it.</summary>
     public enum BoFormObjectEnum
     {
-        fo_BusinessPartner = 2, fo_Items = 4, fo_Invoice = 13, fo_InvoiceCreditMemo = 14, fo_DeliveryNotes = 15,
-        fo_PurchaseInvoice = 18, fo_PurchaseInvoiceCreditMemo = 19, fo_GoodsReceiptPO = 20, fo_GoodsReturns = 21,
-        fo_PurchaseOrder = 22
+        fo_BusinessPartner = 2, fo_PurchaseInvoice = 18, fo_PurchaseInvoiceCreditMemo = 19, fo_GoodsReceiptPO = 20,
+        fo_GoodsReturns = 21, fo_PurchaseOrder = 22
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in of the ERP client's UI API (SAPbouiCOM): reading forms from the client's form XML
-// (Application.LoadBatchActions, FormCreationParams.XmlData) and writing a form back (GetAsXML).
+// (FormCreationParams.XmlData) and writing a form back (GetAsXML).
 // It reads the parts of the format a form definition uses: the form's attributes, user and
 // database data sources, items with their specific part (caption, valid values, data binding,
 // check box values, matrix columns) and choose-from-lists.
@@ -7,27 +7,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using System.Xml.Linq;
 
 namespace SAPbouiCOM
 {
     internal static class FormXml
     {
-        /// <summary>Loads every form of a batch; returns the batch result text.</summary>
-        internal static string m_Nacitaj(ApplicationClass a_app, string a_sXml)
-        {
-            XDocument doc = XDocument.Parse(a_sXml);
-            StringBuilder sb = new StringBuilder("<Result><errors/><forms>");
-            foreach (XElement xForm in doc.Descendants().Where(e => m_Je(e, "form")))
-            {
-                Form f = m_Formular(a_app, xForm, null, null);
-                sb.Append("<form uid=\"" + f.UniqueID + "\"/>");
-            }
-            sb.Append("</forms></Result>");
-            return sb.ToString();
-        }
-
         /// <summary>Loads the one form of a form XML, with the id and type given by the caller when set.</summary>
         internal static Form m_NacitajFormular(ApplicationClass a_app, string a_sXml, string a_sUid, string a_sTyp)
         {
@@ -43,7 +28,7 @@ namespace SAPbouiCOM
             if (sUid == "") sUid = a_app.m_NoveUid();
             string sTyp = !string.IsNullOrEmpty(a_sTyp) ? a_sTyp : m_Atr(a_x, "FormType");
             if (sTyp == "") sTyp = m_Atr(a_x, "appformnumber");
-            Form f = a_app.Forms.m_Pridaj(sUid, sTyp, m_Atr(a_x, "title"), (BoFormBorderStyle)m_Cislo(a_x, "BorderStyle", 0), false);
+            Form f = a_app.Forms.m_Pridaj(sUid, sTyp, m_Atr(a_x, "title"), false);
             f.Left = m_Cislo(a_x, "left", 0);
             f.Top = m_Cislo(a_x, "top", 0);
             f.Width = m_Cislo(a_x, "width", f.Width);
@@ -51,7 +36,6 @@ namespace SAPbouiCOM
             if (m_Atr(a_x, "client_width") != "") f.ClientWidth = m_Cislo(a_x, "client_width", f.ClientWidth);
             if (m_Atr(a_x, "client_height") != "") f.ClientHeight = m_Cislo(a_x, "client_height", f.ClientHeight);
             f.PaneLevel = m_Cislo(a_x, "pane", 0);
-            f.DefButton = m_Cislo(a_x, "default_button", 0);
             if (m_Atr(a_x, "mode") != "") f.Mode = (BoFormMode)m_Cislo(a_x, "mode", 1);
 
             XElement xDs = a_x.Elements().FirstOrDefault(e => m_Je(e, "datasources"));
@@ -76,8 +60,6 @@ namespace SAPbouiCOM
                 {
                     ChooseFromListCreationParams p = new ChooseFromListCreationParams();
                     p.UniqueID = m_Atr(x, "UniqueID");
-                    p.ObjectType = m_Atr(x, "ObjectType");
-                    p.MultiSelection = m_Atr(x, "MultiSelection") == "1";
                     f.ChooseFromLists.Add(p);
                 }
             }
@@ -103,9 +85,6 @@ namespace SAPbouiCOM
             it.Enabled = m_Atr(a_x, "enabled") != "0";
             it.FromPane = m_Cislo(a_x, "from_pane", 0);
             it.ToPane = m_Cislo(a_x, "to_pane", 0);
-            it.DisplayDesc = m_Atr(a_x, "disp_desc") == "1";
-            it.RightJustified = m_Atr(a_x, "right_just") == "1";
-            it.Description = m_Atr(a_x, "description");
             it.LinkTo = m_Atr(a_x, "linkto");
             it.AffectsFormMode = m_Atr(a_x, "AffectsFormMode") != "0";
 
@@ -113,14 +92,7 @@ namespace SAPbouiCOM
             XElement xBind = xSpec.Elements().FirstOrDefault(e => m_Je(e, "databind")) ?? a_x.Elements().FirstOrDefault(e => m_Je(e, "databind"));
             string sCaption = m_Atr(xSpec, "caption");
             object spec = it.Specific;
-            if (spec is EditText)
-            {
-                EditText et = (EditText)spec;
-                m_Vazba(et.DataBind, xBind);
-                et.IsPassword = m_Atr(xSpec, "IsPassword") == "1";
-                et.ChooseFromListUID = m_Atr(xSpec, "ChooseFromListUID");
-                et.ChooseFromListAlias = m_Atr(xSpec, "ChooseFromListAlias");
-            }
+            if (spec is EditText) m_Vazba(((EditText)spec).DataBind, xBind);
             else if (spec is ComboBox)
             {
                 ComboBox cb = (ComboBox)spec;
@@ -138,15 +110,7 @@ namespace SAPbouiCOM
             }
             else if (spec is Button) ((Button)spec).Caption = sCaption;
             else if (spec is StaticText) ((StaticText)spec).Caption = sCaption;
-            else if (spec is Folder)
-            {
-                Folder fo = (Folder)spec;
-                fo.Caption = sCaption;
-                m_Vazba(fo.DataBind, xBind);
-                string sSkupina = m_Atr(xSpec, "GroupWith");
-                if (sSkupina != "" && a_f.Items.m_Existuje(sSkupina)) fo.GroupWith(sSkupina);
-            }
-            else if (spec is LinkedButton) ((LinkedButton)spec).LinkedObjectType = m_Atr(xSpec, "linkedObject");
+            else if (spec is Folder) ((Folder)spec).Caption = sCaption;
             else if (spec is Matrix)
             {
                 Matrix mx = (Matrix)spec;
@@ -157,16 +121,11 @@ namespace SAPbouiCOM
                     foreach (XElement c in m_Pridane(xCols, null))
                     {
                         Column col = mx.Columns.Add(m_Atr(c, "uid"), (BoFormItemTypes)m_Cislo(c, "type", (int)BoFormItemTypes.it_EDIT));
-                        col.TitleObject.Caption = m_Atr(c, "title");
-                        col.Description = m_Atr(c, "description");
                         col.Visible = m_Atr(c, "visible") != "0";
                         col.Editable = m_Atr(c, "editable") != "0";
-                        col.Width = m_Cislo(c, "width", col.Width);
                         if (m_Atr(c, "val_on") != "") col.ValOn = m_Atr(c, "val_on");
                         if (m_Atr(c, "val_off") != "") col.ValOff = m_Atr(c, "val_off");
                         m_Vazba(col.DataBind, c.Elements().FirstOrDefault(e => m_Je(e, "databind")));
-                        XElement xVv = c.Elements().FirstOrDefault(e => m_Je(e, "ValidValues"));
-                        if (xVv != null) foreach (XElement v in m_Pridane(xVv, null)) col.ValidValues.Add(m_Atr(v, "value"), m_Atr(v, "description"));
                     }
                 }
             }

@@ -15,7 +15,6 @@ namespace SAPbouiCOM
         public string FormType { get; set; } = "";
         public BoFormBorderStyle BorderStyle { get; set; } = BoFormBorderStyle.fbs_Fixed;
         public string XmlData { get; set; } = "";
-        public string ObjectType { get; set; } = "";
     }
 
     public class Forms : IEnumerable
@@ -55,7 +54,7 @@ namespace SAPbouiCOM
                 return FormXml.m_NacitajFormular(_app, creationPackage.XmlData, creationPackage.UniqueID, creationPackage.FormType);
             }
             string sUid = string.IsNullOrEmpty(creationPackage.UniqueID) ? _app.m_NoveUid() : creationPackage.UniqueID;
-            return m_Pridaj(sUid, creationPackage.FormType, "", creationPackage.BorderStyle);
+            return m_Pridaj(sUid, creationPackage.FormType, "");
         }
 
         public IEnumerator GetEnumerator() { return _zoznam.ToArray().GetEnumerator(); }
@@ -65,10 +64,10 @@ namespace SAPbouiCOM
             return _zoznam.Find(f => f.UniqueID == a_sUid);
         }
 
-        internal Form m_Pridaj(string a_sUid, string a_sTyp, string a_sTitulok, BoFormBorderStyle a_eOkraj, bool a_bNacitany = true)
+        internal Form m_Pridaj(string a_sUid, string a_sTyp, string a_sTitulok, bool a_bNacitany = true)
         {
             if (m_Najdi(a_sUid) != null) throw new InvalidOperationException("Form - Already exists [" + a_sUid + "]");
-            Form f = new Form(_app, a_sUid, a_sTyp ?? "", a_sTitulok ?? "", a_eOkraj);
+            Form f = new Form(_app, a_sUid, a_sTyp ?? "", a_sTitulok ?? "");
             _zoznam.Add(f);
             _aktivny = f;
             if (a_bNacitany) m_Nacitany(f);
@@ -96,13 +95,12 @@ namespace SAPbouiCOM
         private string _sActiveItem = "";
         private BoFormMode _eMode = BoFormMode.fm_OK_MODE;
 
-        internal Form(ApplicationClass a_app, string a_sUid, string a_sTyp, string a_sTitulok, BoFormBorderStyle a_eOkraj)
+        internal Form(ApplicationClass a_app, string a_sUid, string a_sTyp, string a_sTitulok)
         {
             _app = a_app;
             UniqueID = a_sUid;
             TypeEx = a_sTyp;
             Title = a_sTitulok;
-            BorderStyle = a_eOkraj;
             Items = new Items(this);
             DataSources = new DataSources(this);
             ChooseFromLists = new ChooseFromListCollection(this);
@@ -115,18 +113,14 @@ namespace SAPbouiCOM
 
         public string UniqueID { get; private set; }
         public string TypeEx { get; private set; }
-        public int Type { get { int i; return int.TryParse(TypeEx, out i) ? i : 0; } }
-        public int TypeCount { get { return 1; } }
         public string Title { get; set; }
-        public BoFormBorderStyle BorderStyle { get; private set; }
         public int Left { get; set; }
         public int Top { get; set; }
-        public int Width { get; set; } = 400;
-        public int Height { get; set; } = 300;
+        internal int Width { get; set; } = 400;
+        internal int Height { get; set; } = 300;
         public int ClientWidth { get { return Width - 16; } set { Width = value + 16; } }
         public int ClientHeight { get { return Height - 38; } set { Height = value + 38; } }
         public int PaneLevel { get; set; }
-        public int DefButton { get; set; }
         public Items Items { get; private set; }
         public DataSources DataSources { get; private set; }
         public ChooseFromListCollection ChooseFromLists { get; private set; }
@@ -176,8 +170,6 @@ namespace SAPbouiCOM
         {
             _menuFormulara[MenuUID] = EnableFlag;
         }
-
-        public void Refresh() { }
 
         public void Update() { }
 
@@ -272,14 +264,13 @@ namespace SAPbouiCOM
                 case BoFormItemTypes.it_EDIT:
                 case BoFormItemTypes.it_EXTEDIT: _specific = new EditText(this); break;
                 case BoFormItemTypes.it_COMBO_BOX: _specific = new ComboBox(this); break;
-                case BoFormItemTypes.it_BUTTON: _specific = new Button(this); break;
+                case BoFormItemTypes.it_BUTTON: _specific = new Button(); break;
                 case BoFormItemTypes.it_STATIC: _specific = new StaticText(this); break;
                 case BoFormItemTypes.it_CHECK_BOX: _specific = new CheckBox(this); break;
-                case BoFormItemTypes.it_FOLDER: _specific = new Folder(this); break;
-                case BoFormItemTypes.it_LINKED_BUTTON: _specific = new LinkedButton(this); break;
+                case BoFormItemTypes.it_FOLDER: _specific = new Folder(); break;
                 case BoFormItemTypes.it_MATRIX: _specific = new Matrix(this); break;
-                case BoFormItemTypes.it_GRID: _specific = new Grid(this); break;
-                default: _specific = new Rectangle(this); break;
+                case BoFormItemTypes.it_GRID: _specific = new Grid(); break;
+                default: _specific = new Rectangle(); break;
             }
             Width = 80;
             Height = 14;
@@ -298,14 +289,9 @@ namespace SAPbouiCOM
         public bool Enabled { get; set; } = true;
         public int FromPane { get; set; }
         public int ToPane { get; set; }
-        public string Description { get; set; } = "";
         public bool DisplayDesc { get; set; }
-        public bool RightJustified { get; set; }
         public string LinkTo { get; set; } = "";
         public bool AffectsFormMode { get; set; } = true;
-        public int TextStyle { get; set; }
-        public int ForeColor { get; set; }
-        public int BackColor { get; set; }
 
         /// <summary>
         /// The user's click: CLICK, then for a button, folder or check box ITEM_PRESSED with what
@@ -417,14 +403,12 @@ namespace SAPbouiCOM
         public DataTables DataTables { get; private set; }
     }
 
-    public class UserDataSources : IEnumerable
+    public class UserDataSources
     {
         private readonly Form _form;
         private readonly List<UserDataSource> _zoznam = new List<UserDataSource>();
 
         internal UserDataSources(Form a_form) { _form = a_form; }
-
-        public int Count { get { return _zoznam.Count; } }
 
         public UserDataSource Add(string UID, BoDataType DataType, int Length = 0)
         {
@@ -449,8 +433,6 @@ namespace SAPbouiCOM
         {
             return _zoznam.Find(u => u.UID == a_sUid);
         }
-
-        public IEnumerator GetEnumerator() { return _zoznam.GetEnumerator(); }
     }
 
     public class UserDataSource
@@ -464,8 +446,8 @@ namespace SAPbouiCOM
             Length = a_iDlzka;
         }
 
-        public string UID { get; private set; }
-        public BoDataType DataType { get; private set; }
+        internal string UID { get; private set; }
+        internal BoDataType DataType { get; private set; }
         public int Length { get; private set; }
 
         /// <summary>The value; longer text than the source holds is cut, as the client does.</summary>
@@ -479,18 +461,14 @@ namespace SAPbouiCOM
                 _sHodnota = s;
             }
         }
-
-        public string Value { get { return ValueEx; } set { ValueEx = value; } }
     }
 
-    public class DBDataSources : IEnumerable
+    public class DBDataSources
     {
         private readonly Form _form;
         private readonly List<DBDataSource> _zoznam = new List<DBDataSource>();
 
         internal DBDataSources(Form a_form) { _form = a_form; }
-
-        public int Count { get { return _zoznam.Count; } }
 
         public DBDataSource Add(string TableName)
         {
@@ -518,8 +496,6 @@ namespace SAPbouiCOM
         {
             return _zoznam.Find(d => string.Equals(d.TableName, a_sTabulka, StringComparison.OrdinalIgnoreCase));
         }
-
-        public IEnumerator GetEnumerator() { return _zoznam.GetEnumerator(); }
     }
 
     /// <summary>Rows of one table as the form holds them; values kept as the text the client shows.</summary>
@@ -529,8 +505,8 @@ namespace SAPbouiCOM
 
         internal DBDataSource(string a_sTabulka) { TableName = a_sTabulka; }
 
-        public string TableName { get; private set; }
-        public int Size { get { return _riadky.Count; } }
+        internal string TableName { get; private set; }
+        internal int Size { get { return _riadky.Count; } }
         public int Offset { get; set; }
 
         public string GetValue(object Index, int RecordNumber)
@@ -546,30 +522,14 @@ namespace SAPbouiCOM
             _riadky[RecordNumber][Convert.ToString(Index, CultureInfo.InvariantCulture)] = NewVal ?? "";
         }
 
-        public void InsertRecord(int RecordNumber)
-        {
-            _riadky.Insert(Math.Max(0, Math.Min(RecordNumber, _riadky.Count)), new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase));
-        }
-
-        public void RemoveRecord(int RecordNumber)
-        {
-            _riadky.RemoveAt(RecordNumber);
-        }
-
-        public void Clear()
-        {
-            _riadky.Clear();
-        }
     }
 
-    public class DataTables : IEnumerable
+    public class DataTables
     {
         private readonly Form _form;
         private readonly List<DataTable> _zoznam = new List<DataTable>();
 
         internal DataTables(Form a_form) { _form = a_form; }
-
-        public int Count { get { return _zoznam.Count; } }
 
         public DataTable Add(string UID)
         {
@@ -579,7 +539,7 @@ namespace SAPbouiCOM
             return d;
         }
 
-        public DataTable Item(object Index)
+        internal DataTable Item(object Index)
         {
             if (Index is string)
             {
@@ -589,8 +549,6 @@ namespace SAPbouiCOM
             }
             return _zoznam[Convert.ToInt32(Index, CultureInfo.InvariantCulture)];
         }
-
-        public IEnumerator GetEnumerator() { return _zoznam.GetEnumerator(); }
     }
 
     public class ChooseFromListCreationParams
@@ -613,20 +571,9 @@ namespace SAPbouiCOM
         public ChooseFromList Add(ChooseFromListCreationParams creationPackage)
         {
             if (_zoznam.Exists(c => c.UniqueID == creationPackage.UniqueID)) throw new InvalidOperationException("ChooseFromList - Already exists [" + creationPackage.UniqueID + "]");
-            ChooseFromList c2 = new ChooseFromList(creationPackage.UniqueID, creationPackage.ObjectType, creationPackage.MultiSelection);
+            ChooseFromList c2 = new ChooseFromList(creationPackage.UniqueID);
             _zoznam.Add(c2);
             return c2;
-        }
-
-        public ChooseFromList Item(object Index)
-        {
-            if (Index is string)
-            {
-                ChooseFromList c = _zoznam.Find(x => x.UniqueID == (string)Index);
-                if (c == null) throw new InvalidOperationException("ChooseFromList - not found [" + Index + "]");
-                return c;
-            }
-            return _zoznam[Convert.ToInt32(Index, CultureInfo.InvariantCulture)];
         }
 
         public IEnumerator GetEnumerator() { return _zoznam.GetEnumerator(); }
@@ -636,16 +583,12 @@ namespace SAPbouiCOM
     {
         private Conditions _podmienky = new Conditions();
 
-        internal ChooseFromList(string a_sUid, string a_sObjekt, bool a_bViac)
+        internal ChooseFromList(string a_sUid)
         {
             UniqueID = a_sUid;
-            ObjectType = a_sObjekt;
-            MultiSelection = a_bViac;
         }
 
         public string UniqueID { get; private set; }
-        public string ObjectType { get; private set; }
-        public bool MultiSelection { get; private set; }
 
         public Conditions GetConditions()
         {
@@ -658,13 +601,11 @@ namespace SAPbouiCOM
         }
     }
 
-    public class Conditions : IEnumerable
+    public class Conditions
     {
         private readonly List<Condition> _zoznam = new List<Condition>();
 
         internal Conditions() { }
-
-        public int Count { get { return _zoznam.Count; } }
 
         public Condition Add()
         {
@@ -687,15 +628,9 @@ namespace SAPbouiCOM
                 n.Alias = c.Alias;
                 n.Operation = c.Operation;
                 n.CondVal = c.CondVal;
-                n.CondEndVal = c.CondEndVal;
-                n.Relationship = c.Relationship;
-                n.BracketOpenNum = c.BracketOpenNum;
-                n.BracketCloseNum = c.BracketCloseNum;
             }
             return k;
         }
-
-        public IEnumerator GetEnumerator() { return _zoznam.GetEnumerator(); }
     }
 
     public class Condition
@@ -704,9 +639,5 @@ namespace SAPbouiCOM
         public string Alias { get; set; } = "";
         public BoConditionOperation Operation { get; set; } = BoConditionOperation.co_EQUAL;
         public string CondVal { get; set; } = "";
-        public string CondEndVal { get; set; } = "";
-        public BoConditionRelationship Relationship { get; set; }
-        public int BracketOpenNum { get; set; }
-        public int BracketCloseNum { get; set; }
     }
 }

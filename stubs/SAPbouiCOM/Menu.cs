@@ -14,9 +14,7 @@ namespace SAPbouiCOM
         public string UniqueID { get; set; } = "";
         public string String { get; set; } = "";
         public bool Enabled { get; set; } = true;
-        public bool Checked { get; set; }
         public int Position { get; set; } = -1;
-        public string Image { get; set; } = "";
     }
 
     public class MenuItem
@@ -35,15 +33,9 @@ namespace SAPbouiCOM
         public string UID { get; private set; }
         public string String { get; set; }
         public BoMenuType Type { get; private set; }
-        public bool Enabled { get; set; } = true;
-        public bool Checked { get; set; }
+        internal bool Enabled { get; set; } = true;
         public string Image { get; set; } = "";
         public Menus SubMenus { get; private set; }
-
-        public void Activate()
-        {
-            SubMenus.p_App.ActivateMenuItem(UID);
-        }
     }
 
     /// <summary>The entries under one menu (or, for Application.Menus, the top of the tree).</summary>
@@ -96,8 +88,6 @@ namespace SAPbouiCOM
         {
             MenuItem m = Add(oParams.UniqueID, oParams.String, oParams.Type, oParams.Position);
             m.Enabled = oParams.Enabled;
-            m.Checked = oParams.Checked;
-            if (!string.IsNullOrEmpty(oParams.Image)) m.Image = oParams.Image;
             return m;
         }
 

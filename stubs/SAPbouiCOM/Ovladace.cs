@@ -1,5 +1,5 @@
 // Stand-in of the ERP client's UI API (SAPbouiCOM): the item controls (edit text, combo box,
-// button, check box, static text, folder, linked button) and their data binding, in memory.
+// button, check box, static text, folder) and their data binding, in memory.
 // A bound control keeps its value in the user data source or database data source it is bound to,
 // as the client does; an unbound one keeps it itself.
 using System;
@@ -100,31 +100,20 @@ namespace SAPbouiCOM
 
         internal EditText(Item a_item)
         {
-            Item = a_item;
             DataBind = new DataBind();
             _ulozisko = new Ulozisko(a_item, DataBind);
         }
 
-        internal EditText(Ulozisko a_ulozisko, Item a_item)
+        internal EditText(Ulozisko a_ulozisko)
         {
-            Item = a_item;
             DataBind = new DataBind();
             _ulozisko = a_ulozisko;
         }
 
-        public Item Item { get; private set; }
         public DataBind DataBind { get; private set; }
         public string Value { get { return _ulozisko.m_Citaj(); } set { _ulozisko.m_Zapis(value); } }
-        public string String { get { return Value; } set { Value = value; } }
         public string ChooseFromListUID { get; set; } = "";
         public string ChooseFromListAlias { get; set; } = "";
-        public bool IsPassword { get; set; }
-        public int TabOrder { get; set; }
-        public bool Active
-        {
-            get { return Item != null && Item.p_Form.ActiveItem == Item.UniqueID; }
-            set { if (value && Item != null) Item.p_Form.ActiveItem = Item.UniqueID; }
-        }
     }
 
     public class ValidValue
@@ -202,7 +191,7 @@ namespace SAPbouiCOM
             _ulozisko = new Ulozisko(a_item, DataBind);
         }
 
-        public Item Item { get; private set; }
+        internal Item Item { get; private set; }
         public DataBind DataBind { get; private set; }
         public ValidValues ValidValues { get; private set; }
         public BoExpandType ExpandType { get; set; } = BoExpandType.et_ValueOnly;
@@ -234,8 +223,7 @@ namespace SAPbouiCOM
 
     public class Button
     {
-        internal Button(Item a_item) { Item = a_item; }
-        public Item Item { get; private set; }
+        internal Button() { }
         public string Caption { get; set; } = "";
     }
 
@@ -283,48 +271,17 @@ namespace SAPbouiCOM
 
     public class Folder
     {
-        internal Folder(Item a_item)
-        {
-            Item = a_item;
-            DataBind = new DataBind();
-        }
+        internal Folder() { }
 
-        public Item Item { get; private set; }
-        public DataBind DataBind { get; private set; }
-        public string Caption { get; set; } = "";
-        public bool Selected { get; private set; }
-        internal string p_Skupina { get; set; } = "";
+        internal string Caption { get; set; } = "";
 
-        public void GroupWith(string FolderUID)
-        {
-            Folder f = (Folder)Item.p_Form.Items.Item(FolderUID).Specific;
-            if (f.p_Skupina == "") f.p_Skupina = FolderUID;
-            p_Skupina = f.p_Skupina;
-        }
-
-        /// <summary>Opens this folder; the other folders of its group close.</summary>
-        public void Select()
-        {
-            foreach (Item it in Item.p_Form.Items)
-            {
-                Folder f = it.Specific as Folder;
-                if (f != null && f != this && (p_Skupina == "" || f.p_Skupina == p_Skupina)) f.Selected = false;
-            }
-            Selected = true;
-        }
+        /// <summary>Opens this folder (nothing in the project asks which folder is open).</summary>
+        public void Select() { }
     }
 
-    public class LinkedButton
-    {
-        internal LinkedButton(Item a_item) { Item = a_item; }
-        public Item Item { get; private set; }
-        public string LinkedObjectType { get; set; } = "";
-    }
-
-    /// <summary>Frames, pictures and the like: no content of their own.</summary>
+    /// <summary>Frames, pictures, linked buttons and the like: no content of their own.</summary>
     public class Rectangle
     {
-        internal Rectangle(Item a_item) { Item = a_item; }
-        public Item Item { get; private set; }
+        internal Rectangle() { }
     }
 }

@@ -20,15 +20,14 @@ namespace SAPbouiCOM
         {
             Item = a_item;
             Columns = new Columns(this);
-            CommonSetting = new CommonSetting(this);
+            CommonSetting = new CommonSetting();
         }
 
-        public Item Item { get; private set; }
+        internal Item Item { get; private set; }
         public Columns Columns { get; private set; }
         public CommonSetting CommonSetting { get; private set; }
-        public BoMatrixSelect SelectionMode { get; set; } = BoMatrixSelect.ms_Auto;
+        internal BoMatrixSelect SelectionMode { get; set; } = BoMatrixSelect.ms_Auto;
         public int RowCount { get { return _riadky.Count; } }
-        public int VisualRowCount { get { return _riadky.Count; } }
 
         public void AddRow(int RowCount = 1, int Position = -1)
         {
@@ -40,30 +39,10 @@ namespace SAPbouiCOM
             }
         }
 
-        public void DeleteRow(int Row)
-        {
-            m_Kontrola(Row);
-            _riadky.RemoveAt(Row - 1);
-            _vybrane.Remove(Row);
-        }
-
         public void Clear()
         {
             _riadky.Clear();
             _vybrane.Clear();
-        }
-
-        public void SelectRow(int Row, bool Select, bool MultiSelect)
-        {
-            m_Kontrola(Row);
-            if (!MultiSelect) _vybrane.Clear();
-            _vybrane.Remove(Row);
-            if (Select) _vybrane.Add(Row);
-        }
-
-        public bool IsRowSelected(int Row)
-        {
-            return _vybrane.Contains(Row);
         }
 
         /// <summary>The next selected row after FromRow (by row order or by the order of selection); -1 when none.</summary>
@@ -102,61 +81,6 @@ namespace SAPbouiCOM
             }
         }
 
-        /// <summary>Copies the bound data sources into the row's cells.</summary>
-        public void SetLineData(int Row)
-        {
-            m_Kontrola(Row);
-            foreach (Column c in Columns)
-            {
-                if (!c.DataBind.DataBound) continue;
-                if (c.DataBind.TableName == "")
-                {
-                    UserDataSource u = Item.p_Form.DataSources.UserDataSources.m_Najdi(c.DataBind.Alias);
-                    if (u != null) m_NastavBunku(Row, c.UniqueID, u.ValueEx);
-                }
-                else
-                {
-                    DBDataSource d = Item.p_Form.DataSources.DBDataSources.m_Najdi(c.DataBind.TableName);
-                    if (d != null && d.Size > d.Offset) m_NastavBunku(Row, c.UniqueID, d.GetValue(c.DataBind.Alias, d.Offset));
-                }
-            }
-        }
-
-        /// <summary>Fills the rows from the database data sources the columns are bound to.</summary>
-        public void LoadFromDataSource()
-        {
-            Clear();
-            int iPocet = 0;
-            foreach (Column c in Columns)
-            {
-                if (!c.DataBind.DataBound || c.DataBind.TableName == "") continue;
-                DBDataSource d = Item.p_Form.DataSources.DBDataSources.m_Najdi(c.DataBind.TableName);
-                if (d != null) iPocet = Math.Max(iPocet, d.Size);
-            }
-            AddRow(iPocet);
-            for (int r = 1; r <= iPocet; r++)
-            {
-                foreach (Column c in Columns)
-                {
-                    if (!c.DataBind.DataBound || c.DataBind.TableName == "") continue;
-                    DBDataSource d = Item.p_Form.DataSources.DBDataSources.m_Najdi(c.DataBind.TableName);
-                    if (d != null && d.Size >= r) m_NastavBunku(r, c.UniqueID, d.GetValue(c.DataBind.Alias, r - 1));
-                }
-            }
-        }
-
-        /// <summary>Writes the rows back into the database data sources the columns are bound to.</summary>
-        public void FlushToDataSource()
-        {
-            foreach (Column c in Columns)
-            {
-                if (!c.DataBind.DataBound || c.DataBind.TableName == "") continue;
-                DBDataSource d = Item.p_Form.DataSources.DBDataSources.m_Najdi(c.DataBind.TableName);
-                if (d == null) continue;
-                for (int r = 1; r <= RowCount; r++) d.SetValue(c.DataBind.Alias, r - 1, m_Bunka(r, c.UniqueID));
-            }
-        }
-
         internal void m_Kontrola(int a_iRiadok)
         {
             if (a_iRiadok < 1 || a_iRiadok > _riadky.Count) throw new InvalidOperationException("Matrix " + Item.UniqueID + " - Row out of range [" + a_iRiadok + "]");
@@ -182,7 +106,11 @@ namespace SAPbouiCOM
             Form f = Item.p_Form;
             ApplicationClass app = f.p_App;
             if (!app.m_UdalostPolozky(f, Item.UniqueID, a_eTyp == BoCellClickType.ct_Double ? BoEventTypes.et_DOUBLE_CLICK : BoEventTypes.et_CLICK, false, a_iRiadok, a_sStlpec, null)) return;
-            if (SelectionMode != BoMatrixSelect.ms_None) SelectRow(a_iRiadok, true, false);
+            if (SelectionMode != BoMatrixSelect.ms_None)
+            {
+                _vybrane.Clear();
+                _vybrane.Add(a_iRiadok);
+            }
             Column oStlpec = Columns.Item(a_sStlpec);
             if (a_eTyp == BoCellClickType.ct_Regular && oStlpec.Type == BoFormItemTypes.it_CHECK_BOX && oStlpec.Editable)
             {
@@ -204,7 +132,7 @@ namespace SAPbouiCOM
 
         public int Count { get { return _zoznam.Count; } }
 
-        public Column Add(string UniqueID, BoFormItemTypes Type)
+        internal Column Add(string UniqueID, BoFormItemTypes Type)
         {
             if (_zoznam.Exists(c => c.UniqueID == UniqueID)) throw new InvalidOperationException("Column - Already exists [" + UniqueID + "]");
             Column c2 = new Column(_matrix, UniqueID, Type);
@@ -230,7 +158,6 @@ namespace SAPbouiCOM
     {
         internal TitleObject() { }
         public string Caption { get; set; } = "";
-        public bool Sortable { get; set; }
     }
 
     public class Column
@@ -242,26 +169,18 @@ namespace SAPbouiCOM
             Type = a_eTyp;
             DataBind = new DataBind();
             Cells = new Cells(this);
-            TitleObject = new TitleObject();
-            ValidValues = new ValidValues();
         }
 
         internal Matrix p_Matrix { get; private set; }
 
         public string UniqueID { get; private set; }
-        public BoFormItemTypes Type { get; private set; }
+        internal BoFormItemTypes Type { get; private set; }
         public DataBind DataBind { get; private set; }
         public Cells Cells { get; private set; }
-        public TitleObject TitleObject { get; private set; }
-        public ValidValues ValidValues { get; private set; }
         public bool Visible { get; set; } = true;
         public bool Editable { get; set; } = true;
-        public int Width { get; set; } = 60;
-        public string Description { get; set; } = "";
-        public string ChooseFromListUID { get; set; } = "";
-        public string ChooseFromListAlias { get; set; } = "";
-        public string ValOn { get; set; } = "Y";
-        public string ValOff { get; set; } = "N";
+        internal string ValOn { get; set; } = "Y";
+        internal string ValOff { get; set; } = "N";
     }
 
     public class Cells
@@ -269,8 +188,6 @@ namespace SAPbouiCOM
         private readonly Column _stlpec;
 
         internal Cells(Column a_stlpec) { _stlpec = a_stlpec; }
-
-        public int Count { get { return _stlpec.p_Matrix.RowCount; } }
 
         public Cell Item(object Index)
         {
@@ -294,7 +211,7 @@ namespace SAPbouiCOM
         /// <summary>The cell's control, holding the cell's value (an EditText for every kind of column).</summary>
         public object Specific
         {
-            get { return new EditText(new UloziskoBunky(_stlpec.p_Matrix, _stlpec.UniqueID, _iRiadok), _stlpec.p_Matrix.Item); }
+            get { return new EditText(new UloziskoBunky(_stlpec.p_Matrix, _stlpec.UniqueID, _iRiadok)); }
         }
 
         public void Click(BoCellClickType ClickType = BoCellClickType.ct_Regular, int Modifiers = 0)
@@ -303,39 +220,14 @@ namespace SAPbouiCOM
         }
     }
 
+    /// <summary>A cell's editability and a row's colour: nothing in the project reads them back.</summary>
     public class CommonSetting
     {
-        private readonly Matrix _matrix;
-        private readonly Grid _grid;
-        private readonly HashSet<string> _needitovatelne = new HashSet<string>();
-        private readonly Dictionary<int, int> _farby = new Dictionary<int, int>();
+        internal CommonSetting() { }
 
-        internal CommonSetting(Matrix a_matrix) { _matrix = a_matrix; }
-        internal CommonSetting(Grid a_grid) { _grid = a_grid; }
+        public void SetCellEditable(int Row, int Column, bool Editable) { }
 
-        /// <summary>Row and column count from 1; the column is its position in the column collection.</summary>
-        public void SetCellEditable(int Row, int Column, bool Editable)
-        {
-            string s = Row + ":" + Column;
-            if (Editable) _needitovatelne.Remove(s); else _needitovatelne.Add(s);
-        }
-
-        public bool GetCellEditable(int Row, int Column)
-        {
-            return !_needitovatelne.Contains(Row + ":" + Column);
-        }
-
-        /// <summary>Rows count from 1.</summary>
-        public void SetRowFontColor(int Row, int Color)
-        {
-            _farby[Row] = Color;
-        }
-
-        public int GetRowFontColor(int Row)
-        {
-            int i;
-            return _farby.TryGetValue(Row, out i) ? i : 0;
-        }
+        public void SetRowFontColor(int Row, int Color) { }
     }
 
     #endregion
@@ -348,16 +240,14 @@ namespace SAPbouiCOM
         private int _iVerzia = -1;
         private readonly List<GridColumn> _stlpce = new List<GridColumn>();
 
-        internal Grid(Item a_item)
+        internal Grid()
         {
-            Item = a_item;
             Columns = new GridColumns(this);
             Rows = new GridRows(this);
             RowHeaders = new RowHeaders();
-            CommonSetting = new CommonSetting(this);
+            CommonSetting = new CommonSetting();
         }
 
-        public Item Item { get; private set; }
         public GridColumns Columns { get; private set; }
         public GridRows Rows { get; private set; }
         public RowHeaders RowHeaders { get; private set; }
@@ -379,8 +269,6 @@ namespace SAPbouiCOM
         {
             return (RowIndex >= 0 && RowIndex < Rows.Count) ? RowIndex : -1;
         }
-
-        public void AutoResizeColumns() { }
 
         /// <summary>The columns follow the data table: rebuilt when its columns changed.</summary>
         internal List<GridColumn> m_Stlpce()
@@ -416,7 +304,7 @@ namespace SAPbouiCOM
         }
     }
 
-    public class GridColumns : IEnumerable
+    public class GridColumns
     {
         private readonly Grid _grid;
 
@@ -435,8 +323,6 @@ namespace SAPbouiCOM
             }
             return lst[Convert.ToInt32(Index, CultureInfo.InvariantCulture)];
         }
-
-        public IEnumerator GetEnumerator() { return _grid.m_Stlpce().ToArray().GetEnumerator(); }
     }
 
     public class GridColumn
@@ -457,8 +343,6 @@ namespace SAPbouiCOM
         public bool Visible { get; set; } = true;
         public bool Editable { get; set; } = true;
         public int Width { get; set; } = 80;
-        public string Description { get; set; } = "";
-        public bool RightJustified { get; set; }
 
         /// <summary>Setting another type turns the column into another column object (fetch it again).</summary>
         public BoGridColumnType Type
@@ -473,7 +357,6 @@ namespace SAPbouiCOM
             Visible = a_stary.Visible;
             Editable = a_stary.Editable;
             Width = a_stary.Width;
-            Description = a_stary.Description;
         }
     }
 
@@ -485,18 +368,14 @@ namespace SAPbouiCOM
         public string ChooseFromListAlias { get; set; } = "";
     }
 
-    public class CheckBoxColumn : GridColumn
+    internal class CheckBoxColumn : GridColumn
     {
         internal CheckBoxColumn(Grid a_grid, string a_sUid) : base(a_grid, a_sUid, BoGridColumnType.gct_CheckBox) { }
     }
 
-    public class ComboBoxColumn : GridColumn
+    internal class ComboBoxColumn : GridColumn
     {
-        internal ComboBoxColumn(Grid a_grid, string a_sUid) : base(a_grid, a_sUid, BoGridColumnType.gct_ComboBox)
-        {
-            ValidValues = new ValidValues();
-        }
-        public ValidValues ValidValues { get; private set; }
+        internal ComboBoxColumn(Grid a_grid, string a_sUid) : base(a_grid, a_sUid, BoGridColumnType.gct_ComboBox) { }
     }
 
     public class GridRows
@@ -511,8 +390,6 @@ namespace SAPbouiCOM
 
         public int Count { get { return _grid.DataTable == null ? 0 : _grid.DataTable.Rows.Count; } }
         public SelectedRows SelectedRows { get; private set; }
-
-        public bool IsSelected(int RowIndex) { return SelectedRows.m_Obsahuje(RowIndex); }
     }
 
     public class SelectedRows
@@ -531,8 +408,6 @@ namespace SAPbouiCOM
             if (!_zoznam.Contains(RowIndex)) _zoznam.Add(RowIndex);
         }
 
-        public void Remove(int RowIndex) { _zoznam.Remove(RowIndex); }
-
         public void Clear() { _zoznam.Clear(); }
 
         /// <summary>The i-th selected row, by row order or by the order of selection.</summary>
@@ -542,26 +417,16 @@ namespace SAPbouiCOM
             if (OrderType == BoOrderType.ot_RowOrder) lst.Sort();
             return lst[Convert.ToInt32(Index, CultureInfo.InvariantCulture)];
         }
-
-        internal bool m_Obsahuje(int a_i) { return _zoznam.Contains(a_i); }
     }
 
+    /// <summary>The row headers' width and texts: nothing in the project reads them back.</summary>
     public class RowHeaders
     {
-        private readonly Dictionary<int, string> _texty = new Dictionary<int, string>();
-
         internal RowHeaders() { }
 
         public int Width { get; set; } = 20;
-        public TitleObject TitleObject { get; } = new TitleObject();
 
-        public void SetText(int RowIndex, string Text) { _texty[RowIndex] = Text ?? ""; }
-
-        public string GetText(int RowIndex)
-        {
-            string s;
-            return _texty.TryGetValue(RowIndex, out s) ? s : "";
-        }
+        public void SetText(int RowIndex, string Text) { }
     }
 
     #endregion
@@ -582,10 +447,9 @@ namespace SAPbouiCOM
             Rows = new DataRows(this);
         }
 
-        public string UniqueID { get; private set; }
+        internal string UniqueID { get; private set; }
         public DataColumns Columns { get; private set; }
         public DataRows Rows { get; private set; }
-        public bool IsEmpty { get { return _riadky.Count == 0; } }
 
         internal List<object[]> p_Riadky { get { return _riadky; } }
 
@@ -637,14 +501,14 @@ namespace SAPbouiCOM
         }
     }
 
-    public class DataColumns : IEnumerable
+    public class DataColumns
     {
         private readonly DataTable _dt;
         private readonly List<DataColumn> _zoznam = new List<DataColumn>();
 
         internal DataColumns(DataTable a_dt) { _dt = a_dt; }
 
-        public int Count { get { return _zoznam.Count; } }
+        internal int Count { get { return _zoznam.Count; } }
 
         public DataColumn Add(string UID, BoFieldsType ColFieldType, int MaxLength = 0)
         {
@@ -662,7 +526,7 @@ namespace SAPbouiCOM
             return c2;
         }
 
-        public DataColumn Item(object Index)
+        internal DataColumn Item(object Index)
         {
             return _zoznam[m_Index(Index)];
         }
@@ -681,8 +545,6 @@ namespace SAPbouiCOM
         }
 
         internal void m_Vycisti() { _zoznam.Clear(); }
-
-        public IEnumerator GetEnumerator() { return _zoznam.GetEnumerator(); }
     }
 
     public class DataColumn
@@ -694,9 +556,9 @@ namespace SAPbouiCOM
             MaxLength = a_iDlzka;
         }
 
-        public string Name { get; private set; }
-        public BoFieldsType Type { get; private set; }
-        public int MaxLength { get; private set; }
+        internal string Name { get; private set; }
+        internal BoFieldsType Type { get; private set; }
+        internal int MaxLength { get; private set; }
 
         /// <summary>A value as the column's type holds it: text, whole number, number or date.</summary>
         internal object m_Preved(object a_o)
@@ -745,11 +607,6 @@ namespace SAPbouiCOM
                 for (int j = 0; j < a.Length; j++) a[j] = _dt.Columns.Item(j).m_Preved(null);
                 _dt.p_Riadky.Add(a);
             }
-        }
-
-        public void Remove(int RowIndex)
-        {
-            _dt.p_Riadky.RemoveAt(RowIndex);
         }
     }
 
