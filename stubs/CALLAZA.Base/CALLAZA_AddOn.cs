@@ -33,21 +33,13 @@ namespace CALLAZA.Base.AddOn
             string callaza_a_sPrefixNamespace2, string callaza_a_sAddOnCode, int callaza_a_iTablePrefix)
         {
             CALLAZA_p_MainAddOn = callaza_a_clsMainAddOn;
-            CALLAZA_p_MainCode = callaza_a_sMainCode ?? "";
             CALLAZA_p_AddOnName = callaza_a_sAddOnName ?? "";
-            CALLAZA_p_AddOnPrefix = callaza_a_sAddOnPrefix ?? "";
-            CALLAZA_p_ConnectMode = callaza_a_sConnectMode ?? "";
             CALLAZA_p_AddOnStartUpPath = CALLAZA.Base.MainAddOn.CALLAZA_MainAddOn.m_Adresar(callaza_a_sApplicationStartUpPath);
             CALLAZA_p_FormsDirectoryPath = m_Pod(callaza_a_sFormsDirectory);
             CALLAZA_p_MenuDirectoryPath = m_Pod(callaza_a_sMenuDirectory);
-            CALLAZA_p_CodeListDirectoryPath = m_Pod(callaza_a_sCodeListDirectory);
-            CALLAZA_p_HelpDirectoryPath = m_Pod(callaza_a_sHelpDirectory);
             CALLAZA_p_MessagesDirectoryPath = m_Pod(callaza_a_sMessagesDirectory);
-            CALLAZA_p_ReportsDirectoryPath = m_Pod(callaza_a_sReportsDirectory);
-            CALLAZA_p_RptDirectoryPath = m_Pod(callaza_a_sRptDirectory);
             CALLAZA_p_SchemaDirectoryPath = m_Pod(callaza_a_sSchemaDirectory);
             CALLAZA_p_SqlSourceDirectoryPath = m_Pod(callaza_a_sSqlSourceDirectory);
-            CALLAZA_p_ImagesDirectoryPath = m_Pod(callaza_a_sImagesDirectory);
             CALLAZA_p_TemplatesDirectoryPath = m_Pod(callaza_a_sTemplatesDirectory);
             CALLAZA_p_PrefixNamespace = callaza_a_sPrefixNamespace2 ?? "";
             CALLAZA_p_AddOnCode = callaza_a_sAddOnCode ?? "";
@@ -63,7 +55,6 @@ namespace CALLAZA.Base.AddOn
             CALLAZA_p_CLCReq = callaza_a_clsMainAddOn.CALLAZA_p_CLCReq;
 
             CALLAZA.Base.CALLAZA_Lang.m_Registruj(CALLAZA_p_AddOnCode, CALLAZA_p_MessagesDirectoryPath);
-            callaza_a_clsMainAddOn.m_PridajSegment(this);
         }
 
         private string m_Pod(string a_sAdresar)
@@ -84,10 +75,7 @@ namespace CALLAZA.Base.AddOn
         public CALLAZA.Base.Menu.CALLAZA_Menu CALLAZA_p_Menu { get; set; }
         public CALLAZA.Base.Form.CALLAZA_Form CALLAZA_p_Form { get; set; }
 
-        public string CALLAZA_p_MainCode { get; private set; }
         public string CALLAZA_p_AddOnName { get; private set; }
-        public string CALLAZA_p_AddOnPrefix { get; private set; }
-        public string CALLAZA_p_ConnectMode { get; private set; }
         public string CALLAZA_p_AddOnCode { get; private set; }
         public string CALLAZA_p_PrefixNamespace { get; private set; }
         public int CALLAZA_p_TablePrefix { get; private set; }
@@ -99,14 +87,9 @@ namespace CALLAZA.Base.AddOn
         public string CALLAZA_p_AddOnStartUpPath { get; private set; }
         public string CALLAZA_p_FormsDirectoryPath { get; private set; }
         public string CALLAZA_p_MenuDirectoryPath { get; private set; }
-        public string CALLAZA_p_CodeListDirectoryPath { get; private set; }
-        public string CALLAZA_p_HelpDirectoryPath { get; private set; }
         public string CALLAZA_p_MessagesDirectoryPath { get; private set; }
-        public string CALLAZA_p_ReportsDirectoryPath { get; private set; }
-        public string CALLAZA_p_RptDirectoryPath { get; private set; }
         public string CALLAZA_p_SchemaDirectoryPath { get; private set; }
         public string CALLAZA_p_SqlSourceDirectoryPath { get; private set; }
-        public string CALLAZA_p_ImagesDirectoryPath { get; private set; }
         public string CALLAZA_p_TemplatesDirectoryPath { get; private set; }
 
         /// <summary>SQL-source files of the company's database platform: name_H.xml on HANA, name_S.xml on MS SQL.</summary>

@@ -480,8 +480,6 @@ namespace CALLAZA.Base.DataSupply
 
         internal CALLAZA_DataSupplyColumns() { }
 
-        public int Count { get { return _dic.Count; } }
-
         public CALLAZA_DataSupplyColumn this[string callaza_a_sName]
         {
             get
@@ -494,19 +492,17 @@ namespace CALLAZA.Base.DataSupply
 
         internal void m_Pridaj(string a_sMeno, string a_sHodnota)
         {
-            _dic[a_sMeno] = new CALLAZA_DataSupplyColumn(a_sMeno, a_sHodnota);
+            _dic[a_sMeno] = new CALLAZA_DataSupplyColumn(a_sHodnota);
         }
     }
 
     public class CALLAZA_DataSupplyColumn
     {
-        internal CALLAZA_DataSupplyColumn(string a_sMeno, string a_sHodnota)
+        internal CALLAZA_DataSupplyColumn(string a_sHodnota)
         {
-            CALLAZA_p_Name = a_sMeno;
             CALLAZA_p_Value = a_sHodnota;
         }
 
-        public string CALLAZA_p_Name { get; private set; }
         public string CALLAZA_p_Value { get; private set; }
     }
 }

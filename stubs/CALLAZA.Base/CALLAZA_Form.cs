@@ -371,8 +371,6 @@ namespace CALLAZA.Base.Form
 
         public CALLAZA_Items(CALLAZA_Form callaza_a_clsForm) { }
 
-        public int Count { get { return _zoznam.Count; } }
-
         public CALLAZA_Item Item(string callaza_a_sItemUID)
         {
             CALLAZA_Item it = _zoznam.Find(x => x.CALLAZA_p_UID == callaza_a_sItemUID);
@@ -422,14 +420,14 @@ namespace CALLAZA.Base.Matrix
 
     public class CALLAZA_Matrix
     {
-        internal CALLAZA_Matrix(SAPbouiCOM.Matrix a_mx) { CALLAZA_p_SboMatrix = a_mx; }
+        private readonly SAPbouiCOM.Matrix _mx;
 
-        public SAPbouiCOM.Matrix CALLAZA_p_SboMatrix { get; private set; }
+        internal CALLAZA_Matrix(SAPbouiCOM.Matrix a_mx) { _mx = a_mx; }
 
         /// <summary>The cell's value (rows count from 1).</summary>
         public string CALLAZA_m_GetCellValue(string callaza_a_sColumnUID, int callaza_a_iRow)
         {
-            return ((SAPbouiCOM.EditText)CALLAZA_p_SboMatrix.Columns.Item(callaza_a_sColumnUID).Cells.Item(callaza_a_iRow).Specific).Value;
+            return ((SAPbouiCOM.EditText)_mx.Columns.Item(callaza_a_sColumnUID).Cells.Item(callaza_a_iRow).Specific).Value;
         }
     }
 }

@@ -31,8 +31,6 @@ namespace CALLAZA.Base.Record
 
         internal CALLAZA_AdditiveValues() { }
 
-        public int Count { get { return _zoznam.Count; } }
-
         public void Clear()
         {
             _zoznam.Clear();

@@ -15,8 +15,6 @@ namespace CALLAZA.Base.MainAddOn
 {
     public class CALLAZA_MainAddOn
     {
-        private readonly List<CALLAZA.Base.AddOn.CALLAZA_AddOn> _segmenty = new List<CALLAZA.Base.AddOn.CALLAZA_AddOn>();
-
         /// <param name="callaza_a_sboApplication">the client's application</param>
         /// <param name="callaza_a_sboCompany">the connected company</param>
         /// <param name="callaza_a_sAddOnName">the main add-on's name (shown in messages)</param>
@@ -79,21 +77,6 @@ namespace CALLAZA.Base.MainAddOn
 
         /// <summary>The company runs on a release with the 8.8 functions (every supported release).</summary>
         public bool CALLAZA_p_Functionality88 { get; private set; }
-
-        /// <summary>The language of messages, menus and modules; a change reaches the segments through the client's language event.</summary>
-        public string CALLAZA_p_MessagesLng
-        {
-            get { return CALLAZA.Base.CALLAZA_Lang.CALLAZA_p_MessagesLng; }
-            set { CALLAZA.Base.CALLAZA_Lang.CALLAZA_p_MessagesLng = value; }
-        }
-
-        /// <summary>The segments created under this main add-on.</summary>
-        public IList<CALLAZA.Base.AddOn.CALLAZA_AddOn> CALLAZA_p_Segments { get { return _segmenty.AsReadOnly(); } }
-
-        internal void m_PridajSegment(CALLAZA.Base.AddOn.CALLAZA_AddOn a_segment)
-        {
-            _segmenty.Add(a_segment);
-        }
 
         /// <summary>
         /// Brings a segment's version record to the versions the segment carries: runs the

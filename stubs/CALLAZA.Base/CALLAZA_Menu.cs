@@ -15,13 +15,11 @@ namespace CALLAZA.Base.Menu
         public CALLAZA_Menu(CALLAZA.Base.AddOn.CALLAZA_AddOn callaza_a_clsAddOn, string callaza_a_sMenuName)
         {
             CALLAZA_p_AddOn = callaza_a_clsAddOn;
-            CALLAZA_p_MenuName = callaza_a_sMenuName;
             CALLAZA_p_MenuFileName = callaza_a_clsAddOn.CALLAZA_p_MenuDirectoryPath + callaza_a_sMenuName + ".xml";
             CALLAZA_p_MenuSchema = callaza_a_clsAddOn.CALLAZA_p_MenuDirectoryPath + callaza_a_sMenuName + ".xsd";
         }
 
         public CALLAZA.Base.AddOn.CALLAZA_AddOn CALLAZA_p_AddOn { get; private set; }
-        public string CALLAZA_p_MenuName { get; private set; }
         public string CALLAZA_p_MenuFileName { get; private set; }
         public string CALLAZA_p_MenuSchema { get; private set; }
 
