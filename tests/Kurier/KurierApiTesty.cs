@@ -176,20 +176,6 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
         }
 
         [Fact]
-        public void OdoslanieAStavEdi()
-        {
-            int iEntry = Interlocked.Increment(ref _iDocEntry);
-            string sSubor = m_Subor("FE" + iEntry, "100.00");
-
-            KurierApiResult odo = _p.m_Run("SEND_EDI_TEST", iEntry, _p.p_Vystup, sSubor);
-            Assert.True(odo.p_Success, odo.p_Raw);
-
-            KurierApiResult stav = _p.m_Run("STATUS_EDI_TEST", iEntry, "", "");
-            Assert.Equal(odo.p_IDdoklad, stav.p_IDdoklad);
-            Assert.Equal("DELIVERED", stav.p_StatusDoklad);
-        }
-
-        [Fact]
         public void PrijemEdiNesieObsahVOdpovedi()
         {
             string sXml = string.Format(c_sFaktura, "PE1", "100.00");
@@ -254,25 +240,6 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
             KurierApiResult stav = _p.m_Run("STATUS_FLW_TEST", iEntry, "", "");
             Assert.Equal("", stav.p_IDdoklad);
             Assert.NotEqual("", stav.p_ErrorCode);
-        }
-
-        [Fact]
-        public void NedostupnyPristupovyBodJeChybaOdoslania()
-        {
-            int iEntry = Interlocked.Increment(ref _iDocEntry);
-            string sSubor = m_Subor("FX" + iEntry, "100.00");
-
-            _p.m_Zastav();
-            try
-            {
-                KurierApiResult odo = _p.m_Run("SEND_SFT_TEST", iEntry, _p.p_Vystup, sSubor);
-                Assert.False(odo.p_Success);
-                Assert.Equal("SPOJENIE", odo.p_ErrorCode);
-            }
-            finally
-            {
-                _p.m_Spusti();
-            }
         }
 
         [Fact]

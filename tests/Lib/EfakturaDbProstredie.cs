@@ -18,7 +18,7 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
     /// </summary>
     public sealed class EfakturaDbProstredie : IDisposable
     {
-        public const string c_sPostar = "SFT";
+        private const string c_sPostar = "SFT";
         public const string c_sSpp = "UBL21_Invoice";
         public const string c_sPartner = "CTESTEF";
         public const string c_sDph = "TEST20";

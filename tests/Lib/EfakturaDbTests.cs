@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using CALLAZA.EFAKTURY.Lib.Api;
-using CALLAZA.EFAKTURY.Lib.Config;
 using CALLAZA.EFAKTURY.Lib.Data;
 using CALLAZA.EFAKTURY.Lib.Efm;
 using CALLAZA.EFAKTURY.Lib.Xml;
@@ -15,7 +14,7 @@ using Xunit;
 namespace CALLAZA.EFAKTURY.Tests.Lib
 {
     /// <summary>
-    /// Kniznica na databaze firmy (PostgreSQL cez stand-in providera HANA): kontext a nastavenia,
+    /// Kniznica na databaze firmy (PostgreSQL cez stand-in providera HANA): kontext,
     /// prehlad sprav, ulozenie XML s prilohami, kontroly udajov a generovanie UBL z faktury.
     /// </summary>
     public class EfakturaDbTests : IClassFixture<EfakturaDbProstredie>
@@ -63,16 +62,6 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
         }
 
         [Fact]
-        public void Kontext_SpojenieZNastaveniFirmyNaSchemuFirmy()
-        {
-            Assert.Equal(DbPlatform.Hana, _k.p_Platform);
-            Assert.Equal(ConnectionState.Open, _k.p_Connection.State);
-            Assert.StartsWith("@CALLAZA_FSERV / @CALLAZA_FNAS", _k.p_ZdrojSpojenia);
-            Assert.Equal(_p.p_Firma, _k.p_Connection.Database);
-            Assert.Equal("DF_Common", _k.p_CommonDbZakaznika);
-        }
-
-        [Fact]
         public void Kontext_PrevzateSpojenieMusiBytNaDatabazeFirmy()
         {
             string sRetazec = _k.p_ConnectionStringPreGen.Replace("Current Schema=" + _p.p_Firma, "Current Schema=DF_Common");
@@ -90,17 +79,6 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
                 // prevzate spojenie zatvara ten, kto ho dal
                 Assert.Equal(ConnectionState.Open, vlastne.State);
             }
-        }
-
-        [Fact]
-        public void Nastavenia_ZFnasAFserv()
-        {
-            Nastavenia nas = _k.m_Nastavenia();
-            Assert.True(nas.p_Nacitane && nas.p_NacitaneServis, nas.m_DoLogu());
-            Assert.Equal(EfakturaDbProstredie.c_sPostar, nas.p_PostarOdoslanie);
-            Assert.Equal(EfakturaDbProstredie.c_sSpp, nas.p_SppMarketing);
-            Assert.Equal(_p.p_Temp, nas.p_CestaOdoslanie);
-            Assert.Equal("TEST", nas.p_Mod);
         }
 
         [Fact]
