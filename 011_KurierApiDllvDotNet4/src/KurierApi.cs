@@ -13,16 +13,16 @@ using Newtonsoft.Json.Linq;
 namespace KurierApiDllvDotNet4
 {
 	/// <summary>
-	/// Spusta scenar kuriera zo spolocnej databazy: kroky scenara (KurierAPISekvencia) su SQL prikazy
-	/// zo SqlResources a volania webservisov z KurierAPIWebServis, ich vstupy a vystupy su
-	/// v KurierAPIParameter. Vysledok je JSON s ErrorCode, ErrorMsg, IDdoklad, StatusDoklad
-	/// a vystupmi, ktore maju vyplneny VystupParam.
-	/// <para>Kniznica sa stavia dvakrat: KurierApiDllvDotNet4.dll pre MS SQL
+	/// Spúšťa scenár kuriéra zo spoločnej databázy: kroky scenára (KurierAPISekvencia) sú SQL príkazy
+	/// zo SqlResources a volania webservisov z KurierAPIWebServis, ich vstupy a výstupy sú
+	/// v KurierAPIParameter. Výsledok je JSON s ErrorCode, ErrorMsg, IDdoklad, StatusDoklad
+	/// a výstupmi, ktoré majú vyplnený VystupParam.
+	/// <para>Knižnica sa stavia dvakrát: KurierApiDllvDotNet4.dll pre MS SQL
 	/// a KurierApiDllvDotNet4H.dll (symbol HANA) pre HANA.</para>
 	/// </summary>
 	public class KurierApi
 	{
-		/// <summary>Prikaz zo SqlResources, ktory vrati kroky scenara.</summary>
+		/// <summary>Príkaz zo SqlResources, ktorý vráti kroky scenára.</summary>
 		public const string c_sSelectScenar = "SelectScenar";
 
 		public const string c_sErrorCode = "ErrorCode";
@@ -30,14 +30,14 @@ namespace KurierApiDllvDotNet4
 		public const string c_sIDdoklad = "IDdoklad";
 		public const string c_sStatusDoklad = "StatusDoklad";
 
-		/// <summary>Kody chyb, ktore dava sama kniznica.</summary>
+		/// <summary>Kódy chýb, ktoré dáva sama knižnica.</summary>
 		public const string c_sChybaHttp = "HTTP_";
 		public const string c_sChybaSpojenie = "SPOJENIE";
 		public const string c_sChybaHodnota = "HODNOTA";
 		public const string c_sChybaScenar = "SCENAR";
 		public const string c_sChyba = "CHYBA";
 
-		/// <summary>Cas na jedno volanie webservisu v milisekundach.</summary>
+		/// <summary>Čas na jedno volanie webservisu v milisekundách.</summary>
 		private const int c_iTimeoutWs = 100000;
 
 #if HANA
@@ -46,75 +46,75 @@ namespace KurierApiDllvDotNet4
 		private const KIS.Database.DatabasePlatform c_platforma = KIS.Database.DatabasePlatform.MsSql;
 #endif
 
-		private static string _sCommonDb = "";
+		private static string sCommonDb = "";
 
-		private readonly IDbConnection _con;
+		private readonly IDbConnection scon;
 
 		static KurierApi()
 		{
 			KIS.Database.DatabaseHelper.Platform = c_platforma;
 		}
 
-		/// <param name="a_con">Otvorene spojenie, cez ktore sa citaju tabulky spolocnej databazy.</param>
-		public KurierApi(IDbConnection a_con)
+		/// <param name="scon">Otvorené spojenie, cez ktoré sa čítajú tabuľky spoločnej databázy.</param>
+		public KurierApi(IDbConnection scon)
 		{
-			if (a_con == null) throw new ArgumentNullException("a_con");
-			_con = a_con;
+			if (scon == null) throw new ArgumentNullException("scon");
+			this.scon = scon;
 		}
 
 		/// <summary>
-		/// Spolocna databaza (na HANA schema) s tabulkami KurierAPI*. Nastavuje ju volajuci pred
-		/// vytvorenim KurierApi.
+		/// Spoločná databáza (na HANA schéma) s tabuľkami KurierAPI*. Nastavuje ju volajúci pred
+		/// vytvorením KurierApi.
 		/// </summary>
 		public static string CommonDb
 		{
-			get { return _sCommonDb; }
+			get { return sCommonDb; }
 			set
 			{
-				_sCommonDb = (value ?? "").Trim();
+				sCommonDb = (value ?? "").Trim();
 				KIS.Database.DatabaseHelper.Platform = c_platforma;
-				KIS.Database.DatabaseHelper.CommonDatabase = _sCommonDb;
+				KIS.Database.DatabaseHelper.CommonDatabase = sCommonDb;
 			}
 		}
 
 		#region runKurierAPI
 
-		/// <summary>Starsi tvar volania (bez databazy, priznakov a typu dokladu).</summary>
-		public string runKurierAPI(string a_sScenar, int a_iAbsEntry, string a_sUuid, string a_sAkciaStitok,
-			int a_iPrintFrom, int a_iPrintTo, IDbConnection a_con)
+		/// <summary>Starší tvar volania (bez databázy, príznakov a typu dokladu).</summary>
+		public string runKurierAPI(string sScenar, int iAbsEntry, string sUuid, string sAkciaStitok,
+			int iPrintFrom, int iPrintTo, IDbConnection scon)
 		{
-			return runKurierAPI(a_sScenar, "", a_iAbsEntry, a_sUuid, a_sAkciaStitok, a_iPrintFrom, a_iPrintTo,
-				false, false, a_con, "", "", "");
+			return runKurierAPI(sScenar, "", iAbsEntry, sUuid, sAkciaStitok, iPrintFrom, iPrintTo,
+				false, false, scon, "", "", "");
 		}
 
-		public string runKurierAPI(string a_sScenar, string a_sDbName, int a_iAbsEntry, string a_sUuid, string a_sAkciaStitok,
-			int a_iPrintFrom, int a_iPrintTo, bool a_bApiTable, bool a_bExpEnd, IDbConnection a_con, string a_sObjType)
+		public string runKurierAPI(string sScenar, string sDbName, int iAbsEntry, string sUuid, string sAkciaStitok,
+			int iPrintFrom, int iPrintTo, bool bApiTable, bool bExpEnd, IDbConnection scon, string sObjType)
 		{
-			return runKurierAPI(a_sScenar, a_sDbName, a_iAbsEntry, a_sUuid, a_sAkciaStitok, a_iPrintFrom, a_iPrintTo,
-				a_bApiTable, a_bExpEnd, a_con, a_sObjType, "", "");
+			return runKurierAPI(sScenar, sDbName, iAbsEntry, sUuid, sAkciaStitok, iPrintFrom, iPrintTo,
+				bApiTable, bExpEnd, scon, sObjType, "", "");
 		}
 
-		public string runKurierAPI(string a_sScenar, string a_sDbName, int a_iAbsEntry, string a_sUuid, string a_sAkciaStitok,
-			int a_iPrintFrom, int a_iPrintTo, bool a_bApiTable, bool a_bExpEnd, IDbConnection a_con, string a_sObjType,
-			string a_sDocNum)
+		public string runKurierAPI(string sScenar, string sDbName, int iAbsEntry, string sUuid, string sAkciaStitok,
+			int iPrintFrom, int iPrintTo, bool bApiTable, bool bExpEnd, IDbConnection scon, string sObjType,
+			string sDocNum)
 		{
-			return runKurierAPI(a_sScenar, a_sDbName, a_iAbsEntry, a_sUuid, a_sAkciaStitok, a_iPrintFrom, a_iPrintTo,
-				a_bApiTable, a_bExpEnd, a_con, a_sObjType, a_sDocNum, "");
+			return runKurierAPI(sScenar, sDbName, iAbsEntry, sUuid, sAkciaStitok, iPrintFrom, iPrintTo,
+				bApiTable, bExpEnd, scon, sObjType, sDocNum, "");
 		}
 
 		/// <summary>
-		/// Spusti scenar a_sScenar. Argumenty su pre kroky scenara lokalne hodnoty %%Scenar%%,
+		/// Spustí scenár sScenar. Argumenty sú pre kroky scenára lokálne hodnoty %%Scenar%%,
 		/// %%DbName%%, %%AbsEntry%%, %%Uuid%%, %%AkciaStitok%%, %%PrintFrom%%, %%PrintTo%%,
 		/// %%ApiTable%%, %%ExpEnd%%, %%ObjType%%, %%DocNum%%, %%LogCesta%% (a %%CommonDb%%,
-		/// %%Kurier%%, %%Mod%% zo scenara). Log volania ide do a_sLogCesta, inak do
+		/// %%Kurier%%, %%Mod%% zo scenára). Log volania ide do sLogCesta, inak do
 		/// KurierAPIScenar.CestaLog, inak do %TEMP%\CALLAZA_KurierApi.
 		/// </summary>
-		/// <returns>JSON; chyba je v ErrorCode a ErrorMsg, vynimku metoda nevyhadzuje.</returns>
-		public string runKurierAPI(string a_sScenar, string a_sDbName, int a_iAbsEntry, string a_sUuid, string a_sAkciaStitok,
-			int a_iPrintFrom, int a_iPrintTo, bool a_bApiTable, bool a_bExpEnd, IDbConnection a_con, string a_sObjType,
-			string a_sDocNum, string a_sLogCesta)
+		/// <returns>JSON; chyba je v ErrorCode a ErrorMsg, výnimku metóda nevyhadzuje.</returns>
+		public string runKurierAPI(string sScenar, string sDbName, int iAbsEntry, string sUuid, string sAkciaStitok,
+			int iPrintFrom, int iPrintTo, bool bApiTable, bool bExpEnd, IDbConnection scon, string sObjType,
+			string sDocNum, string sLogCesta)
 		{
-			IDbConnection con = a_con ?? _con;
+			IDbConnection con = scon ?? this.scon;
 			JObject joVysledok = new JObject();
 			joVysledok[c_sErrorCode] = "";
 			joVysledok[c_sErrorMsg] = "";
@@ -126,37 +126,37 @@ namespace KurierApiDllvDotNet4
 			string sCestaLogScenara = "";
 
 			sbLog.AppendLine("==== " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)
-				+ "  scenar " + a_sScenar + "  " + GetType().Assembly.GetName().Name);
+				+ "  scenar " + sScenar + "  " + GetType().Assembly.GetName().Name);
 
 			try
 			{
-				// tabulky konfiguracie
+				// tabuľky konfigurácie
 				TableKurierApiParameter tkap = new TableKurierApiParameter(con);
 				TableKurierAPIWebServis tws = new TableKurierAPIWebServis(con);
 				TableSqlResources tsr = new TableSqlResources(con);
 
 				LocalTableParameters tp = new LocalTableParameters(tsr.datatable);
-				tp["Scenar"] = a_sScenar ?? "";
-				tp["DbName"] = a_sDbName ?? "";
-				tp["AbsEntry"] = a_iAbsEntry.ToString(CultureInfo.InvariantCulture);
-				tp["Uuid"] = a_sUuid ?? "";
-				tp["AkciaStitok"] = a_sAkciaStitok ?? "";
-				tp["PrintFrom"] = a_iPrintFrom.ToString(CultureInfo.InvariantCulture);
-				tp["PrintTo"] = a_iPrintTo.ToString(CultureInfo.InvariantCulture);
-				tp["ApiTable"] = a_bApiTable ? "Y" : "N";
-				tp["ExpEnd"] = a_bExpEnd ? "Y" : "N";
-				tp["ObjType"] = a_sObjType ?? "";
-				tp["DocNum"] = a_sDocNum ?? "";
-				tp["LogCesta"] = a_sLogCesta ?? "";
-				tp["CommonDb"] = _sCommonDb;
+				tp["Scenar"] = sScenar ?? "";
+				tp["DbName"] = sDbName ?? "";
+				tp["AbsEntry"] = iAbsEntry.ToString(CultureInfo.InvariantCulture);
+				tp["Uuid"] = sUuid ?? "";
+				tp["AkciaStitok"] = sAkciaStitok ?? "";
+				tp["PrintFrom"] = iPrintFrom.ToString(CultureInfo.InvariantCulture);
+				tp["PrintTo"] = iPrintTo.ToString(CultureInfo.InvariantCulture);
+				tp["ApiTable"] = bApiTable ? "Y" : "N";
+				tp["ExpEnd"] = bExpEnd ? "Y" : "N";
+				tp["ObjType"] = sObjType ?? "";
+				tp["DocNum"] = sDocNum ?? "";
+				tp["LogCesta"] = sLogCesta ?? "";
+				tp["CommonDb"] = sCommonDb;
 
 				DataTable dtParameters = LocalTableParameters.m_NovaTabulka();
 
-				// kroky scenara
+				// kroky scenára
 				DataTable dtKroky = tsr.RunSqlResourcesCommandToDataTable(c_sSelectScenar, dtParameters, tsr.datatable, tp, tkap, con);
 				if (dtKroky.Rows.Count == 0)
 				{
-					m_Chyba(joVysledok, c_sChybaScenar, "Scenar '" + a_sScenar + "' v konfiguracii nie je.");
+					m_Chyba(joVysledok, c_sChybaScenar, "Scenar '" + sScenar + "' v konfiguracii nie je.");
 					return joVysledok.ToString(Formatting.None);
 				}
 
@@ -197,7 +197,7 @@ namespace KurierApiDllvDotNet4
 			finally
 			{
 				sbLog.AppendLine("<< " + joVysledok.ToString(Formatting.None));
-				m_ZapisLog(sbLog.ToString(), a_sLogCesta, sCestaLogScenara, sKurier, a_sObjType, a_iAbsEntry, a_sDocNum);
+				m_ZapisLog(sbLog.ToString(), sLogCesta, sCestaLogScenara, sKurier, sObjType, iAbsEntry, sDocNum);
 			}
 
 			return joVysledok.ToString(Formatting.None);
@@ -208,13 +208,13 @@ namespace KurierApiDllvDotNet4
 		#region SQL krok
 
 		/// <summary>
-		/// Vystupy SQL prikazu a_sKod: hodnota ide do lokalnych parametrov pod Nazov a do vysledku
-		/// pod VystupParam. False, ak vystup nesplnil HodnOK.
+		/// Výstupy SQL príkazu sKod: hodnota ide do lokálnych parametrov pod Nazov a do výsledku
+		/// pod VystupParam. False, ak výstup nesplnil HodnOK.
 		/// </summary>
-		private static bool m_PrevezmiVystupySql(string a_sKod, DataTable a_dtParameters, LocalTableParameters a_tp, JObject a_joVysledok, StringBuilder a_sbLog)
+		private static bool m_PrevezmiVystupySql(string sKod, DataTable dtParameters, LocalTableParameters tp, JObject joVysledok, StringBuilder sbLog)
 		{
-			DataRow[] drVystupy = a_dtParameters.Select(
-				"SqlResources_Code = '" + a_sKod.Replace("'", "''") + "' AND DruhParam = '" + LocalTableParameters.c_sVystup + "'");
+			DataRow[] drVystupy = dtParameters.Select(
+				"SqlResources_Code = '" + sKod.Replace("'", "''") + "' AND DruhParam = '" + LocalTableParameters.c_sVystup + "'");
 
 			foreach (DataRow dr in drVystupy)
 			{
@@ -232,8 +232,8 @@ namespace KurierApiDllvDotNet4
 					lst.Add(sHodnota);
 				}
 
-				a_sbLog.AppendLine("   " + sNazov + " = " + m_Skrat(sHodnota));
-				if (!m_Vystup(sNazov, dr["VystupParam"].ToString().Trim(), dr["HodnOK"].ToString(), bOpak, lst, a_tp, a_joVysledok))
+				sbLog.AppendLine("   " + sNazov + " = " + m_Skrat(sHodnota));
+				if (!m_Vystup(sNazov, dr["VystupParam"].ToString().Trim(), dr["HodnOK"].ToString(), bOpak, lst, tp, joVysledok))
 					return false;
 			}
 			return true;
@@ -244,18 +244,18 @@ namespace KurierApiDllvDotNet4
 		#region webservis
 
 		/// <summary>
-		/// Zavola webservis a_drWs: URL + Path, metoda z Druh, hlavicky z Header (riadky "Meno: hodnota"),
-		/// telo z TemplateIN. Vstupy (VSTUP) su pred volanim lokalne hodnoty %%Nazov%%, vystupy
-		/// (VYSTUP) sa vyberaju z odpovede cez XPath (JSON sa na to prevedie na XML s korenom root).
-		/// False, ak sa ma scenar zastavit.
+		/// Zavolá webservis drWs: URL + Path, metóda z Druh, hlavičky z Header (riadky "Meno: hodnota"),
+		/// telo z TemplateIN. Vstupy (VSTUP) sú pred volaním lokálne hodnoty %%Nazov%%, výstupy
+		/// (VYSTUP) sa vyberajú z odpovede cez XPath (JSON sa na to prevedie na XML s koreňom root).
+		/// False, ak sa má scenár zastaviť.
 		/// </summary>
-		private bool m_VolajWebServis(DataRow a_drWs, DataTable a_dtKap, LocalTableParameters a_tp, JObject a_joVysledok, StringBuilder a_sbLog)
+		private bool m_VolajWebServis(DataRow drWs, DataTable dtKap, LocalTableParameters tp, JObject joVysledok, StringBuilder sbLog)
 		{
-			long lIdWs = Convert.ToInt64(a_drWs["ID"], CultureInfo.InvariantCulture);
-			bool bIgnoruj = m_Text(a_drWs, "IgnorujError").Trim().Equals("Y", StringComparison.OrdinalIgnoreCase);
-			string sContentType = m_Text(a_drWs, "ContentType").Trim();
+			long lIdWs = Convert.ToInt64(drWs["ID"], CultureInfo.InvariantCulture);
+			bool bIgnoruj = m_Text(drWs, "IgnorujError").Trim().Equals("Y", StringComparison.OrdinalIgnoreCase);
+			string sContentType = m_Text(drWs, "ContentType").Trim();
 
-			DataRow[] drParametre = a_dtKap.Select("ID_KurierAPIWebServis = " + lIdWs.ToString(CultureInfo.InvariantCulture), "Poradie ASC, ID ASC");
+			DataRow[] drParametre = dtKap.Select("ID_KurierAPIWebServis = " + lIdWs.ToString(CultureInfo.InvariantCulture), "Poradie ASC, ID ASC");
 
 			// vstupy
 			foreach (DataRow dr in drParametre)
@@ -263,39 +263,39 @@ namespace KurierApiDllvDotNet4
 				if (!dr["DruhParam"].ToString().Trim().Equals(LocalTableParameters.c_sVstup, StringComparison.OrdinalIgnoreCase)) continue;
 
 				string sNazov = dr["Nazov"].ToString().Trim();
-				a_tp[sNazov] = a_tp.m_HodnotaVstupu(sNazov, dr["HodnParam"].ToString(), dr["Definicia"].ToString(), dr["Code64"].ToString());
+				tp[sNazov] = tp.m_HodnotaVstupu(sNazov, dr["HodnParam"].ToString(), dr["Definicia"].ToString(), dr["Code64"].ToString());
 			}
 
-			string sUrl = m_Url(a_tp.m_Dosad(m_Text(a_drWs, "URL").Trim(), Uri.EscapeDataString),
-				a_tp.m_Dosad(m_Text(a_drWs, "Path").Trim(), Uri.EscapeDataString));
+			string sUrl = m_Url(tp.m_Dosad(m_Text(drWs, "URL").Trim(), Uri.EscapeDataString),
+				tp.m_Dosad(m_Text(drWs, "Path").Trim(), Uri.EscapeDataString));
 
 			Func<string, string> fnTelo = null;
 			if (sContentType.IndexOf("json", StringComparison.OrdinalIgnoreCase) >= 0)
 				fnTelo = delegate(string s) { string sJ = JsonConvert.ToString(s ?? ""); return sJ.Substring(1, sJ.Length - 2); };
-			string sTelo = a_tp.m_Dosad(m_Text(a_drWs, "TemplateIN"), fnTelo);
-			string sMetoda = m_Metoda(m_Text(a_drWs, "Druh"), sTelo);
+			string sTelo = tp.m_Dosad(m_Text(drWs, "TemplateIN"), fnTelo);
+			string sMetoda = m_Metoda(m_Text(drWs, "Druh"), sTelo);
 
 			int iStav;
 			string sOdpoved;
 			string sChybaSpojenia;
-			m_Http(sMetoda, sUrl, a_tp.m_Dosad(m_Text(a_drWs, "Header")), sContentType, sTelo, a_sbLog,
+			m_Http(sMetoda, sUrl, tp.m_Dosad(m_Text(drWs, "Header")), sContentType, sTelo, sbLog,
 				out iStav, out sOdpoved, out sChybaSpojenia);
 
 			if (sChybaSpojenia != null)
 			{
 				if (bIgnoruj)
 				{
-					a_sbLog.AppendLine("   chyba sa ignoruje (IgnorujError)");
+					sbLog.AppendLine("   chyba sa ignoruje (IgnorujError)");
 					return true;
 				}
-				m_Chyba(a_joVysledok, c_sChybaSpojenie, sMetoda + " " + sUrl + ": " + sChybaSpojenia);
+				m_Chyba(joVysledok, c_sChybaSpojenie, sMetoda + " " + sUrl + ": " + sChybaSpojenia);
 				return false;
 			}
 
-			a_tp["HttpStatus"] = iStav.ToString(CultureInfo.InvariantCulture);
+			tp["HttpStatus"] = iStav.ToString(CultureInfo.InvariantCulture);
 			XPathNavigator nav = m_Dokument(sOdpoved);
 
-			// vystupy
+			// výstupy
 			bool bDalej = true;
 			foreach (DataRow dr in drParametre)
 			{
@@ -309,7 +309,7 @@ namespace KurierApiDllvDotNet4
 				List<string> lst = new List<string>();
 				if (sXPath.Length == 0)
 				{
-					lst.Add(a_tp.m_Dosad(dr["HodnParam"].ToString()));
+					lst.Add(tp.m_Dosad(dr["HodnParam"].ToString()));
 				}
 				else if (nav != null)
 				{
@@ -321,8 +321,8 @@ namespace KurierApiDllvDotNet4
 				}
 				if (!bOpak && lst.Count == 0) lst.Add("");
 
-				a_sbLog.AppendLine("   " + sNazov + " = " + m_Skrat(string.Join(LocalTableParameters.c_sOpak, lst.ToArray())));
-				if (!m_Vystup(sNazov, dr["VystupParam"].ToString().Trim(), dr["HodnOK"].ToString(), bOpak, lst, a_tp, a_joVysledok))
+				sbLog.AppendLine("   " + sNazov + " = " + m_Skrat(string.Join(LocalTableParameters.c_sOpak, lst.ToArray())));
+				if (!m_Vystup(sNazov, dr["VystupParam"].ToString().Trim(), dr["HodnOK"].ToString(), bOpak, lst, tp, joVysledok))
 				{
 					bDalej = false;
 					break;
@@ -333,70 +333,70 @@ namespace KurierApiDllvDotNet4
 			{
 				if (bIgnoruj)
 				{
-					a_sbLog.AppendLine("   HTTP " + iStav.ToString(CultureInfo.InvariantCulture) + " sa ignoruje (IgnorujError)");
+					sbLog.AppendLine("   HTTP " + iStav.ToString(CultureInfo.InvariantCulture) + " sa ignoruje (IgnorujError)");
 					return bDalej;
 				}
-				// chyba od poskytovatela ma prednost - ak ju vystupy nevybrali, ide kod HTTP
-				if (string.IsNullOrEmpty((string)a_joVysledok[c_sErrorCode]))
-					m_Chyba(a_joVysledok, c_sChybaHttp + iStav.ToString(CultureInfo.InvariantCulture), m_Skrat(sOdpoved ?? ""));
+				// chyba od poskytovateľa má prednosť - ak ju výstupy nevybrali, ide kód HTTP
+				if (string.IsNullOrEmpty((string)joVysledok[c_sErrorCode]))
+					m_Chyba(joVysledok, c_sChybaHttp + iStav.ToString(CultureInfo.InvariantCulture), m_Skrat(sOdpoved ?? ""));
 				return false;
 			}
 			return bDalej;
 		}
 
-		/// <summary>HTTP volanie. a_sChybaSpojenia je null, ak server odpovedal (aj chybovym stavom).</summary>
-		private static void m_Http(string a_sMetoda, string a_sUrl, string a_sHlavicky, string a_sContentType, string a_sTelo,
-			StringBuilder a_sbLog, out int a_iStav, out string a_sOdpoved, out string a_sChybaSpojenia)
+		/// <summary>HTTP volanie. sChybaSpojenia je null, ak server odpovedal (aj chybovým stavom).</summary>
+		private static void m_Http(string sMetoda, string sUrl, string sHlavicky, string sContentType, string sTelo,
+			StringBuilder sbLog, out int iStav, out string sOdpoved, out string sChybaSpojenia)
 		{
-			a_iStav = 0;
-			a_sOdpoved = "";
-			a_sChybaSpojenia = null;
+			iStav = 0;
+			sOdpoved = "";
+			sChybaSpojenia = null;
 
-			a_sbLog.AppendLine(">> " + a_sMetoda + " " + a_sUrl);
+			sbLog.AppendLine(">> " + sMetoda + " " + sUrl);
 
-			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(a_sUrl);
-			req.Method = a_sMetoda;
+			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(sUrl);
+			req.Method = sMetoda;
 			req.Timeout = c_iTimeoutWs;
 			req.ReadWriteTimeout = c_iTimeoutWs;
 			req.ServicePoint.Expect100Continue = false;
 			req.Proxy = null;
 
-			foreach (string sRiadok in (a_sHlavicky ?? "").Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+			foreach (string sRiadok in (sHlavicky ?? "").Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				int iDvoj = sRiadok.IndexOf(':');
 				if (iDvoj <= 0) continue;
 				string sMeno = sRiadok.Substring(0, iDvoj).Trim();
 				string sHodnota = sRiadok.Substring(iDvoj + 1).Trim();
-				a_sbLog.AppendLine("   " + sMeno + ": " + sHodnota);
+				sbLog.AppendLine("   " + sMeno + ": " + sHodnota);
 
 				if (sMeno.Equals("Accept", StringComparison.OrdinalIgnoreCase)) req.Accept = sHodnota;
-				else if (sMeno.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) a_sContentType = sHodnota;
+				else if (sMeno.Equals("Content-Type", StringComparison.OrdinalIgnoreCase)) sContentType = sHodnota;
 				else if (sMeno.Equals("User-Agent", StringComparison.OrdinalIgnoreCase)) req.UserAgent = sHodnota;
 				else req.Headers[sMeno] = sHodnota;
 			}
 
 			try
 			{
-				if (!string.IsNullOrEmpty(a_sTelo) && a_sMetoda != "GET")
+				if (!string.IsNullOrEmpty(sTelo) && sMetoda != "GET")
 				{
-					byte[] arrTelo = new UTF8Encoding(false).GetBytes(a_sTelo);
-					req.ContentType = string.IsNullOrEmpty(a_sContentType) ? "text/plain; charset=utf-8" : a_sContentType;
+					byte[] arrTelo = new UTF8Encoding(false).GetBytes(sTelo);
+					req.ContentType = string.IsNullOrEmpty(sContentType) ? "text/plain; charset=utf-8" : sContentType;
 					req.ContentLength = arrTelo.Length;
-					a_sbLog.AppendLine("   Content-Type: " + req.ContentType);
-					a_sbLog.AppendLine(a_sTelo);
+					sbLog.AppendLine("   Content-Type: " + req.ContentType);
+					sbLog.AppendLine(sTelo);
 					using (Stream st = req.GetRequestStream()) st.Write(arrTelo, 0, arrTelo.Length);
 				}
-				else if (a_sMetoda != "GET")
+				else if (sMetoda != "GET")
 				{
-					// prazdne telo s Content-Length: 0, inak server odmietne POST bez dlzky (411)
+					// prázdne telo s Content-Length: 0, inak server odmietne POST bez dĺžky (411)
 					req.ContentLength = 0;
 					using (req.GetRequestStream()) { }
 				}
 
 				using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
 				{
-					a_iStav = (int)resp.StatusCode;
-					a_sOdpoved = m_Citaj(resp);
+					iStav = (int)resp.StatusCode;
+					sOdpoved = m_Citaj(resp);
 				}
 			}
 			catch (WebException ex)
@@ -404,40 +404,40 @@ namespace KurierApiDllvDotNet4
 				HttpWebResponse resp = ex.Response as HttpWebResponse;
 				if (resp == null)
 				{
-					a_sChybaSpojenia = ex.Message;
-					a_sbLog.AppendLine("!! " + ex.Status + ": " + ex.Message);
+					sChybaSpojenia = ex.Message;
+					sbLog.AppendLine("!! " + ex.Status + ": " + ex.Message);
 					return;
 				}
 				using (resp)
 				{
-					a_iStav = (int)resp.StatusCode;
-					a_sOdpoved = m_Citaj(resp);
+					iStav = (int)resp.StatusCode;
+					sOdpoved = m_Citaj(resp);
 				}
 			}
 
-			a_sbLog.AppendLine("<< HTTP " + a_iStav.ToString(CultureInfo.InvariantCulture));
-			a_sbLog.AppendLine(a_sOdpoved);
+			sbLog.AppendLine("<< HTTP " + iStav.ToString(CultureInfo.InvariantCulture));
+			sbLog.AppendLine(sOdpoved);
 		}
 
-		private static string m_Citaj(HttpWebResponse a_resp)
+		private static string m_Citaj(HttpWebResponse resp)
 		{
-			using (Stream st = a_resp.GetResponseStream())
+			using (Stream st = resp.GetResponseStream())
 			using (StreamReader sr = new StreamReader(st, Encoding.UTF8))
 				return sr.ReadToEnd();
 		}
 
-		private static string m_Url(string a_sUrl, string a_sPath)
+		private static string m_Url(string sUrl, string sPath)
 		{
-			if (a_sPath.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || a_sPath.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
-				return a_sPath;
-			if (a_sPath.Length == 0) return a_sUrl;
-			return a_sUrl.TrimEnd('/') + (a_sPath.StartsWith("/", StringComparison.Ordinal) ? "" : "/") + a_sPath;
+			if (sPath.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || sPath.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+				return sPath;
+			if (sPath.Length == 0) return sUrl;
+			return sUrl.TrimEnd('/') + (sPath.StartsWith("/", StringComparison.Ordinal) ? "" : "/") + sPath;
 		}
 
-		/// <summary>Druh je HTTP metoda; ina hodnota znamena POST s telom a GET bez neho.</summary>
-		private static string m_Metoda(string a_sDruh, string a_sTelo)
+		/// <summary>Druh je HTTP metóda; iná hodnota znamená POST s telom a GET bez neho.</summary>
+		private static string m_Metoda(string sDruh, string sTelo)
 		{
-			string s = (a_sDruh ?? "").Trim().ToUpperInvariant();
+			string s = (sDruh ?? "").Trim().ToUpperInvariant();
 			switch (s)
 			{
 				case "GET":
@@ -447,16 +447,16 @@ namespace KurierApiDllvDotNet4
 				case "PATCH":
 					return s;
 			}
-			return string.IsNullOrEmpty(a_sTelo) ? "GET" : "POST";
+			return string.IsNullOrEmpty(sTelo) ? "GET" : "POST";
 		}
 
 		/// <summary>
-		/// Odpoved ako XML bez mennych priestorov (XPath bez prefixov); JSON sa prevedie na XML
-		/// s korenom root (pole na najvyssej urovni ako root/item). Iny text - null.
+		/// Odpoveď ako XML bez menných priestorov (XPath bez prefixov); JSON sa prevedie na XML
+		/// s koreňom root (pole na najvyššej úrovni ako root/item). Iný text - null.
 		/// </summary>
-		private static XPathNavigator m_Dokument(string a_sOdpoved)
+		private static XPathNavigator m_Dokument(string sOdpoved)
 		{
-			string s = (a_sOdpoved ?? "").Trim();
+			string s = (sOdpoved ?? "").Trim();
 			if (s.Length == 0) return null;
 
 			try
@@ -495,10 +495,10 @@ namespace KurierApiDllvDotNet4
 			}
 		}
 
-		/// <summary>Hodnoty, ktore vrati XPath: texty uzlov, alebo jedna hodnota vyrazu (count(), string()...).</summary>
-		private static IEnumerable<string> m_XPath(XPathNavigator a_nav, string a_sXPath)
+		/// <summary>Hodnoty, ktoré vráti XPath: texty uzlov, alebo jedna hodnota výrazu (count(), string()...).</summary>
+		private static IEnumerable<string> m_XPath(XPathNavigator nav, string sXPath)
 		{
-			object o = a_nav.Evaluate(a_sXPath);
+			object o = nav.Evaluate(sXPath);
 			XPathNodeIterator it = o as XPathNodeIterator;
 			if (it == null)
 			{
@@ -512,47 +512,47 @@ namespace KurierApiDllvDotNet4
 
 		#endregion
 
-		#region vystupy a chyby
+		#region výstupy a chyby
 
 		/// <summary>
-		/// Zapise vystup: lokalna hodnota a_sNazov (opakovane spojene ####) a vo vysledku a_sVystupParam
-		/// (pole pri Opak). HodnOK - hodnoty oddelene ';', jedna z nich musi sediet, inak chyba.
+		/// Zapíše výstup: lokálna hodnota sNazov (opakované spojené ####) a vo výsledku sVystupParam
+		/// (pole pri Opak). HodnOK - hodnoty oddelené ';', jedna z nich musí sedieť, inak chyba.
 		/// </summary>
-		private static bool m_Vystup(string a_sNazov, string a_sVystupParam, string a_sHodnOK, bool a_bOpak, List<string> a_lst,
-			LocalTableParameters a_tp, JObject a_joVysledok)
+		private static bool m_Vystup(string sNazov, string sVystupParam, string sHodnOK, bool bOpak, List<string> lst,
+			LocalTableParameters tp, JObject joVysledok)
 		{
-			a_tp[a_sNazov] = string.Join(LocalTableParameters.c_sOpak, a_lst.ToArray());
+			tp[sNazov] = string.Join(LocalTableParameters.c_sOpak, lst.ToArray());
 
-			if (a_sVystupParam.Length > 0)
+			if (sVystupParam.Length > 0)
 			{
-				if (a_bOpak) a_joVysledok[a_sVystupParam] = new JArray(a_lst.ToArray());
-				else a_joVysledok[a_sVystupParam] = a_lst.Count > 0 ? a_lst[0] : "";
+				if (bOpak) joVysledok[sVystupParam] = new JArray(lst.ToArray());
+				else joVysledok[sVystupParam] = lst.Count > 0 ? lst[0] : "";
 			}
 
-			string sOk = (a_sHodnOK ?? "").Trim();
+			string sOk = (sHodnOK ?? "").Trim();
 			if (sOk.Length == 0) return true;
 
-			string sPrva = a_lst.Count > 0 ? a_lst[0] : "";
+			string sPrva = lst.Count > 0 ? lst[0] : "";
 			foreach (string s in sOk.Split(';'))
 			{
 				if (string.Equals(s.Trim(), sPrva.Trim(), StringComparison.OrdinalIgnoreCase)) return true;
 			}
 
-			if (string.IsNullOrEmpty((string)a_joVysledok[c_sErrorCode]))
-				m_Chyba(a_joVysledok, c_sChybaHodnota, a_sNazov + " = '" + sPrva + "', ocakava sa " + sOk + ".");
+			if (string.IsNullOrEmpty((string)joVysledok[c_sErrorCode]))
+				m_Chyba(joVysledok, c_sChybaHodnota, sNazov + " = '" + sPrva + "', ocakava sa " + sOk + ".");
 			return false;
 		}
 
-		private static void m_Chyba(JObject a_joVysledok, string a_sKod, string a_sSprava)
+		private static void m_Chyba(JObject joVysledok, string sKod, string sSprava)
 		{
-			a_joVysledok[c_sErrorCode] = a_sKod;
-			a_joVysledok[c_sErrorMsg] = a_sSprava ?? "";
+			joVysledok[c_sErrorCode] = sKod;
+			joVysledok[c_sErrorMsg] = sSprava ?? "";
 		}
 
-		private static string m_Skrat(string a_s)
+		private static string m_Skrat(string s)
 		{
-			if (a_s == null) return "";
-			return a_s.Length <= 2000 ? a_s : a_s.Substring(0, 2000) + "...";
+			if (s == null) return "";
+			return s.Length <= 2000 ? s : s.Substring(0, 2000) + "...";
 		}
 
 		#endregion
@@ -560,42 +560,42 @@ namespace KurierApiDllvDotNet4
 		#region log
 
 		/// <summary>
-		/// Log volania: adresar a_sLogCesta, inak CestaLog scenara, inak %TEMP%\CALLAZA_KurierApi;
-		/// subor {ObjType}_{AbsEntry}_{DocNum}.{Kurier}.txt, bez cisla dokladu {AbsEntry}.{Kurier}.txt.
+		/// Log volania: adresár sLogCesta, inak CestaLog scenára, inak %TEMP%\CALLAZA_KurierApi;
+		/// súbor {ObjType}_{AbsEntry}_{DocNum}.{Kurier}.txt, bez čísla dokladu {AbsEntry}.{Kurier}.txt.
 		/// </summary>
-		private static void m_ZapisLog(string a_sText, string a_sLogCesta, string a_sCestaScenara, string a_sKurier,
-			string a_sObjType, int a_iAbsEntry, string a_sDocNum)
+		private static void m_ZapisLog(string sText, string sLogCesta, string sCestaScenara, string sKurier,
+			string sObjType, int iAbsEntry, string sDocNum)
 		{
 			try
 			{
-				string sAdr = (a_sLogCesta ?? "").Trim();
-				if (sAdr.Length == 0) sAdr = (a_sCestaScenara ?? "").Trim();
+				string sAdr = (sLogCesta ?? "").Trim();
+				if (sAdr.Length == 0) sAdr = (sCestaScenara ?? "").Trim();
 				if (sAdr.Length == 0) sAdr = Path.Combine(Path.GetTempPath(), "CALLAZA_KurierApi");
 				Directory.CreateDirectory(sAdr);
 
-				string sKurier = string.IsNullOrEmpty(a_sKurier) ? "KurierApi" : a_sKurier;
-				string sEntry = a_iAbsEntry.ToString(CultureInfo.InvariantCulture);
-				string sDoc = (a_sDocNum ?? "").Trim();
-				string sObj = (a_sObjType ?? "").Trim();
+				string sMenoKuriera = string.IsNullOrEmpty(sKurier) ? "KurierApi" : sKurier;
+				string sEntry = iAbsEntry.ToString(CultureInfo.InvariantCulture);
+				string sDoc = (sDocNum ?? "").Trim();
+				string sObj = (sObjType ?? "").Trim();
 				string sMeno = sDoc.Length > 0
-					? (sObj.Length > 0 ? sObj + "_" : "") + sEntry + "_" + sDoc + "." + sKurier + ".txt"
-					: sEntry + "." + sKurier + ".txt";
+					? (sObj.Length > 0 ? sObj + "_" : "") + sEntry + "_" + sDoc + "." + sMenoKuriera + ".txt"
+					: sEntry + "." + sMenoKuriera + ".txt";
 
-				File.AppendAllText(Path.Combine(sAdr, sMeno), a_sText + Environment.NewLine, new UTF8Encoding(false));
+				File.AppendAllText(Path.Combine(sAdr, sMeno), sText + Environment.NewLine, new UTF8Encoding(false));
 			}
 			catch (Exception)
 			{
-				// log nesmie zastavit scenar
+				// log nesmie zastaviť scenár
 			}
 		}
 
 		#endregion
 
-		#region pomocne
+		#region pomocné
 
 		/// <summary>
-		/// Obsah suboru: code64 "e" - bajty suboru v base64, "d" - subor nesie base64 a vrati sa
-		/// dekodovany text, inak text suboru (UTF-8).
+		/// Obsah súboru: code64 "e" - bajty súboru v base64, "d" - súbor nesie base64 a vráti sa
+		/// dekódovaný text, inak text súboru (UTF-8).
 		/// </summary>
 		public static string sGetFileContentFromPath(string sPath, string sCode64)
 		{
@@ -609,16 +609,16 @@ namespace KurierApiDllvDotNet4
 			return File.ReadAllText(sCesta, Encoding.UTF8);
 		}
 
-		private static string m_Text(DataRow a_dr, string a_sStlpec)
+		private static string m_Text(DataRow dr, string sStlpec)
 		{
-			if (!a_dr.Table.Columns.Contains(a_sStlpec)) return "";
-			object o = a_dr[a_sStlpec];
+			if (!dr.Table.Columns.Contains(sStlpec)) return "";
+			object o = dr[sStlpec];
 			return o == null || o == DBNull.Value ? "" : Convert.ToString(o, CultureInfo.InvariantCulture);
 		}
 
-		private static long m_Cislo(DataRow a_dr, string a_sStlpec)
+		private static long m_Cislo(DataRow dr, string sStlpec)
 		{
-			string s = m_Text(a_dr, a_sStlpec).Trim();
+			string s = m_Text(dr, sStlpec).Trim();
 			long l;
 			return long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out l) ? l : 0;
 		}

@@ -7,11 +7,11 @@ using System.Text.RegularExpressions;
 namespace KurierApiDllvDotNet4
 {
 	/// <summary>
-	/// Lokalne parametre jedneho behu scenara: hodnoty z volania runKurierAPI a vystupy krokov,
-	/// ktore uz prebehli. K SQL prikazu daju jeho parametre - "local + api": parametre z
-	/// KurierAPIParameter (SqlResources_Code = kod prikazu) a lokalne hodnoty, na ktore sa text
-	/// prikazu odvolava ako @Meno alebo :Meno.
-	/// <para>Zastupny tvar v HodnParam, URL, Path, Header a TemplateIN je %%Meno%%.</para>
+	/// Lokálne parametre jedného behu scenára: hodnoty z volania runKurierAPI a výstupy krokov,
+	/// ktoré už prebehli. K SQL príkazu dajú jeho parametre - "local + api": parametre z
+	/// KurierAPIParameter (SqlResources_Code = kód príkazu) a lokálne hodnoty, na ktoré sa text
+	/// príkazu odvoláva ako @Meno alebo :Meno.
+	/// <para>Zástupný tvar v HodnParam, URL, Path, Header a TemplateIN je %%Meno%%.</para>
 	/// </summary>
 	class LocalTableParameters
 	{
@@ -20,93 +20,93 @@ namespace KurierApiDllvDotNet4
 		public const string c_sPathToFile = "PATHTOFILE";
 		public const string c_sTable = "TABLE";
 
-		/// <summary>Oddelovac opakovanych hodnot (Opak = 'Y').</summary>
+		/// <summary>Oddeľovač opakovaných hodnôt (Opak = 'Y').</summary>
 		public const string c_sOpak = "####";
 
 		private static readonly Regex c_rxZastupny = new Regex("%%([A-Za-z0-9_.]+)%%", RegexOptions.Compiled);
 
-		private readonly Dictionary<string, string> _dicHodnoty = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-		private readonly DataTable _dtSqlResources;
+		private readonly Dictionary<string, string> dicHodnoty = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		private readonly DataTable dtSqlResources;
 
-		/// <param name="a_dtSqlResources">SqlResources modulu KurierAPI_DLL - z textu prikazu sa zisti, ktore lokalne hodnoty pouziva.</param>
-		public LocalTableParameters(DataTable a_dtSqlResources)
+		/// <param name="dtSqlResources">SqlResources modulu KurierAPI_DLL - z textu príkazu sa zistí, ktoré lokálne hodnoty používa.</param>
+		public LocalTableParameters(DataTable dtSqlResources)
 		{
-			_dtSqlResources = a_dtSqlResources;
+			this.dtSqlResources = dtSqlResources;
 		}
 
-		/// <summary>Lokalna hodnota podla mena; prazdny retazec, ak nie je.</summary>
-		public string this[string a_sMeno]
+		/// <summary>Lokálna hodnota podľa mena; prázdny reťazec, ak nie je.</summary>
+		public string this[string sMeno]
 		{
 			get
 			{
 				string s;
-				return a_sMeno != null && _dicHodnoty.TryGetValue(a_sMeno, out s) ? s : "";
+				return sMeno != null && dicHodnoty.TryGetValue(sMeno, out s) ? s : "";
 			}
 			set
 			{
-				if (!string.IsNullOrEmpty(a_sMeno)) _dicHodnoty[a_sMeno] = value ?? "";
+				if (!string.IsNullOrEmpty(sMeno)) dicHodnoty[sMeno] = value ?? "";
 			}
 		}
 
-		public bool m_Ma(string a_sMeno)
+		public bool m_Ma(string sMeno)
 		{
-			return a_sMeno != null && _dicHodnoty.ContainsKey(a_sMeno);
+			return sMeno != null && dicHodnoty.ContainsKey(sMeno);
 		}
 
-		/// <summary>Mena a hodnoty vsetkych lokalnych parametrov (do logu).</summary>
+		/// <summary>Mená a hodnoty všetkých lokálnych parametrov (do logu).</summary>
 		public IEnumerable<KeyValuePair<string, string>> p_Hodnoty
 		{
-			get { return _dicHodnoty; }
+			get { return dicHodnoty; }
 		}
 
 		/// <summary>
-		/// Dosadi %%Meno%% lokalnymi hodnotami. Neznamy zastupny znak ostane, ako bol.
-		/// a_fnUprav upravi dosadzanu hodnotu (napr. escape pre JSON alebo URL).
+		/// Dosadí %%Meno%% lokálnymi hodnotami. Neznámy zástupný znak ostane, ako bol.
+		/// fnUprav upraví dosadzovanú hodnotu (napr. escape pre JSON alebo URL).
 		/// </summary>
-		public string m_Dosad(string a_sText, Func<string, string> a_fnUprav)
+		public string m_Dosad(string sText, Func<string, string> fnUprav)
 		{
-			if (string.IsNullOrEmpty(a_sText) || a_sText.IndexOf("%%", StringComparison.Ordinal) < 0) return a_sText ?? "";
+			if (string.IsNullOrEmpty(sText) || sText.IndexOf("%%", StringComparison.Ordinal) < 0) return sText ?? "";
 
-			return c_rxZastupny.Replace(a_sText, delegate(Match a_m)
+			return c_rxZastupny.Replace(sText, delegate(Match m)
 			{
-				string sMeno = a_m.Groups[1].Value;
-				if (!m_Ma(sMeno)) return a_m.Value;
+				string sMeno = m.Groups[1].Value;
+				if (!m_Ma(sMeno)) return m.Value;
 				string s = this[sMeno];
-				return a_fnUprav == null ? s : a_fnUprav(s);
+				return fnUprav == null ? s : fnUprav(s);
 			});
 		}
 
-		public string m_Dosad(string a_sText)
+		public string m_Dosad(string sText)
 		{
-			return m_Dosad(a_sText, null);
+			return m_Dosad(sText, null);
 		}
 
 		/// <summary>
-		/// Hodnota vstupneho parametra: HodnParam s dosadenymi %%Meno%%; prazdny HodnParam berie
-		/// lokalnu hodnotu s menom parametra. PATHTOFILE cita obsah suboru, Code64 'E' ho zakoduje
-		/// do base64, 'D' dekoduje.
+		/// Hodnota vstupného parametra: HodnParam s dosadenými %%Meno%%; prázdny HodnParam berie
+		/// lokálnu hodnotu s menom parametra. PATHTOFILE číta obsah súboru, Code64 'E' ho zakóduje
+		/// do base64, 'D' dekóduje.
 		/// </summary>
-		public string m_HodnotaVstupu(string a_sNazov, string a_sHodnParam, string a_sDefinicia, string a_sCode64)
+		public string m_HodnotaVstupu(string sNazov, string sHodnParam, string sDefinicia, string sCode64)
 		{
-			string sHodnota = string.IsNullOrEmpty(a_sHodnParam) ? this[a_sNazov] : m_Dosad(a_sHodnParam);
-			string sKod = (a_sCode64 ?? "").Trim().ToLowerInvariant();
+			string sHodnota = string.IsNullOrEmpty(sHodnParam) ? this[sNazov] : m_Dosad(sHodnParam);
+			string sKod = (sCode64 ?? "").Trim().ToLowerInvariant();
 
-			if (string.Equals((a_sDefinicia ?? "").Trim(), c_sPathToFile, StringComparison.OrdinalIgnoreCase))
+			if (string.Equals((sDefinicia ?? "").Trim(), c_sPathToFile, StringComparison.OrdinalIgnoreCase))
 				return KurierApi.sGetFileContentFromPath(sHodnota, sKod);
 
 			return m_Base64(sHodnota, sKod);
 		}
 
-		/// <summary>'e' zakoduje text (UTF-8) do base64, 'd' base64 dekoduje na text, inak bez zmeny.</summary>
-		public static string m_Base64(string a_sHodnota, string a_sCode64Lower)
+		/// <summary>'e' zakóduje text (UTF-8) do base64, 'd' base64 dekóduje na text, inak bez zmeny.</summary>
+		public static string m_Base64(string sHodnota, string sCode64Lower)
 		{
-			if (string.IsNullOrEmpty(a_sHodnota)) return a_sHodnota ?? "";
-			if (a_sCode64Lower == "e") return Convert.ToBase64String(new UTF8Encoding(false).GetBytes(a_sHodnota));
-			if (a_sCode64Lower == "d") return new UTF8Encoding(false).GetString(Convert.FromBase64String(a_sHodnota.Trim()));
-			return a_sHodnota;
+			if (string.IsNullOrEmpty(sHodnota)) return sHodnota ?? "";
+			if (sCode64Lower == "e") return Convert.ToBase64String(new UTF8Encoding(false).GetBytes(sHodnota));
+			if (sCode64Lower == "d") return new UTF8Encoding(false).GetString(Convert.FromBase64String(sHodnota.Trim()));
+			return sHodnota;
 		}
 
-		/// <summary>Prazdna tabulka parametrov behu (dtParameters).</summary>
+		/// <summary>Prázdna tabuľka parametrov behu (dtParameters).</summary>
 		public static DataTable m_NovaTabulka()
 		{
 			DataTable dt = new DataTable("LocalParameters");
@@ -120,9 +120,9 @@ namespace KurierApiDllvDotNet4
 		}
 
 		/// <summary>
-		/// Doplni do dtParameters parametre prikazu sCode: najprv parametre z KurierAPIParameter
-		/// (bez webservisu, SqlResources_Code = sCode) v poradi Poradie, potom lokalne hodnoty,
-		/// na ktore sa text prikazu odvolava a ktore ziaden z nich nepomenuva, v poradi vyskytu.
+		/// Doplní do dtParameters parametre príkazu sCode: najprv parametre z KurierAPIParameter
+		/// (bez webservisu, SqlResources_Code = sCode) v poradí Poradie, potom lokálne hodnoty,
+		/// na ktoré sa text príkazu odvoláva a ktoré žiaden z nich nepomenúva, v poradí výskytu.
 		/// </summary>
 		public void GetParameters(string sCode, DataTable dtParameters, DataTable kurierApiParameterTable)
 		{
@@ -174,13 +174,13 @@ namespace KurierApiDllvDotNet4
 			}
 		}
 
-		/// <summary>Mena @Meno / :Meno v texte prikazu sCode v poradi prveho vyskytu (mimo retazcov v apostrofoch).</summary>
-		private IList<string> m_MenaVPrikaze(string a_sCode)
+		/// <summary>Mená @Meno / :Meno v texte príkazu sCode v poradí prvého výskytu (mimo reťazcov v apostrofoch).</summary>
+		private IList<string> m_MenaVPrikaze(string sCode)
 		{
 			List<string> lst = new List<string>();
-			if (_dtSqlResources == null) return lst;
+			if (this.dtSqlResources == null) return lst;
 
-			DataRow[] drRows = _dtSqlResources.Select("Code = '" + (a_sCode ?? "").Replace("'", "''") + "'");
+			DataRow[] drRows = this.dtSqlResources.Select("Code = '" + (sCode ?? "").Replace("'", "''") + "'");
 			if (drRows.Length == 0) return lst;
 
 			string sText = drRows[0]["CommandText"].ToString();
@@ -190,7 +190,7 @@ namespace KurierApiDllvDotNet4
 				char c = sText[i];
 				if (c == '\'') { bRetazec = !bRetazec; continue; }
 				if (bRetazec || (c != '@' && c != ':')) continue;
-				// "::" je pretypovanie, "@@" systemova premenna
+				// "::" je pretypovanie, "@@" systémová premenná
 				if (i + 1 < sText.Length && sText[i + 1] == c) { i++; continue; }
 				if (i > 0 && (char.IsLetterOrDigit(sText[i - 1]) || sText[i - 1] == '_' || sText[i - 1] == c)) continue;
 
