@@ -82,8 +82,10 @@ namespace CALLAZA.EFAKTURY.Ui
         public bool p_VlastneUdalosti { get; set; }
         public bool p_VlastnikKontextu { get; set; }
 
+        /// <summary>
         /// Otvorí okno: prihlási udalosti (ak ich okno spracúva samo), pridá sa do filtra,
         /// postaví okno s predvyplnením a ukáže ho. Keď je už otvorené, len ho vyberie.
+        /// </summary>
         public void m_Otvor()
         {
             SAPbouiCOM.Form oOtvorene = null;
@@ -129,7 +131,7 @@ namespace CALLAZA.EFAKTURY.Ui
             }
         }
 
-        /// Odhlási udalosti a uvoľní kontext, ak patrí oknu. Druhé volanie už nič nepokazí.
+        /// <summary>Odhlási udalosti a uvoľní kontext, ak patrí oknu. Druhé volanie už nič nepokazí.</summary>
         public void m_Odpoj()
         {
             if (_bOdoberam)
