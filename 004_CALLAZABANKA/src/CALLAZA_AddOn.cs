@@ -122,6 +122,9 @@ namespace CALLAZA.BANKA
                 case "CALLAZA_FZPP":
                     CALLAZA_p_Form = new CALLAZA_FZPP(this, callaza_a_sFormName, callaza_a_ParentObject);
                     break;
+                case "CALLAZA_FDPPLN":
+                    CALLAZA_p_Form = new CALLAZA_FDPPLN(this, callaza_a_sFormName, callaza_a_ParentObject);
+                    break;
             }
             return CALLAZA_p_Form;
         }

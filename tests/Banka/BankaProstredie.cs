@@ -11,7 +11,8 @@ namespace CALLAZA.EFAKTURY.Tests.Banka
     /// tabuliek klienta, ktore segment cita (a CUFD), segment BANKA spusteny ako u hostitela
     /// (neaktivny sa aktualizuje a vytvori znova) a udaje: firma, banky, platobne metody T_*,
     /// partneri T_D001 (SK) a T_D002 (DE) s bankovymi uctami, odchadzajuce platby a ich davky
-    /// S1 (T_EXP: 150.50 + 1234.00 k 10.3.2025), S2 (T_CITI), S3 (T_PP: 20000.00), S4 (T_FMT).
+    /// S1 (T_EXP: 150.50 + 1234.00 k 10.3.2025), S2 (T_CITI), S3 (T_PP: 20000.00), S4 (T_FMT),
+    /// S5 a S6 (T_EXP: obe ta ista platba 44.44).
     /// </summary>
     public sealed class BankaFirma : IDisposable
     {
@@ -84,13 +85,15 @@ namespace CALLAZA.EFAKTURY.Tests.Banka
                     + " (202, 7002, 'T_D002', 'Beta Handel GmbH', 'EUR', 1234.00, 0, '2025-03-10', 'T_EXP', 8002),"
                     + " (203, 7003, 'T_D001', 'Alfa dodávky s.r.o.', 'EUR', 99.90, 0, '2025-03-12', 'T_CITI', 8003),"
                     + " (204, 7004, 'T_D002', 'Beta Handel GmbH', 'EUR', 20000.00, 0, '2025-03-12', 'T_PP', 8004),"
-                    + " (205, 7005, 'T_D001', 'Alfa dodávky s.r.o.', 'EUR', 10.00, 0, '2025-03-14', 'T_FMT', 8005)",
+                    + " (205, 7005, 'T_D001', 'Alfa dodávky s.r.o.', 'EUR', 10.00, 0, '2025-03-14', 'T_FMT', 8005),"
+                    + " (206, 7006, 'T_D001', 'Alfa dodávky s.r.o.', 'EUR', 44.44, 0, '2025-03-10', 'T_EXP', 8006)",
                 "INSERT INTO \"@CALLAZA_BABO1\" (\"Code\", \"Name\", \"U_Series\", \"U_DocEntry\", \"U_VarSym\", \"U_ConsSym\", \"U_Pozn\", \"U_Charges\", \"U_Grouped\", \"U_InstP\") VALUES"
                     + " ('1', '1', 'S1', 201, '2025001', '0308', 'Faktura 2025001', 'SLEV', 'N', '0'),"
                     + " ('2', '2', 'S1', 202, '2025002', '0308', 'Rechnung 2025002', 'SLEV', 'N', '0'),"
                     + " ('3', '3', 'S2', 203, '2025003', '0308', '', 'SHA', 'N', '0'),"
                     + " ('4', '4', 'S3', 204, '2025004', '', '', 'SHA', 'N', '0'),"
-                    + " ('5', '5', 'S4', 205, '2025005', '', '', 'SLEV', 'N', '0')",
+                    + " ('5', '5', 'S4', 205, '2025005', '', '', 'SLEV', 'N', '0'),"
+                    + " ('6', '6', 'S5', 206, '2025006', '', '', 'SLEV', 'N', '0'), ('7', '7', 'S6', 206, '2025006', '', '', 'SLEV', 'N', '0')",
                 "INSERT INTO \"@CALLAZA_BSRTT\" (\"Code\", \"Name\", \"U_FormType\", \"U_Orig\", \"U_TabSrc\", \"U_Dflt\") VALUES"
                     + " ('1', 'Podla splatnosti', 'CALLAZA_FDPLN', '\"DueDate\" ASC', '@CALLAZA_BABO1', 'N'), ('2', 'Podla partnera', 'CALLAZA_FDPLN', '\"CardName\" ASC', '@CALLAZA_BABO1', 'Y')",
             })
@@ -99,10 +102,10 @@ namespace CALLAZA.EFAKTURY.Tests.Banka
             }
         }
 
-        /// <summary>Format vystupu platobnej metody T_EXP (davka S1).</summary>
-        public void m_Format(string a_sFormat)
+        /// <summary>Format vystupu a volba formatu 1 (spec1) platobnej metody T_EXP (davka S1).</summary>
+        public void m_Format(string a_sFormat, string a_sSpec1 = "N")
         {
-            SpustenySegment.m_Sql(p_Company, "UPDATE \"OPYM\" SET \"U_WELRILIO_BStr\" = '" + a_sFormat + "' WHERE \"PayMethCod\" = 'T_EXP'");
+            SpustenySegment.m_Sql(p_Company, "UPDATE \"OPYM\" SET \"U_WELRILIO_BStr\" = '" + a_sFormat + "', \"U_WELRILIO_BSpec1\" = '" + a_sSpec1 + "' WHERE \"PayMethCod\" = 'T_EXP'");
         }
 
         /// <summary>Posledny otvoreny formular daneho typu.</summary>

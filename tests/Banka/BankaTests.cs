@@ -24,9 +24,9 @@ namespace CALLAZA.EFAKTURY.Tests.Banka
         }
 
         /// <summary>Davka S1 cez dispecer v danom formate; vrati cestu k suboru.</summary>
-        private string m_Export(string a_sFormat)
+        private string m_Export(string a_sFormat, string a_sSpec1 = "N")
         {
-            _f.m_Format(a_sFormat);
+            _f.m_Format(a_sFormat, a_sSpec1);
             string sSubor;
             Assert.True(_bus.CALLAZA_m_CreateFile("S1", false, out sSubor), string.Join(" | ", _f.p_App.p_Spravy));
             Assert.True(File.Exists(sSubor), sSubor);
@@ -143,6 +143,33 @@ namespace CALLAZA.EFAKTURY.Tests.Banka
             _f.p_App.Forms.Item(sVyst).Close();
         }
 
+        [Fact]
+        public void VyberDavky_FZPP_DvojklikOtvoriDetailSPlatbamiDavky()
+        {
+            _f.p_App.m_KlikniMenu("CALLAZA_BA_FVPLN");
+            string sVyst = _f.m_Formular("CALLAZA_FVPLN");
+            _f.p_App.m_StlacPolozku(sVyst, "CALLAZA_BZPP");
+            _f.p_App.m_DvojklikPolozky(_f.m_Formular("CALLAZA_FZPP"), "CALLAZA_MPP", 1, "Col1");
+            string sDet = _f.m_Formular("CALLAZA_FDPPLN");
+            Assert.NotNull(sDet);
+            SAPbouiCOM.Matrix mx = (SAPbouiCOM.Matrix)_f.p_App.Forms.Item(sDet).Items.Item("CALLAZA_MPL").Specific;
+            Assert.Equal(new[] { "7001|Alfa dodávky s.r.o.|150.50|EUR|20250310", "7002|Beta Handel GmbH|1234.00|EUR|20250310" },
+                Enumerable.Range(1, mx.RowCount).Select(r => string.Join("|", new[] { "ColDoc", "ColPar", "ColSum", "ColMen", "ColDat" }
+                    .Select(c => ((SAPbouiCOM.EditText)mx.Columns.Item(c).Cells.Item(r).Specific).Value))));
+            _f.p_App.Forms.Item(sDet).Close();
+            _f.p_App.Forms.Item(_f.m_Formular("CALLAZA_FZPP")).Close();
+            _f.p_App.Forms.Item(sVyst).Close();
+        }
+
+        [Fact]
+        public void Export_DveDavkySoSpolocnouPlatbou_SumaPlatbyZostava()
+        {
+            _f.m_Format("SEPA05");
+            string sSubor;
+            Assert.True(_bus.CALLAZA_m_CreateFile("S5,S6", false, out sSubor), string.Join(" | ", _f.p_App.p_Spravy));
+            Assert.Equal(new[] { "44.44", "44.44" }, XDocument.Load(sSubor).Descendants(c_ns + "InstdAmt").Select(x => (string)x));
+        }
+
         [Theory]
         [InlineData("SEPA01")]
         [InlineData("SEPA04")]
@@ -160,20 +187,21 @@ namespace CALLAZA.EFAKTURY.Tests.Banka
         }
 
         [Theory]
-        [InlineData("CitiBank_TX")]
-        [InlineData("CitiBank_SX")]
-        [InlineData("CitiBank_ZX")]
-        [InlineData("BofA_01")]
-        public void Citibank_Pain001_SumyUctyKrajinaVeritela(string a_sFormat)
+        [InlineData("CitiBank_TX", "N")]
+        [InlineData("CitiBank_SX", "N")]
+        [InlineData("CitiBank_ZX", "Y")]
+        [InlineData("BofA_01", "N")]
+        public void Citibank_Pain001_SumyUctyKrajinaVeritela(string a_sFormat, string a_sSpec1)
         {
-            XDocument doc = XDocument.Load(m_Export(a_sFormat));
+            // CitiBank_ZX pise adresu veritela len pri volbe formatu 1
+            XDocument doc = XDocument.Load(m_Export(a_sFormat, a_sSpec1));
             Assert.Equal(new[] { "150.50", "1234.00" }, doc.Descendants(c_ns + "InstdAmt").Select(x => (string)x));
             Assert.All(new[] { "12345671", "532013000" }, s => Assert.Contains(doc.Descendants(c_ns + "CdtrAcct"), x => x.Value.Contains(s)));
             List<XElement> veritelia = doc.Descendants(c_ns + "Cdtr").ToList();
             Assert.Equal("Beta Handel GmbH", (string)veritelia[1].Element(c_ns + "Nm"));
             // krajina veritela je krajina partnera, nie firmy
             XElement adresa = veritelia[1].Element(c_ns + "PstlAdr");
-            if (adresa != null) Assert.Equal("DE", (string)adresa.Element(c_ns + "Ctry"));
+            Assert.Equal("DE", (string)adresa.Element(c_ns + "Ctry"));
         }
 
         [Fact]
