@@ -52,7 +52,7 @@ namespace CALLAZA.BANKA
         /// <summary>Length of an output file name without its extension (prefix and number).</summary>
         private int callaza_i_iCUFDKELAROutFileSize = 8;
 
-        private const string c_sTabulkaTriedeni = "CALLAZA_BSRTT";
+        private const string callaza_i_sTabulkaTriedeni = "CALLAZA_BSRTT";
 
         #endregion
 
@@ -164,9 +164,9 @@ namespace CALLAZA.BANKA
             Hashtable callaza_l_ht = new Hashtable();
             using (DataTable callaza_l_dt = CALLAZA_m_GetDataTable(callaza_i_sSelectADM1, new ArrayList()))
             {
-                foreach (string s in new string[] { "street", "city", "zipcode", "country", "countryname" })
+                foreach (string callaza_l_sKey in new string[] { "street", "city", "zipcode", "country", "countryname" })
                 {
-                    callaza_l_ht[s] = callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][s].ToString().Trim() : "";
+                    callaza_l_ht[callaza_l_sKey] = callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][callaza_l_sKey].ToString().Trim() : "";
                 }
             }
             return callaza_l_ht;
@@ -185,9 +185,9 @@ namespace CALLAZA.BANKA
             callaza_l_al.Add(callaza_a_sPayMethCod ?? "");
             using (DataTable callaza_l_dt = CALLAZA_m_GetDataTable(callaza_i_sSelectMyBankInfo, callaza_l_al))
             {
-                foreach (string s in new string[] { "swift", "bankcode", "account", "iban", "spec1", "bankname", "bankcurrcod" })
+                foreach (string callaza_l_sKey in new string[] { "swift", "bankcode", "account", "iban", "spec1", "bankname", "bankcurrcod" })
                 {
-                    callaza_l_ht[s] = callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][s].ToString().Trim() : "";
+                    callaza_l_ht[callaza_l_sKey] = callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][callaza_l_sKey].ToString().Trim() : "";
                 }
             }
             if (callaza_l_ht["bankcurrcod"].ToString() == "") callaza_l_ht["bankcurrcod"] = callaza_i_clsAddOn.CALLAZA_p_LocalCurrency;
@@ -207,9 +207,9 @@ namespace CALLAZA.BANKA
             callaza_l_al.Add(callaza_a_sCardCode ?? "");
             using (DataTable callaza_l_dt = CALLAZA_m_GetDataTable(callaza_i_sSelectBPInfo, callaza_l_al))
             {
-                foreach (string s in new string[] { "BNBU", "name", "street", "city", "zipcode", "countrycode", "id" })
+                foreach (string callaza_l_sKey in new string[] { "BNBU", "name", "street", "city", "zipcode", "countrycode", "id" })
                 {
-                    callaza_l_ht[s] = callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][s].ToString().Trim() : "";
+                    callaza_l_ht[callaza_l_sKey] = callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][callaza_l_sKey].ToString().Trim() : "";
                 }
             }
             return callaza_l_ht;
@@ -230,9 +230,9 @@ namespace CALLAZA.BANKA
             callaza_l_al.Add(callaza_a_drPayment["Account"].ToString());
             using (DataTable callaza_l_dt = CALLAZA_m_GetDataTable(callaza_i_sSelectBPBankInfo, callaza_l_al))
             {
-                foreach (string s in new string[] { "swift", "name", "street", "city", "zipcode", "countrycode", "acctname" })
+                foreach (string callaza_l_sKey in new string[] { "swift", "name", "street", "city", "zipcode", "countrycode", "acctname" })
                 {
-                    callaza_l_ht[s] = callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][s].ToString().Trim() : "";
+                    callaza_l_ht[callaza_l_sKey] = callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][callaza_l_sKey].ToString().Trim() : "";
                 }
             }
             return callaza_l_ht;
@@ -257,9 +257,9 @@ namespace CALLAZA.BANKA
             callaza_l_al.Add(Convert.ToInt32(CALLAZA_m_ParseDecimal(callaza_a_drPayment["DocNum"].ToString())));
             using (DataTable callaza_l_dt = CALLAZA_m_GetDataTable(callaza_i_sSelectZlozenka, callaza_l_al))
             {
-                for (int i = 0; i < 4; i++)
+                for (int callaza_l_i = 0; callaza_l_i < 4; callaza_l_i++)
                 {
-                    callaza_l_alRiadky.Add(callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][i].ToString().Trim() : "");
+                    callaza_l_alRiadky.Add(callaza_l_dt.Rows.Count > 0 ? callaza_l_dt.Rows[0][callaza_l_i].ToString().Trim() : "");
                 }
             }
             return callaza_l_alRiadky;
@@ -268,24 +268,24 @@ namespace CALLAZA.BANKA
         /// <summary>"19-123456/0900" → "19": the prefix of an account number ("" when it has none).</summary>
         public string CALLAZA_m_GetPrefixOnlyFromAccount(string callaza_a_sAccount)
         {
-            string s = m_UcetBezBanky(callaza_a_sAccount);
-            int i = s.IndexOf('-');
-            return i > 0 ? s.Substring(0, i).Trim() : "";
+            string callaza_l_sUcet = CALLAZA_m_UcetBezBanky(callaza_a_sAccount);
+            int callaza_l_i = callaza_l_sUcet.IndexOf('-');
+            return callaza_l_i > 0 ? callaza_l_sUcet.Substring(0, callaza_l_i).Trim() : "";
         }
 
         /// <summary>"19-123456/0900" → "123456": the account number without its prefix and bank code.</summary>
         public string CALLAZA_m_GetAccountOnlyFromAccount(string callaza_a_sAccount)
         {
-            string s = m_UcetBezBanky(callaza_a_sAccount);
-            int i = s.IndexOf('-');
-            return (i >= 0 ? s.Substring(i + 1) : s).Trim();
+            string callaza_l_sUcet = CALLAZA_m_UcetBezBanky(callaza_a_sAccount);
+            int callaza_l_i = callaza_l_sUcet.IndexOf('-');
+            return (callaza_l_i >= 0 ? callaza_l_sUcet.Substring(callaza_l_i + 1) : callaza_l_sUcet).Trim();
         }
 
-        private static string m_UcetBezBanky(string a_sUcet)
+        private static string CALLAZA_m_UcetBezBanky(string callaza_a_sUcet)
         {
-            string s = (a_sUcet ?? "").Trim();
-            int i = s.IndexOf('/');
-            return i >= 0 ? s.Substring(0, i) : s;
+            string callaza_l_sUcet = (callaza_a_sUcet ?? "").Trim();
+            int callaza_l_i = callaza_l_sUcet.IndexOf('/');
+            return callaza_l_i >= 0 ? callaza_l_sUcet.Substring(0, callaza_l_i) : callaza_l_sUcet;
         }
 
         /// <summary>
@@ -297,11 +297,11 @@ namespace CALLAZA.BANKA
         {
             if (string.IsNullOrEmpty(callaza_a_sText)) return "";
             StringBuilder callaza_l_sb = new StringBuilder(callaza_a_sText.Length);
-            foreach (char c in callaza_a_sText.Normalize(NormalizationForm.FormD))
+            foreach (char callaza_l_c in callaza_a_sText.Normalize(NormalizationForm.FormD))
             {
-                if (CharUnicodeInfo.GetUnicodeCategory(c) == UnicodeCategory.NonSpacingMark) continue;
-                if (c >= ' ' && c <= '~') { callaza_l_sb.Append(c); continue; }
-                switch (c)
+                if (CharUnicodeInfo.GetUnicodeCategory(callaza_l_c) == UnicodeCategory.NonSpacingMark) continue;
+                if (callaza_l_c >= ' ' && callaza_l_c <= '~') { callaza_l_sb.Append(callaza_l_c); continue; }
+                switch (callaza_l_c)
                 {
                     case 'ł': callaza_l_sb.Append('l'); break;
                     case 'Ł': callaza_l_sb.Append('L'); break;
@@ -318,9 +318,9 @@ namespace CALLAZA.BANKA
         }
 
         /// <summary>Names and addresses for the text of an XML element: the characters that break it (&amp; &lt; &gt;) become spaces; quotes stay.</summary>
-        public string CALLAZA_m_OcistiRetazecPreXML2(string a_sInput)
+        public string CALLAZA_m_OcistiRetazecPreXML2(string callaza_a_sInput)
         {
-            return (a_sInput ?? "").Replace("&", " ").Replace("<", " ").Replace(">", " ");
+            return (callaza_a_sInput ?? "").Replace("&", " ").Replace("<", " ").Replace(">", " ");
         }
 
         #endregion
@@ -344,19 +344,19 @@ namespace CALLAZA.BANKA
             {
                 if (callaza_l_dt.Rows.Count == 0)
                 {
-                    m_Sprava("CALLAZA_m_CreateFile_01", callaza_a_sSeries);
+                    CALLAZA_m_Sprava("CALLAZA_m_CreateFile_01", callaza_a_sSeries);
                     return false;
                 }
-                DataRow r = callaza_l_dt.Rows[0];
-                callaza_l_sPayMethCod = r["PayMethCod"].ToString().Trim();
-                callaza_l_sStrOut = r["BStr"].ToString().Trim();
-                callaza_l_sPathOut = r["BOut"].ToString().Trim();
-                callaza_l_sExt = r["BExt"].ToString().Trim();
-                callaza_l_sPref = r["BPref"].ToString().Trim();
+                DataRow callaza_l_drw = callaza_l_dt.Rows[0];
+                callaza_l_sPayMethCod = callaza_l_drw["PayMethCod"].ToString().Trim();
+                callaza_l_sStrOut = callaza_l_drw["BStr"].ToString().Trim();
+                callaza_l_sPathOut = callaza_l_drw["BOut"].ToString().Trim();
+                callaza_l_sExt = callaza_l_drw["BExt"].ToString().Trim();
+                callaza_l_sPref = callaza_l_drw["BPref"].ToString().Trim();
             }
             if (callaza_l_sStrOut == "")
             {
-                m_Sprava("CALLAZA_m_CreateFile_02", callaza_l_sPayMethCod);
+                CALLAZA_m_Sprava("CALLAZA_m_CreateFile_02", callaza_l_sPayMethCod);
                 return false;
             }
             if (callaza_l_sPathOut != "" && !callaza_l_sPathOut.EndsWith("/") && !callaza_l_sPathOut.EndsWith("\\")) callaza_l_sPathOut += Path.DirectorySeparatorChar;
@@ -384,13 +384,13 @@ namespace CALLAZA.BANKA
                 case "BofA_01": return CALLAZA_m_CreateFile_BofA_01(callaza_l_sStrOut, callaza_l_sPathOut, callaza_l_sFileName, callaza_l_sExt, callaza_l_iLength, callaza_l_sPayMethCod, callaza_a_bGroupPayments, callaza_a_sSeries, out callaza_a_sOutputFile);
                 case "PP01_T": return CALLAZA_m_CreateFile_PP01_T(callaza_l_sStrOut, callaza_l_sPathOut, callaza_l_sFileName, callaza_l_sExt, callaza_l_iLength, callaza_l_sPayMethCod, callaza_a_bGroupPayments, callaza_a_sSeries, out callaza_a_sOutputFile, out callaza_l_bErrSoft);
             }
-            m_Sprava("CALLAZA_m_CreateFile_03", callaza_l_sStrOut);
+            CALLAZA_m_Sprava("CALLAZA_m_CreateFile_03", callaza_l_sStrOut);
             return false;
         }
 
-        private void m_Sprava(string a_sKluc, string a_sPar1)
+        private void CALLAZA_m_Sprava(string callaza_a_sKluc, string callaza_a_sPar1)
         {
-            callaza_i_sErrMsg = CALLAZA_Lang.CALLAZA_m_GetErrMsgBusiness(callaza_i_clsAddOn.CALLAZA_p_AddOnCode, callaza_i_sFormName, a_sKluc).Replace("%par1%", a_sPar1 ?? "");
+            callaza_i_sErrMsg = CALLAZA_Lang.CALLAZA_m_GetErrMsgBusiness(callaza_i_clsAddOn.CALLAZA_p_AddOnCode, callaza_i_sFormName, callaza_a_sKluc).Replace("%par1%", callaza_a_sPar1 ?? "");
             CALLAZA_p_SboApplication.MessageBox(callaza_i_sErrMsg, 1, "OK", "", "");
         }
 
@@ -408,11 +408,11 @@ namespace CALLAZA.BANKA
             {
                 int callaza_l_iPrvy = callaza_l_mx.RowCount;
                 callaza_l_mx.AddRow(callaza_l_dt.Rows.Count);
-                for (int r = 0; r < callaza_l_dt.Rows.Count; r++)
+                for (int callaza_l_iRow = 0; callaza_l_iRow < callaza_l_dt.Rows.Count; callaza_l_iRow++)
                 {
-                    foreach (DataColumn c in callaza_l_dt.Columns)
+                    foreach (DataColumn callaza_l_dc in callaza_l_dt.Columns)
                     {
-                        CALLAZA_m_SetMatrixCellValue(callaza_l_mx, c.ColumnName, callaza_l_iPrvy + r + 1, callaza_l_dt.Rows[r][c].ToString());
+                        CALLAZA_m_SetMatrixCellValue(callaza_l_mx, callaza_l_dc.ColumnName, callaza_l_iPrvy + callaza_l_iRow + 1, callaza_l_dt.Rows[callaza_l_iRow][callaza_l_dc].ToString());
                     }
                 }
             }
@@ -438,7 +438,7 @@ namespace CALLAZA.BANKA
             callaza_a_sCodeList = "";
             using (DataTable callaza_l_dt = CALLAZA_m_GetDataTable(callaza_i_sSelectSortName, callaza_l_al))
             {
-                foreach (DataRow r in callaza_l_dt.Rows) callaza_a_sCodeList += (callaza_a_sCodeList == "" ? "" : ",") + r[0].ToString();
+                foreach (DataRow callaza_l_drw in callaza_l_dt.Rows) callaza_a_sCodeList += (callaza_a_sCodeList == "" ? "" : ",") + callaza_l_drw[0].ToString();
             }
             if (callaza_a_sCodeList == "") return true;
             callaza_a_sMessage = CALLAZA_Lang.CALLAZA_m_GetErrMsgBusiness(callaza_i_clsAddOn.CALLAZA_p_AddOnCode, callaza_i_sFormName, "m_SortTableTestName_" + callaza_a_sOperation).Replace("%par1%", callaza_l_sMeno);
@@ -455,9 +455,9 @@ namespace CALLAZA.BANKA
         {
             string callaza_l_sOrig = callaza_a_sOrig ?? "";
             if (callaza_l_sOrig.Length >= 2 && callaza_l_sOrig.StartsWith("\"") && callaza_l_sOrig.EndsWith("\"")) callaza_l_sOrig = callaza_l_sOrig.Substring(1, callaza_l_sOrig.Length - 2);
-            SAPbobsCOM.UserTable callaza_l_ut = CALLAZA_p_SboCompany.UserTables.Item(c_sTabulkaTriedeni);
+            SAPbobsCOM.UserTable callaza_l_ut = CALLAZA_p_SboCompany.UserTables.Item(callaza_i_sTabulkaTriedeni);
             bool callaza_l_bNovy = !(callaza_a_bRename && callaza_l_ut.GetByKey(callaza_a_sCodeOld ?? ""));
-            if (callaza_l_bNovy) callaza_l_ut.Code = m_DalsiKodTriedenia();
+            if (callaza_l_bNovy) callaza_l_ut.Code = CALLAZA_m_DalsiKodTriedenia();
             callaza_l_ut.Name = (callaza_a_sName ?? "").Trim();
             callaza_l_ut.UserFields.Fields.Item("U_FormType").Value = callaza_a_sFormType ?? "";
             callaza_l_ut.UserFields.Fields.Item("U_Orig").Value = callaza_l_sOrig;
@@ -476,14 +476,14 @@ namespace CALLAZA.BANKA
         {
             ArrayList callaza_l_al = new ArrayList();
             callaza_l_al.Add(callaza_a_sFormType ?? "");
-            SAPbobsCOM.UserTable callaza_l_ut = CALLAZA_p_SboCompany.UserTables.Item(c_sTabulkaTriedeni);
+            SAPbobsCOM.UserTable callaza_l_ut = CALLAZA_p_SboCompany.UserTables.Item(callaza_i_sTabulkaTriedeni);
             using (DataTable callaza_l_dt = CALLAZA_m_GetDataTable(callaza_i_sSelectSortTable, callaza_l_al))
             {
-                foreach (DataRow r in callaza_l_dt.Rows)
+                foreach (DataRow callaza_l_drw in callaza_l_dt.Rows)
                 {
-                    string callaza_l_sKod = r["Col1"].ToString();
+                    string callaza_l_sKod = callaza_l_drw["Col1"].ToString();
                     string callaza_l_sDflt = callaza_l_sKod == callaza_a_sCode ? "Y" : "N";
-                    if ((r["Col5"].ToString() == "true" ? "Y" : "N") == callaza_l_sDflt) continue;
+                    if ((callaza_l_drw["Col5"].ToString() == "true" ? "Y" : "N") == callaza_l_sDflt) continue;
                     if (!callaza_l_ut.GetByKey(callaza_l_sKod)) continue;
                     callaza_l_ut.UserFields.Fields.Item("U_Dflt").Value = callaza_l_sDflt;
                     if (callaza_l_ut.Update() != 0)
@@ -498,7 +498,7 @@ namespace CALLAZA.BANKA
 
         public bool m_SortTableDelete(string callaza_a_sCode, ref string callaza_a_sErrMsg)
         {
-            SAPbobsCOM.UserTable callaza_l_ut = CALLAZA_p_SboCompany.UserTables.Item(c_sTabulkaTriedeni);
+            SAPbobsCOM.UserTable callaza_l_ut = CALLAZA_p_SboCompany.UserTables.Item(callaza_i_sTabulkaTriedeni);
             if (!callaza_l_ut.GetByKey(callaza_a_sCode ?? "") || callaza_l_ut.Remove() != 0)
             {
                 callaza_a_sErrMsg = CALLAZA_p_SboCompany.GetLastErrorDescription();
@@ -507,15 +507,15 @@ namespace CALLAZA.BANKA
             return true;
         }
 
-        private string m_DalsiKodTriedenia()
+        private string CALLAZA_m_DalsiKodTriedenia()
         {
             int callaza_l_iMax = 0;
             using (DataTable callaza_l_dt = CALLAZA_m_GetDataTable(callaza_i_sSelectSortCodes, new ArrayList()))
             {
-                foreach (DataRow r in callaza_l_dt.Rows)
+                foreach (DataRow callaza_l_drw in callaza_l_dt.Rows)
                 {
-                    int i;
-                    if (int.TryParse(r[0].ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out i) && i > callaza_l_iMax) callaza_l_iMax = i;
+                    int callaza_l_i;
+                    if (int.TryParse(callaza_l_drw[0].ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out callaza_l_i) && callaza_l_i > callaza_l_iMax) callaza_l_iMax = callaza_l_i;
                 }
             }
             return (callaza_l_iMax + 1).ToString(CultureInfo.InvariantCulture);

@@ -34,7 +34,7 @@ namespace CALLAZA.BANKA
             {
                 callaza_i_sSeriesPP = value ?? "";
                 callaza_i_bActiveFZPP = false;
-                m_Zobraz("CALLAZA_ESer", callaza_i_sSeriesPP);
+                CALLAZA_m_Zobraz("CALLAZA_ESer", callaza_i_sSeriesPP);
             }
         }
 
@@ -42,14 +42,14 @@ namespace CALLAZA.BANKA
         public string CALLAZA_p_GroupedPP
         {
             get { return callaza_i_sGroupedPP; }
-            set { callaza_i_sGroupedPP = value ?? ""; m_Zobraz("CALLAZA_EGrp", callaza_i_sGroupedPP); }
+            set { callaza_i_sGroupedPP = value ?? ""; CALLAZA_m_Zobraz("CALLAZA_EGrp", callaza_i_sGroupedPP); }
         }
 
         /// <summary>The instant-payment flag of the picked series.</summary>
         public string CALLAZA_p_InstPPP
         {
             get { return callaza_i_sInstPPP; }
-            set { callaza_i_sInstPPP = value ?? ""; m_Zobraz("CALLAZA_EInst", callaza_i_sInstPPP); }
+            set { callaza_i_sInstPPP = value ?? ""; CALLAZA_m_Zobraz("CALLAZA_EInst", callaza_i_sInstPPP); }
         }
 
         /// <summary>The batch pick is open for this form.</summary>
@@ -84,7 +84,7 @@ namespace CALLAZA.BANKA
                     {
                         callaza_i_sErrMsg = CALLAZA_Lang.CALLAZA_m_GetErrMsgForm(callaza_i_clsAddOn.CALLAZA_p_AddOnCode, callaza_i_sFormName, "CALLAZA_m_ITEM_PRESSED_BeforeActionFALSE_02");
                         CALLAZA_p_SboApplication.StatusBar.SetText(callaza_i_sErrMsg.Replace("%par1%", callaza_l_sOutputFile), BoMessageTime.bmt_Medium, BoStatusBarMessageType.smt_Success);
-                        m_Zobraz("CALLAZA_EFile", callaza_l_sOutputFile);
+                        CALLAZA_m_Zobraz("CALLAZA_EFile", callaza_l_sOutputFile);
                     }
                     break;
             }
@@ -92,10 +92,10 @@ namespace CALLAZA.BANKA
         }
 
         /// <summary>Shows a value in an item of the form (once the form is there).</summary>
-        private void m_Zobraz(string a_sItemUID, string a_sValue)
+        private void CALLAZA_m_Zobraz(string callaza_a_sItemUID, string callaza_a_sValue)
         {
             if (CALLAZA_p_SboForm == null) return;
-            CALLAZA_p_Items[a_sItemUID].CALLAZA_p_Value = a_sValue;
+            CALLAZA_p_Items[callaza_a_sItemUID].CALLAZA_p_Value = callaza_a_sValue;
         }
     }
 }

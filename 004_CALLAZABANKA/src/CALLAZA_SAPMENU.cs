@@ -26,12 +26,12 @@ namespace CALLAZA.BANKA
                 CALLAZA_m_FreezeMenu(true);
                 SAPbouiCOM.MenuItem callaza_l_sboModuly = CALLAZA_m_GetModuleMenu();
                 XDocument callaza_l_xDoc = XDocument.Load(CALLAZA_p_MenuFileName);
-                foreach (XElement x1 in m_Riadky(callaza_l_xDoc.Root, "level1"))
+                foreach (XElement callaza_l_xLevel1 in CALLAZA_m_Riadky(callaza_l_xDoc.Root, "level1"))
                 {
-                    SAPbouiCOM.MenuItem callaza_l_sboPopup = m_Pridaj(callaza_l_sboModuly.SubMenus, x1, SAPbouiCOM.BoMenuType.mt_POPUP);
-                    foreach (XElement x2 in m_Riadky(x1, "level2"))
+                    SAPbouiCOM.MenuItem callaza_l_sboPopup = CALLAZA_m_Pridaj(callaza_l_sboModuly.SubMenus, callaza_l_xLevel1, SAPbouiCOM.BoMenuType.mt_POPUP);
+                    foreach (XElement callaza_l_xLevel2 in CALLAZA_m_Riadky(callaza_l_xLevel1, "level2"))
                     {
-                        m_Pridaj(callaza_l_sboPopup.SubMenus, x2, SAPbouiCOM.BoMenuType.mt_STRING);
+                        CALLAZA_m_Pridaj(callaza_l_sboPopup.SubMenus, callaza_l_xLevel2, SAPbouiCOM.BoMenuType.mt_STRING);
                     }
                 }
             }
@@ -44,9 +44,9 @@ namespace CALLAZA.BANKA
         public override void CALLAZA_m_UnLoadCallazaMenu()
         {
             SAPbouiCOM.Menus callaza_l_sboMenus = CALLAZA_p_AddOn.CALLAZA_p_SboApplication.Menus;
-            for (int i = callaza_i_lstMenus.Count - 1; i >= 0; i--)
+            for (int callaza_l_i = callaza_i_lstMenus.Count - 1; callaza_l_i >= 0; callaza_l_i--)
             {
-                if (callaza_l_sboMenus.Exists(callaza_i_lstMenus[i])) callaza_l_sboMenus.RemoveEx(callaza_i_lstMenus[i]);
+                if (callaza_l_sboMenus.Exists(callaza_i_lstMenus[callaza_l_i])) callaza_l_sboMenus.RemoveEx(callaza_i_lstMenus[callaza_l_i]);
             }
             callaza_i_lstMenus.Clear();
         }
@@ -69,27 +69,27 @@ namespace CALLAZA.BANKA
         }
 
         /// <summary>The rows of a level in the current language, by their id.</summary>
-        private static IEnumerable<XElement> m_Riadky(XElement a_x, string a_sLevel)
+        private static IEnumerable<XElement> CALLAZA_m_Riadky(XElement callaza_a_xRow, string callaza_a_sLevel)
         {
-            return a_x.Elements(a_sLevel)
-                .Where(x => (string)x.Element("lng") == CALLAZA_Lang.CALLAZA_p_MessagesLng)
-                .OrderBy(x => (int?)x.Element("id") ?? 0);
+            return callaza_a_xRow.Elements(callaza_a_sLevel)
+                .Where(callaza_l_x => (string)callaza_l_x.Element("lng") == CALLAZA_Lang.CALLAZA_p_MessagesLng)
+                .OrderBy(callaza_l_x => (int?)callaza_l_x.Element("id") ?? 0);
         }
 
-        private SAPbouiCOM.MenuItem m_Pridaj(SAPbouiCOM.Menus a_sboMenus, XElement a_x, SAPbouiCOM.BoMenuType a_eTyp)
+        private SAPbouiCOM.MenuItem CALLAZA_m_Pridaj(SAPbouiCOM.Menus callaza_a_sboMenus, XElement callaza_a_xRow, SAPbouiCOM.BoMenuType callaza_a_eType)
         {
-            string sItem = ((string)a_x.Element("item") ?? "").Trim();
-            if (!a_sboMenus.Exists(sItem))
+            string callaza_l_sItem = ((string)callaza_a_xRow.Element("item") ?? "").Trim();
+            if (!callaza_a_sboMenus.Exists(callaza_l_sItem))
             {
-                SAPbouiCOM.MenuCreationParams p = (SAPbouiCOM.MenuCreationParams)CALLAZA_p_AddOn.CALLAZA_p_SboApplication.CreateObject(SAPbouiCOM.BoCreatableObjectType.cot_MenuCreationParams);
-                p.Type = a_eTyp;
-                p.UniqueID = sItem;
-                p.String = ((string)a_x.Element("txt") ?? "").Trim();
-                p.Enabled = true;
-                a_sboMenus.AddEx(p);
-                callaza_i_lstMenus.Add(sItem);
+                SAPbouiCOM.MenuCreationParams callaza_l_sboParams = (SAPbouiCOM.MenuCreationParams)CALLAZA_p_AddOn.CALLAZA_p_SboApplication.CreateObject(SAPbouiCOM.BoCreatableObjectType.cot_MenuCreationParams);
+                callaza_l_sboParams.Type = callaza_a_eType;
+                callaza_l_sboParams.UniqueID = callaza_l_sItem;
+                callaza_l_sboParams.String = ((string)callaza_a_xRow.Element("txt") ?? "").Trim();
+                callaza_l_sboParams.Enabled = true;
+                callaza_a_sboMenus.AddEx(callaza_l_sboParams);
+                callaza_i_lstMenus.Add(callaza_l_sItem);
             }
-            return a_sboMenus.Item(sItem);
+            return callaza_a_sboMenus.Item(callaza_l_sItem);
         }
     }
 }
