@@ -812,7 +812,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 			m_Pridaj(p);
 		}
 
-		/// <summary>Pevná hodnota alebo SQL (pri opakovanom elemente riadkové SQL).</summary>
+		/// <summary>Pevná hodnota alebo SQL (pod riadkom dokladu riadkové SQL).</summary>
 		private void m_Hodnota(bool a_bSql)
 		{
 			Uzol u = m_VybranyElement();
@@ -829,7 +829,9 @@ namespace CALLAZA.EFAKTURY.Mapper
 			Pravidlo p = m_NovePravidlo(u, "SET");
 			if (p == null)
 				return;
-			p.p_Zdroj   = a_bSql ? (p.p_Vyskyt == "*" ? "R" : "S") : "C";
+			// Riadkové SQL sa páruje podľa cbc:ID riadku dokladu (cac:InvoiceLine / cac:CreditNoteLine);
+			// inde, aj na opakovanom elemente hlavičky, je to výsledok SQL.
+			p.p_Zdroj   = a_bSql ? (p.p_Ciel.Contains("/cac:" + p.p_Ciel.Split('/')[0] + "Line/") ? "R" : "S") : "C";
 			p.p_Hodnota = sHodnota;
 			m_Pridaj(p);
 		}

@@ -9,8 +9,8 @@ namespace CALLAZA.EFAKTURY.Tests.Mapper
 {
     /// <summary>
     /// Odpoveda na modalne okna editora z casovaca na vlakne testu (potrebuje displej, napr. xvfb-run):
-    /// otazke na heslo (DialogHeslo) da dalsiu odpoved v poradi (null = Zrusit), spravu (MessageBox)
-    /// zapise a zavrie.
+    /// otazke na heslo (DialogHeslo) alebo na hodnotu (FormHodnota) da dalsiu odpoved v poradi
+    /// (null = Zrusit), spravu (MessageBox) zapise a zavrie.
     /// </summary>
     internal sealed class Dialogy : IDisposable
     {
@@ -37,13 +37,16 @@ namespace CALLAZA.EFAKTURY.Tests.Mapper
             {
                 if (!f.Visible || !_hotove.Add(f))
                     continue;
-                if (f is DialogHeslo)
+                if (f is DialogHeslo || f is FormHodnota)
                 {
                     p_Otazky.Add(f.Controls.OfType<Label>().First().Text);
                     string s = _odpovede.Count > 0 ? _odpovede.Dequeue() : null;
                     if (s != null)
                         f.Controls.OfType<TextBox>().First().Text = s;
-                    f.DialogResult = s != null ? DialogResult.OK : DialogResult.Cancel;
+                    if (s != null)
+                        f.Controls.OfType<Button>().First().PerformClick();
+                    else
+                        f.DialogResult = DialogResult.Cancel;
                 }
                 else if (f.GetType().Name == "MessageBoxForm")
                 {
@@ -52,6 +55,22 @@ namespace CALLAZA.EFAKTURY.Tests.Mapper
                     f.Close();
                 }
             }
+        }
+
+        /// <summary>Sukromne pole hlavneho okna editora; s a_oHodnota ho nastavi.</summary>
+        public static object m_Pole(MainForm a_f, string a_sMeno, object a_oHodnota = null)
+        {
+            FieldInfo fi = typeof(MainForm).GetField(a_sMeno, BindingFlags.NonPublic | BindingFlags.Instance);
+            if (a_oHodnota != null)
+                fi.SetValue(a_f, a_oHodnota);
+            return fi.GetValue(a_f);
+        }
+
+        /// <summary>Akcia hlavneho okna editora (to, co spusti jeho tlacidlo), bez zobrazenia okna.</summary>
+        public static object m_Akcia(MainForm a_f, string a_sMeno, params object[] a_ao)
+        {
+            return typeof(MainForm).GetMethod(a_sMeno, BindingFlags.NonPublic | BindingFlags.Instance, null,
+                a_ao.Select(o => o.GetType()).ToArray(), null).Invoke(a_f, a_ao);
         }
 
         public void Dispose()

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using CALLAZA.EFAKTURY.Mapper;
 using Xunit;
 
@@ -63,6 +64,31 @@ namespace CALLAZA.EFAKTURY.Tests.Mapper
             _db.p_Data.m_Zmaz(p);
             Assert.Equal(new[] { sCode2 }, _db.p_Data.m_Pravidla(s.p_Id).Select(x => x.p_Code).ToArray());
             Assert.Equal(5, _db.m_Verzia(s.p_Id));
+        }
+
+        [Fact]
+        public void SqlNaElementeHlavicky_PoUlozeniVNahladeXml()
+        {
+            Sada s = m_NovaSada("TMAP3");
+            _db.m_Vykonaj("UPDATE \"@CALLAZA_FNAS\" SET \"U_CALLAZA_HESMAP\" = 'tajne'");
+            Zamok.m_Zamkni();
+            using (MainForm f = new MainForm(_db.p_Data))
+            using (new Dialogy("SELECT 'AC-1' FROM DUMMY", "tajne"))
+            {
+                ((ComboBox)Dialogy.m_Pole(f, "_cmbTyp")).SelectedIndex = 0;
+                Dialogy.m_Pole(f, "_sada", s);
+                Strom strom = (Strom)Dialogy.m_Pole(f, "_stromXml");
+                strom.m_Vyber(strom.m_NajdiPodlaKluca("Invoice/cbc:AccountingCost"), true);
+                Dialogy.m_Akcia(f, "m_Hodnota", true);
+                Dialogy.m_Akcia(f, "m_Uloz");
+
+                // XML z EDS pre vlozenu fakturu: nahlad uplatni ulozenu sadu ako sluzba
+                Dialogy.m_Pole(f, "_iDocEntry", _db.p_DocEntry);
+                Dialogy.m_Pole(f, "_sXmlEds", "<Invoice xmlns=\"urn:oasis:names:specification:ubl:schema:xsd:Invoice-2\""
+                    + " xmlns:cbc=\"urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2\"><cbc:ID>1</cbc:ID></Invoice>");
+                Assert.Contains("<cbc:AccountingCost>AC-1</cbc:AccountingCost>", (string)Dialogy.m_Akcia(f, "m_XmlPoPravidlach"));
+            }
+            Zamok.m_Zamkni();
         }
 
         [Fact]
