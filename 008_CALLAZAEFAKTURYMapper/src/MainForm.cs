@@ -882,6 +882,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 		{
 			const string c_sCac = "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2";
 			const string c_sCbc = "urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2";
+			const string c_sExt = "urn:oasis:names:specification:ubl:schema:xsd:CommonExtensionComponents-2";
 			Uzol koren = _stromXml.p_Korene.Count > 0 ? _stromXml.p_Korene[0] : null;
 			if (koren == null)
 				return "";
@@ -889,6 +890,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 			XmlElement el = doc.CreateElement(koren.p_Text, "urn:oasis:names:specification:ubl:schema:xsd:" + koren.p_Text + "-2");
 			el.SetAttribute("xmlns:cac", c_sCac);
 			el.SetAttribute("xmlns:cbc", c_sCbc);
+			el.SetAttribute("xmlns:ext", c_sExt);
 			doc.AppendChild(el);
 			m_Kostra(doc, el, koren);
 			return doc.OuterXml;

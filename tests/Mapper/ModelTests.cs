@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml;
 using CALLAZA.EFAKTURY.Mapper;
 using Xunit;
@@ -101,6 +102,18 @@ namespace CALLAZA.EFAKTURY.Tests.Mapper
 
             p.p_Code = "77";
             Assert.True(m_Faktura(new List<Pravidlo> { p }).p_Xml.First(r => r.p_Cesta == "Invoice/cbc:Note").m_Ma(SkupinaFarby.NasePravidlo));
+        }
+
+        [Fact]
+        public void Kostra_BezDokladu_RozsireniaVMennomPriestoreExt()
+        {
+            using (MainForm f = new MainForm(_db.p_Data))
+            {
+                ((ComboBox)Dialogy.m_Pole(f, "_cmbTyp")).SelectedIndex = 0;
+                XmlDocument doc = m_Xml((string)Dialogy.m_Akcia(f, "m_Kostra"));
+                XmlNode ext = doc.GetElementsByTagName("UBLExtensions", "urn:oasis:names:specification:ubl:schema:xsd:CommonExtensionComponents-2").Cast<XmlNode>().Single();
+                Assert.Equal("ext:UBLExtensions", ext.Name);
+            }
         }
 
         [Fact]
