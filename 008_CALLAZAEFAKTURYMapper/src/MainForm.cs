@@ -989,7 +989,14 @@ namespace CALLAZA.EFAKTURY.Mapper
 						foreach (DataGridViewCell c in g.Rows[e.RowIndex].Cells)
 							if (c.Value != null && File.Exists(c.Value.ToString()))
 							{
-								System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(c.Value.ToString()) { UseShellExecute = true });
+								try
+								{
+									System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(c.Value.ToString()) { UseShellExecute = true });
+								}
+								catch (Exception ex)
+								{
+									MessageBox.Show(f, ex.Message, a_sNazov, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								}
 								return;
 							}
 					};
