@@ -812,7 +812,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 			m_Pridaj(p);
 		}
 
-		/// <summary>Pevná hodnota alebo SQL (pri opakovanom elemente riadkové SQL).</summary>
+		/// <summary>Pevná hodnota alebo SQL (pod riadkom dokladu riadkové SQL).</summary>
 		private void m_Hodnota(bool a_bSql)
 		{
 			Uzol u = m_VybranyElement();
@@ -829,7 +829,9 @@ namespace CALLAZA.EFAKTURY.Mapper
 			Pravidlo p = m_NovePravidlo(u, "SET");
 			if (p == null)
 				return;
-			p.p_Zdroj   = a_bSql ? (p.p_Vyskyt == "*" ? "R" : "S") : "C";
+			// Riadkové SQL sa páruje podľa cbc:ID riadku dokladu (cac:InvoiceLine / cac:CreditNoteLine);
+			// inde, aj na opakovanom elemente hlavičky, je to výsledok SQL.
+			p.p_Zdroj   = a_bSql ? (p.p_Ciel.Contains("/cac:" + p.p_Ciel.Split('/')[0] + "Line/") ? "R" : "S") : "C";
 			p.p_Hodnota = sHodnota;
 			m_Pridaj(p);
 		}
@@ -880,6 +882,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 		{
 			const string c_sCac = "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2";
 			const string c_sCbc = "urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2";
+			const string c_sExt = "urn:oasis:names:specification:ubl:schema:xsd:CommonExtensionComponents-2";
 			Uzol koren = _stromXml.p_Korene.Count > 0 ? _stromXml.p_Korene[0] : null;
 			if (koren == null)
 				return "";
@@ -887,6 +890,7 @@ namespace CALLAZA.EFAKTURY.Mapper
 			XmlElement el = doc.CreateElement(koren.p_Text, "urn:oasis:names:specification:ubl:schema:xsd:" + koren.p_Text + "-2");
 			el.SetAttribute("xmlns:cac", c_sCac);
 			el.SetAttribute("xmlns:cbc", c_sCbc);
+			el.SetAttribute("xmlns:ext", c_sExt);
 			doc.AppendChild(el);
 			m_Kostra(doc, el, koren);
 			return doc.OuterXml;
@@ -985,7 +989,14 @@ namespace CALLAZA.EFAKTURY.Mapper
 						foreach (DataGridViewCell c in g.Rows[e.RowIndex].Cells)
 							if (c.Value != null && File.Exists(c.Value.ToString()))
 							{
-								System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(c.Value.ToString()) { UseShellExecute = true });
+								try
+								{
+									System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(c.Value.ToString()) { UseShellExecute = true });
+								}
+								catch (Exception ex)
+								{
+									MessageBox.Show(f, ex.Message, a_sNazov, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								}
 								return;
 							}
 					};
