@@ -1,6 +1,8 @@
 using System;
+using System.Net;
 using CALLAZA.EFAKTURY.Tests.Kurier;
 using CALLAZA.EFAKTURY.Tests.Lib;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CALLAZA.EFAKTURY.Tests.Svc
@@ -84,6 +86,31 @@ namespace CALLAZA.EFAKTURY.Tests.Svc
                 Assert.DoesNotContain("Stav 13/", sLog);
                 Assert.DoesNotContain("Prijem posty", sLog);
                 Assert.Null(SvcData.m_Prijata(_p, sCislo));
+            }
+        }
+
+        [Fact]
+        public void RolaStat_ZistiStavCezPostaraOdoslania()
+        {
+            int iEntry = m_Faktura();
+            _p.m_Vykonaj("INSERT INTO \"@CALLAZA_FPOSTAR\" (\"Code\", \"Name\", \"U_CALLAZA_KODP\", \"U_CALLAZA_TOK\") SELECT 'FLW', 'FLW', 'FLW', 'A'"
+                + " WHERE NOT EXISTS (SELECT 1 FROM \"@CALLAZA_FPOSTAR\" WHERE \"Code\" = 'FLW')");
+            // doklad odide cez REST postarom FLW; v rucnom rezime beh sluzby nerobi nic
+            SvcData.m_NastavSluzbu(_p, "N");
+            using (SvcProces svc = new SvcProces(""))
+            {
+                JObject o = null;
+                Assert.True(svc.m_Cakaj(() => { try { return svc.m_Rest("POST", "doklad/13/" + iEntry + "/odosli?postar=FLW", null, out o) == 200; }
+                    catch (WebException) { return false; } }, 60), svc.m_Log());
+                Assert.True((bool)o["p_Odoslane"], o.ToString());
+            }
+
+            // beh sa na stav pyta postara FLW, ktorym doklad odisiel, nie predvoleneho SFT
+            SvcData.m_NastavSluzbu(_p, "A");
+            using (SvcProces svc = new SvcProces("STAT", "RestZapnute", "false"))
+            {
+                Assert.True(svc.m_Cakaj(() => m_Tep(svc, "STAT") == "C", 120), svc.m_Log());
+                Assert.Equal("O", m_Ecm2(iEntry));
             }
         }
     }
