@@ -309,8 +309,8 @@ namespace CALLAZA.EFAKTURY.Svc
                         if (sMeno.Length > 0 && kp.Key.ToLowerInvariant() != sMeno) { continue; }
                         KontrolaVysledok res = kp.Value();
                         lst.Add(m_ZKontroly(kp.Key, res));
-                        iChyby += res.m_Pocet("E");
-                        iVar += res.m_Pocet("W");
+                        iChyby += res.m_Pocet("CHYBA");
+                        iVar += res.m_Pocet("VAROVANIE");
                     }
                     // An unknown check name is reported only after the whole list has been scanned
                     // without a match. It comes back with status 200 and p_OK=false.

@@ -146,6 +146,17 @@ namespace CALLAZA.EFAKTURY.Tests.Svc
         }
 
         [Fact]
+        public void Kontroly_PartnerBezDicJeChyba()
+        {
+            _r.p_Db.m_Vykonaj("DELETE FROM \"OCRD\" WHERE \"CardCode\" = 'CTESTBEZDIC'");
+            _r.p_Db.m_Vykonaj("INSERT INTO \"OCRD\" (\"CardCode\", \"CardName\", \"CardType\", \"Country\") VALUES ('CTESTBEZDIC', 'Bez DIC s.r.o.', 'C', 'SK')");
+            JObject o;
+            Assert.Equal(200, _r.m_Rest("GET", "kontroly/partneri", out o));
+            Assert.Equal("E", (string)o["p_Stav"]);
+            Assert.True((int)o["p_Chyby"] >= 1, o.ToString());
+        }
+
+        [Fact]
         public void Dodavatel_DohladajATypDokladu()
         {
             string sCode = m_Prijmi();
