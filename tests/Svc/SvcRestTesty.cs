@@ -157,6 +157,12 @@ namespace CALLAZA.EFAKTURY.Tests.Svc
         }
 
         [Fact]
+        public void Log_KnizniceVProcese()
+        {
+            Assert.Matches(@"(?m)^\s+dFeFaktura\s", _r.p_Svc.m_Log());
+        }
+
+        [Fact]
         public void Dodavatel_DohladajATypDokladu()
         {
             string sCode = m_Prijmi();

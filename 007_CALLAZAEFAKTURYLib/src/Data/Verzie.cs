@@ -145,7 +145,7 @@ namespace CALLAZA.EFAKTURY.Lib.Data
         /// </summary>
         private static readonly string[] i_asMena = new string[]
         {
-            "jalmeDex",
+            "dFeFaktura",
             "KurierApiDllvDotNet4",
             "CALLAZA_Uni",
             "CALLAZA_Base",
