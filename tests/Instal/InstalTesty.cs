@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using CALLAZA.EFAKTURY.Lib.Data;
+using CALLAZA.EFAKTURY.Tests.Lib;
 using CALLAZA.EFAKTURY.Tests.Svc;
 using CALLAZA.Uni.GlobalCrypting;
 using Xunit;
@@ -15,9 +16,10 @@ namespace CALLAZA.EFAKTURY.Tests.Instal
     /// <summary>
     /// dFeInstalSluzby.exe ako proces, tak ako ho README spusta na tomto pocitaci: kniznice a stand-iny
     /// hostitela z bin (MONO_PATH, sc.exe cez PATH), registracia sluzieb v registri Mono testu
-    /// (MONO_REGISTRY_PATH), databaza zo stubs/sql/setup.sh.
+    /// (MONO_REGISTRY_PATH), databaza zo stubs/sql/setup.sh s nastaveniami firmy z EfakturaDbProstredie
+    /// (spolocna databaza v @CALLAZA_FNAS, ktoru instalator ponuka).
     /// </summary>
-    public class InstalTesty : IDisposable
+    public class InstalTesty : IClassFixture<EfakturaDbProstredie>, IDisposable
     {
         private const string c_sSluzba = "dFeFaktura_SBODEMO_SK_SEND";
         private readonly string _sBin;
@@ -25,7 +27,7 @@ namespace CALLAZA.EFAKTURY.Tests.Instal
         private readonly string _sZaklad;
         private readonly string _sFirma;
 
-        public InstalTesty()
+        public InstalTesty(EfakturaDbProstredie a_p)
         {
             _sBin = Path.Combine(SvcProces.m_Koren(), "bin");
             _sTemp = Path.Combine(Path.GetTempPath(), "instal_test_" + Guid.NewGuid().ToString("N"));

@@ -16,6 +16,7 @@ namespace CALLAZA.EFAKTURY.Tests.Mapper
         {
             _db = a_db;
             Zamok.m_ZrusMastra();
+            Zamok.m_Zamkni();
         }
 
         public void Dispose()
