@@ -137,7 +137,7 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
 
         // ID odoslaneho dokladu do databazy firmy, ako ho po odoslani uklada kniznica (@CALLAZA_FXMLIO); STATUS_* ho berie odtial
         private const string c_sUlozId = "INSERT INTO \"@CALLAZA_FXMLIO\" (\"Code\", \"U_CALLAZA_SMER\", \"U_CALLAZA_OBJTYP\", \"U_CALLAZA_DOCENT\", \"U_CALLAZA_EPOST\","
-            + " \"U_CALLAZA_ID\", \"U_CALLAZA_ODODAT\") SELECT COALESCE(MAX(CAST(\"Code\" AS INTEGER)), 0) + 1, 'O', '13', :entry, '{0}', :id, CURRENT_TIMESTAMP FROM \"@CALLAZA_FXMLIO\"";
+            + " \"U_CALLAZA_ID\", \"U_CALLAZA_ODODAT\") SELECT COALESCE(MAX(CAST(\"Code\" AS INTEGER)), 0) + 1, 'O', '13', :entry, 'SFT', :id, CURRENT_TIMESTAMP FROM \"@CALLAZA_FXMLIO\"";
 
         private readonly KurierProstredie _p;
 
@@ -168,7 +168,7 @@ namespace CALLAZA.EFAKTURY.Tests.Kurier
             Assert.Equal(File.ReadAllText(Path.Combine(_p.p_Vystup, sSubor)),
                 File.ReadAllText(Path.Combine(_p.p_Data, "sft", "out", odo.p_IDdoklad + ".xml")));
             Assert.Equal("ACCEPTED", odo.p_StatusDoklad);
-            _p.m_Skalar(string.Format(c_sUlozId, "SFT"), odo.p_IDdoklad, iEntry);
+            _p.m_Skalar(c_sUlozId, odo.p_IDdoklad, iEntry);
 
             KurierApiResult stav = _p.m_Run("STATUS_SFT_TEST", iEntry, "", "");
             Assert.Equal("", stav.p_ErrorCode);
