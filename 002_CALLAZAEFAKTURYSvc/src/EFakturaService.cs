@@ -78,6 +78,13 @@ namespace CALLAZA.EFAKTURY.Svc
                 int iCak = m_GetInt("BeforeStartServiceDelayInSec", 30);
                 if (iCak > 0)
                 {
+                    try
+                    {
+                        RequestAdditionalTime((iCak + 10) * 1000);
+                    }
+                    catch
+                    {
+                    }
                     System.Threading.Thread.Sleep(iCak * 1000);
                 }
                 // The watcher must initialize before anything starts, because the REST interface
