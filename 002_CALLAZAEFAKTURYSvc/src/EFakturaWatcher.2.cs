@@ -508,6 +508,11 @@ namespace CALLAZA.EFAKTURY.Svc
 					AppLog.WriteError("Sluzba nie je prihlasena do SAP, takze sa v tomto behu NEROBI NIC. Dovod je vyssie v logu.");
 					return;
 				}
+				if (_efa == null)
+				{
+					// Bez kontextu eFaktury sa doklady nespracuju; dovod je vyssie v logu.
+					return;
+				}
 				if (Nastavenia.m_SmieRobit("SEND") && Nastavenia.m_Ano("SvcOdosielanie", true))
 				{
 					m_Robim("odosielanie");
