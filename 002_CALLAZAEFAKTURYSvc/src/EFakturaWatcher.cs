@@ -574,6 +574,13 @@ namespace CALLAZA.EFAKTURY.Svc
                     return;
                 }
 
+                // Bez kontextu eFaktury sa nerobi nic.
+                if (_efa == null || _kontext == null)
+                {
+                    AppLog.WriteError("Kontext eFaktury nie je postaveny, takze sa v tomto behu NEROBI NIC. Dovod je vyssie v logu.");
+                    return;
+                }
+
                 // @CALLAZA_FSERV.U_CALLAZA_RS - 'A' = automaticke spracovanie, inak rucny rezim.
                 CALLAZA.EFAKTURY.Lib.Config.Nastavenia oRs = _nastavenia;
                 string sRsRaw = oRs != null ? oRs.p_SvcRezim : "";
