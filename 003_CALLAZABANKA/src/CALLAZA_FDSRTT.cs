@@ -189,16 +189,15 @@ namespace CALLAZA.BANKA
                     else
                     {
                         _sErrMsg = callaza_a_sErrMsg;
-                        CALLAZA_p_Bussiness.CALLAZA_m_SetMatrixCellValue(_sboMatrix, "Col3", callaza_a_iRow, _sNameOld);
+                        CALLAZA_p_Bussiness.CALLAZA_m_SetMatrixCellValue(_sboMatrix, "Col2", callaza_a_iRow, _sNameOld);
                     }
 
-                    // The stored old code and name are cleared on both outcomes. _iRow stays set
+                    // The stored old code and name are cleared only after a successful rename. _iRow stays set
                     // until the after-action handler resets it.
-                    _sCodeOld = "";
-                    _sNameOld = "";
-
                     if (callaza_a_bAction)
                     {
+                        _sCodeOld = "";
+                        _sNameOld = "";
                         _iOper++;
                         m_RefreshMatrix(true);
                     }
