@@ -628,15 +628,19 @@ namespace CALLAZA.BANKA
                     {
                         callaza_l_sRet = callaza_l_drv1["CardName"].ToString().PadRight(35, ' ').Substring(0, 35).Trim();
                     }
+                    callaza_l_sRet = CALLAZA_m_PrekodujRetazec(callaza_l_sRet, "", false);
                     callaza_l_sBP = "17:" + callaza_l_sRet;            // Name of the account owner
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     callaza_l_sRet = callaza_l_hBPInfo["street"].ToString().PadRight(35, ' ').Substring(0, 35).Trim();
+                    callaza_l_sRet = CALLAZA_m_PrekodujRetazec(callaza_l_sRet, "", false);
                     callaza_l_sBP = "18:" + callaza_l_sRet;            // Address of the account owner
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     callaza_l_sRet = callaza_l_hBPInfo["city"].ToString().PadRight(35, ' ').Substring(0, 35).Trim();
+                    callaza_l_sRet = CALLAZA_m_PrekodujRetazec(callaza_l_sRet, "", false);
                     callaza_l_sBP = "19:" + callaza_l_sRet;            // Address of the account owner
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     callaza_l_sRet = callaza_l_hBPInfo["countrycode"].ToString().PadRight(35, ' ').Substring(0, 35).Trim();
+                    callaza_l_sRet = CALLAZA_m_PrekodujRetazec(callaza_l_sRet, "", false);
                     callaza_l_sBP = "20:" + callaza_l_sRet;
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     callaza_l_sRet = callaza_l_drv1["IBAN"].ToString().Replace(" ", "").PadRight(34, ' ').Substring(0, 34).Trim();
@@ -722,15 +726,19 @@ namespace CALLAZA.BANKA
                     callaza_l_sBP = "40:" + "0";                             // 0 - zaruka uhrady, 1 - zaruka neuhrady
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     callaza_l_sRet = callaza_l_drv1["CardName"].ToString().PadRight(35, ' ').Substring(0, 35).Trim();
+                    callaza_l_sRet = CALLAZA_m_PrekodujRetazec(callaza_l_sRet, "", false);
                     callaza_l_sBP = "41:" + callaza_l_sRet;
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     callaza_l_sRet = callaza_l_hBPInfo["street"].ToString().PadRight(35, ' ').Substring(0, 35).Trim();
+                    callaza_l_sRet = CALLAZA_m_PrekodujRetazec(callaza_l_sRet, "", false);
                     callaza_l_sBP = "42:" + callaza_l_sRet;
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     callaza_l_sRet = callaza_l_hBPInfo["city"].ToString().PadRight(35, ' ').Substring(0, 35).Trim();
+                    callaza_l_sRet = CALLAZA_m_PrekodujRetazec(callaza_l_sRet, "", false);
                     callaza_l_sBP = "43:" + callaza_l_sRet;
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     callaza_l_sRet = callaza_l_hBPInfo["countrycode"].ToString().PadRight(35, ' ').Substring(0, 35).Trim();
+                    callaza_l_sRet = CALLAZA_m_PrekodujRetazec(callaza_l_sRet, "", false);
                     callaza_l_sBP = "44:" + callaza_l_sRet;
                     callaza_l_sw.WriteLine(callaza_l_sBP);
                     // Fields 41 to 44 repeat the partner name and address that were already used
