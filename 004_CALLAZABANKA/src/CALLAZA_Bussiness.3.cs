@@ -685,8 +685,22 @@ namespace CALLAZA.BANKA
 						callaza_l_StrTMP3 = callaza_l_StrTMP3 + "</Amt>";
 						//
 						callaza_l_sStrNow = callaza_l_drPayment["Charges"].ToString();
-						// The charges code goes into ChrgBr as stored, without the numeric mapping
-						// used in the text format.
+						switch( callaza_l_sStrNow )
+						{
+							case "OUR":
+								callaza_l_sStrNow = "DEBT";
+								break;
+
+							case "BEN":
+								callaza_l_sStrNow = "CRED";
+								break;
+
+							case "SHA":
+								callaza_l_sStrNow = "SHAR";
+								break;
+						}
+						// The short charges codes are translated to their ISO 20022 equivalents.
+						// Any other code goes into ChrgBr as stored.
 						callaza_l_StrTMP3 = callaza_l_StrTMP3 + "<ChrgBr>" + callaza_l_sStrNow + "</ChrgBr>";
 						//
 						// Data Section 2.....
