@@ -290,7 +290,7 @@ namespace CALLAZA.BANKA
                         {
                             zlozenka = this.m_GetZlozenka(itm2);
 
-                            for (int izl = 1; izl < 4; izl++)
+                            for (int izl = 0; izl < 4; izl++)
                             {
                                 if (zlozenka[izl].ToString() != "")
                                 {
