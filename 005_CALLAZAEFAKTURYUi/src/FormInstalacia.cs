@@ -230,6 +230,7 @@ namespace CALLAZA.EFAKTURY.Ui
                 foreach (SAP.BoEventTypes oTyp in new SAP.BoEventTypes[]
                 {
                     SAP.BoEventTypes.et_ITEM_PRESSED,
+                    SAP.BoEventTypes.et_VALIDATE,
                     SAP.BoEventTypes.et_FORM_CLOSE,
                     SAP.BoEventTypes.et_FORM_UNLOAD
                 })
@@ -740,6 +741,7 @@ namespace CALLAZA.EFAKTURY.Ui
                     + "  @CALLAZA_FNAS: " + sNas + ".",
                     oJeho.ToString() + "Pravidlá sú vo firemnej databáze a tie sa prepíšu vždy.");
                 m_LenPravidla(true);
+                if (!sNas.StartsWith("U_CALLAZA_DBN = ", StringComparison.Ordinal)) _bZlyhalo = true;
             }
             else
             {
@@ -967,7 +969,9 @@ namespace CALLAZA.EFAKTURY.Ui
             m_Bezi(sCo);
             string sPreco = m_Pravidla(a_bNaozaj, sb);
 
-            string sVerdikt = (a_bNaozaj ? "HOTOVO - " : "NIČ SA NEZMENILO - ") + sPreco + ".";
+            string sVerdikt = sPreco.StartsWith("CHYBA", StringComparison.Ordinal)
+                ? sPreco + "."
+                : (a_bNaozaj ? "HOTOVO - " : "NIČ SA NEZMENILO - ") + sPreco + ".";
 
             m_Log(sCo, sVerdikt, sb.ToString());
             m_Hlaska(sVerdikt);
@@ -1782,6 +1786,7 @@ namespace CALLAZA.EFAKTURY.Ui
                     }
 
                     m_Log(sKde, "NEPOUŽITEĽNÁ DODÁVKA - nič sa nezmenilo.", sb.ToString());
+                    _bZlyhalo = true;
                     return;
                 }
 
@@ -1882,7 +1887,8 @@ namespace CALLAZA.EFAKTURY.Ui
                 // Pravidlá idú do firemnej databázy ako samostatný krok.
                 string sPravidlaZapis = m_Pravidla(true, sb);
 
-                sVerdikt = "HOTOVO. Poštári: " + iZapisane + " záznamov do spoločnej databázy " + sDb
+                bool bDbn = sNas.StartsWith("U_CALLAZA_DBN = ", StringComparison.Ordinal);
+                sVerdikt = (bDbn ? "HOTOVO. " : "CHYBA - ") + "Poštári: " + iZapisane + " záznamov do spoločnej databázy " + sDb
                          + ".  @CALLAZA_FNAS: " + sNas + ".";
                 sVerdikt += "  Pravidlá do firemnej DB (samostatný krok): " + sPravidlaZapis + ".";
             }
