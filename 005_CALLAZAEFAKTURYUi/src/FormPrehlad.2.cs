@@ -1801,10 +1801,12 @@ namespace CALLAZA.EFAKTURY.Ui
                 }
                 _sFilter = "filter má " + l_flt.Count.ToString() + " položiek, pridávam sa";
 
-                // CHOOSE_FROM_LIST and FORM_RESIZE are not in this list. With an active filter,
-                // they reach m_Udalost only if another filter entry lets them through.
+                // CHOOSE_FROM_LIST and FORM_RESIZE are in this list too, so with an active filter
+                // they still reach m_Udalost.
                 Sap.BoEventTypes[] l_arr = new Sap.BoEventTypes[] {
                     Sap.BoEventTypes.et_ITEM_PRESSED,
+                    Sap.BoEventTypes.et_CHOOSE_FROM_LIST,
+                    Sap.BoEventTypes.et_FORM_RESIZE,
                     Sap.BoEventTypes.et_COMBO_SELECT,
                     Sap.BoEventTypes.et_DOUBLE_CLICK,
                     Sap.BoEventTypes.et_MATRIX_LINK_PRESSED,
