@@ -2153,7 +2153,7 @@ namespace CALLAZA.EFAKTURY.Ui
             {
                BoEventTypes.et_ITEM_PRESSED, BoEventTypes.et_COMBO_SELECT, BoEventTypes.et_DOUBLE_CLICK,
                BoEventTypes.et_MATRIX_LINK_PRESSED, BoEventTypes.et_GRID_SORT, BoEventTypes.et_FORM_CLOSE,
-               BoEventTypes.et_FORM_UNLOAD
+               BoEventTypes.et_FORM_UNLOAD, BoEventTypes.et_FORM_RESIZE, BoEventTypes.et_CHOOSE_FROM_LIST
             };
             int iPridanych = 0;
             string sNeprešlo = "";
