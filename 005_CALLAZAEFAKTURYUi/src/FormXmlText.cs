@@ -598,8 +598,11 @@ namespace CALLAZA.EFAKTURY.Ui {
 				iNast.Indent = true;
 				iNast.IndentChars = "  ";
 				iNast.Encoding = new UTF8Encoding(false);
-				using (XmlWriter iZapis = XmlWriter.Create(iSb, iNast)) {
-					iDoc.Save(iZapis);
+				using (MemoryStream iPamat = new MemoryStream()) {
+					using (XmlWriter iZapis = XmlWriter.Create(iPamat, iNast)) {
+						iDoc.Save(iZapis);
+					}
+					iSb.Append(Encoding.UTF8.GetString(iPamat.ToArray()));
 				}
 				return iSb.ToString();
 			} catch (Exception iChyba) {
