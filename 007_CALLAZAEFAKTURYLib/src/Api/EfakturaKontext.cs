@@ -303,7 +303,7 @@ namespace CALLAZA.EFAKTURY.Lib.Api
                       + "\", ''))) FROM \"" + p_CompanyDb.Replace("\"", "\"\"") + "\".\"@CALLAZA_FNAS\""
                     : "IF COL_LENGTH('" + p_CompanyDb.Replace("'", "''") + "..@CALLAZA_FNAS', '" + poleLit
                       + "') IS NOT NULL"
-                      + " EXEC('SELECT TOP 1 LTRIM(RTRIM(ISNULL([" + poleLit + "], ''''))))"
+                      + " EXEC('SELECT TOP 1 LTRIM(RTRIM(ISNULL([" + poleLit + "], '''')))"
                       + " FROM [" + p_CompanyDb.Replace("]", "]]") + "]..[@CALLAZA_FNAS]')";
                 cmd.CommandTimeout = 15;
                 object v = cmd.ExecuteScalar();
@@ -404,7 +404,7 @@ namespace CALLAZA.EFAKTURY.Lib.Api
                           + "\", ''))) FROM \"" + p_CompanyDb.Replace("\"", "\"\"") + "\".\"@CALLAZA_FNAS\""
                         : "IF COL_LENGTH('" + p_CompanyDb.Replace("'", "''") + "..@CALLAZA_FNAS', '" + poleLit
                           + "') IS NOT NULL"
-                          + " EXEC('SELECT TOP 1 LTRIM(RTRIM(ISNULL([" + poleLit + "], ''''))))"
+                          + " EXEC('SELECT TOP 1 LTRIM(RTRIM(ISNULL([" + poleLit + "], '''')))"
                           + " FROM [" + p_CompanyDb.Replace("]", "]]") + "]..[@CALLAZA_FNAS]')";
                     cmd.CommandTimeout = 15;
 
