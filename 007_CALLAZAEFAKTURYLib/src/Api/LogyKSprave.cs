@@ -283,12 +283,18 @@ namespace CALLAZA.EFAKTURY.Lib.Api
       {
         if (!Directory.Exists(a_sDir)) return;
         // The pattern goes straight to GetFiles, so "*" matches any run of characters after the
-        // base. "13_12*.txt" therefore also matches logs of entry 120 and 1234.
+        // base. "13_12*.txt" also returns logs of entry 120 and 1234; those are skipped below.
         mena = Directory.GetFiles(a_sDir, a_sVzor);
       }
       catch { return; }
 
-      foreach (string sSub in mena) m_PridajSubor(a_lst, sSub, null);
+      int iZaklad = a_sVzor.IndexOf('*');
+      foreach (string sSub in mena)
+      {
+        string sMeno = Path.GetFileName(sSub);
+        if (iZaklad >= 0 && sMeno.Length > iZaklad && char.IsDigit(sMeno[iZaklad])) continue;
+        m_PridajSubor(a_lst, sSub, null);
+      }
     }
 
     /// <summary>
