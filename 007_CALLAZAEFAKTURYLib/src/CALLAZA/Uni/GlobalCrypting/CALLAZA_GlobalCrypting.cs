@@ -263,7 +263,7 @@ namespace CALLAZA.Uni.GlobalCrypting
                         StreamWriter callaza_l_sW = new StreamWriter(callaza_l_cryS);
 
                         //暗号化するダータ
-                        callaza_l_sW.Write(callaza_l_sInS);
+                        callaza_l_sInS.CopyTo(callaza_l_cryS);
                         callaza_l_sW.Flush();
 
                         //クリア
@@ -273,7 +273,7 @@ namespace CALLAZA.Uni.GlobalCrypting
                         //読込
                         callaza_l_memS.Position = 0;
                         StreamReader callaza_l_sR = new StreamReader(callaza_l_memS);
-                        callaza_l_sRtnStr = callaza_l_sR.ReadToEnd();
+                        callaza_l_sRtnStr = Convert.ToBase64String(callaza_l_memS.GetBuffer(), 0, (int)callaza_l_memS.Length);
 
                         //後処理
                         callaza_l_sR.Close();
