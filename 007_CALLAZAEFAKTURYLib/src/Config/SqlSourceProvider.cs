@@ -204,9 +204,17 @@ namespace CALLAZA.EFAKTURY.Lib.Config
                 // without it while preserving the result type.
                 p_VyrazExportFile = "CAST(NULL AS NVARCHAR(260))";
             }
+            else
+            {
+                p_VyrazExportFile = "E3.\"ExportFile\"";
+            }
             if (!m_MaStlpec(a_con, a_sFirmaDb, "ECM2", "EDocNum"))
             {
                 p_VyrazEDocNum = "CAST(NULL AS NVARCHAR(50))";
+            }
+            else
+            {
+                p_VyrazEDocNum = "E2.\"EDocNum\"";
             }
         }
 
