@@ -104,7 +104,8 @@ namespace CALLAZA.EFAKTURY.Lib.Config
       {
          string l_s = (a_s ?? "").Trim();
          if (l_s.Length == 0) return "SK";
-         // SK is tested before CZ, so a value containing both, such as "SK/CZ", yields SK.
+         // The Czech word form is tested first; then SK is tested before CZ, so a value containing both, such as "SK/CZ", yields SK.
+         if (l_s.IndexOf("Cesk", StringComparison.OrdinalIgnoreCase) >= 0) return "CZ";
          if (l_s.IndexOf("SK", StringComparison.OrdinalIgnoreCase) >= 0
             || l_s.IndexOf("Slovak", StringComparison.OrdinalIgnoreCase) >= 0) return "SK";
          if (l_s.IndexOf("CZ", StringComparison.OrdinalIgnoreCase) >= 0
