@@ -51,9 +51,8 @@ namespace CALLAZA.EFAKTURY.Lib.Data
         /// </summary>
         private readonly Dictionary<string, Zaznam> _dic = new Dictionary<string, Zaznam>(StringComparer.OrdinalIgnoreCase);
         /// <summary>
-        /// Set from the database time on the first load. After that it is not refreshed by later
-        /// calls to m_Nacitaj, so a repository that lives long keeps comparing against its first
-        /// time.
+        /// Set from the database time on every call to m_Nacitaj, so a repository that lives long
+        /// compares against the time of its latest load.
         /// </summary>
         private DateTime _dtTeraz = DateTime.MinValue;
         /// <summary>
@@ -118,6 +117,7 @@ namespace CALLAZA.EFAKTURY.Lib.Data
             // failure the dictionary stays empty and every public method turns into a no-op.
             _dic.Clear();
             _bDostupna = false;
+            _dtTeraz = DateTime.MinValue;
             try
             {
                 using (var cmd = _con.CreateCommand())
