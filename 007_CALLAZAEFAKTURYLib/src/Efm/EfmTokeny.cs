@@ -336,7 +336,7 @@ namespace CALLAZA.EFAKTURY.Lib.Efm
                 + " INNER JOIN {S}\"" + _sSrc1Riadky + "1\" S{NL}"
                 + " ON S.\"DocEntry\" = L.\"BaseEntry\" AND S.\"LineNum\" = L.\"BaseLine\""
                 + " WHERE L.\"DocEntry\" = " + m_Cislo(_iDocEntry)
-                + " AND L.\"BaseType\" > 0 AND S.\"BaseType\" > 0");
+                + " AND L.\"BaseType\" = " + m_Cislo(_iSrc1Typ) + " AND S.\"BaseType\" > 0");
             _sSrc2Hlavicka = m_TabulkaZTypu(m_Skalar(sSql));
             _sSrc2Riadky = _sSrc2Hlavicka.Length > 0 ? _sSrc2Hlavicka.Substring(1) : "";
         }
