@@ -26,7 +26,7 @@ namespace CALLAZA.EFAKTURY.Lib.Efm
                     if (prefix.Length > 0) context.AddNamespace(prefix, ns.GetAttribute("value"));
                 }
 
-                XPathNodeIterator targets = root.Select(group.GetAttribute("context"));
+                XPathNodeIterator targets = root.Select(group.GetAttribute("context"), context);
                 // A group whose context matches nothing yields no errors at all.
                 if (targets.Count == 0) continue;
                 var cloned = new List<XPathNavigator>();
