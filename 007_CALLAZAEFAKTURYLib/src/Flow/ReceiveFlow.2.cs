@@ -520,8 +520,9 @@ namespace CALLAZA.EFAKTURY.Lib.Flow
             xio.p_ObsahRezim = p_ObsahRezim;
             int iStiahnute = 0, iChyb = 0, iUzBolo = 0, iPotvrdene = 0, iZapisane = 0, iNesparovane = 0;
             // p_MaxSprav of 0 or less means no limit. For example, n=120 with p_MaxSprav=50
-            // processes the first 50 and leaves the rest for later runs.
-            int nLimit = Math.Min(n, p_MaxSprav > 0 ? p_MaxSprav : n);
+            // processes the first 50 and leaves the rest for later runs. EDI is not limited,
+            // because all its messages are already handed over in this reply.
+            int nLimit = Math.Min(n, p_MaxSprav > 0 && !m_JeEditel(sKurier) ? p_MaxSprav : n);
             for (int i = 0; i < nLimit; i++)
             {
                 string sTrId = (lstId[i] ?? "").Trim();
