@@ -705,8 +705,9 @@ namespace CALLAZA.EFAKTURY.Lib.Flow
             {
                 // p_MaxSprav of zero or less means no limit. Example: n = 120 with limit 50
                 // processes the first 50. The other 70 are neither processed nor counted as
-                // errors.
-                int iPocet = Math.Min(n, (p_MaxSprav > 0 ? p_MaxSprav : n));
+                // errors. EDI is not limited, because all its messages are already handed over
+                // in this reply, nor is an ID file, which is renamed after the run.
+                int iPocet = Math.Min(n, (p_MaxSprav > 0 && !m_JeEditel(s) && sSftSubor.Length == 0 ? p_MaxSprav : n));
                 for (int i = 0; i < iPocet; i++)
                 {
                     // A whitespace-only ID counts as empty and is counted as an error.
