@@ -1088,14 +1088,25 @@ namespace CALLAZA.EFAKTURY.Lib.Install
             m_OverRad(a_res);
 
             // Riadky bez UID ho dostanu teraz
+            Dictionary<string, Guid> dicNoveUid = new Dictionary<string, Guid>(StringComparer.OrdinalIgnoreCase);
             foreach (DodavkaPostar oP in a_res.p_Postari)
             {
                 foreach (DodavkaZaznam oZ in oP.p_Zaznamy)
                 {
                     // UIDs are given out before the XML is built so the script carries them. The
                     // Guids are stored in the record objects, so a second call with the same
-                    // result reuses them.
-                    if (oZ.p_Uid == Guid.Empty) oZ.p_Uid = Guid.NewGuid();
+                    // result reuses them. Copies of one source row share one UID.
+                    if (oZ.p_Uid != Guid.Empty) continue;
+                    string sZdroj = oZ.p_Tabulka + "\x01"
+                        + (string.Equals(oZ.p_Tabulka, c_sResources, StringComparison.OrdinalIgnoreCase)
+                            ? oZ.p_KodZdroja : oZ.p_IdZdroja.ToString(CultureInfo.InvariantCulture));
+                    Guid oUid;
+                    if (!dicNoveUid.TryGetValue(sZdroj, out oUid))
+                    {
+                        oUid = Guid.NewGuid();
+                        dicNoveUid[sZdroj] = oUid;
+                    }
+                    oZ.p_Uid = oUid;
                 }
             }
 
@@ -1322,8 +1333,11 @@ namespace CALLAZA.EFAKTURY.Lib.Install
                 foreach (DodavkaZaznam oZ in oP.p_Zaznamy)
                 {
                     string sKluc = m_KlucRozdielu(oP.p_Kurier, oZ);
+                    string sUidZ = m_UidPreRad(oZ.p_Uid, m_JeSpolocny(oZ)
+                        || !String.Equals((a_sRad ?? "").Trim(), c_sRadTest, StringComparison.OrdinalIgnoreCase)
+                        ? "" : c_sRadTest).ToString();
                     DodavkaZaznam oP2 = null;
-                    if (oZ.p_Uid != Guid.Empty) dicUid.TryGetValue(oZ.p_Uid.ToString(), out oP2);
+                    if (oZ.p_Uid != Guid.Empty) dicUid.TryGetValue(sUidZ, out oP2);
                     if (oP2 == null) dicKluc.TryGetValue(sKluc, out oP2);
 
                     RozdielZaznam oPol = new RozdielZaznam();
@@ -1343,8 +1357,8 @@ namespace CALLAZA.EFAKTURY.Lib.Install
                         // A row matched by UID also removes the text key it had in the released
                         // script. If its key has since changed, that old key is then not reported
                         // as removed.
-                        if (dicKlucOstat.TryGetValue(oZ.p_Uid.ToString(), out sUid)) dicKluc.Remove(sUid);
-                        dicUid.Remove(oZ.p_Uid.ToString());
+                        if (dicKlucOstat.TryGetValue(sUidZ, out sUid)) dicKluc.Remove(sUid);
+                        dicUid.Remove(sUidZ);
                     }
                     dicKluc.Remove(sKluc);
                 }
