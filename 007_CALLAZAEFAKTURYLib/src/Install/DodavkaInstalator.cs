@@ -1364,6 +1364,10 @@ namespace CALLAZA.EFAKTURY.Lib.Install
                 if (m_JeTabulka(l_sTab) && m_JeTabulka(l_sTab + "_" + l_sSet)) l_lstTab.Add(l_sTab);
             }
 
+            // Column lists are read before the transaction starts.
+            Dictionary<String, String> l_dicSpolocne = new Dictionary<String, String>(StringComparer.OrdinalIgnoreCase);
+            foreach (String l_sTab in l_lstTab) l_dicSpolocne[l_sTab] = m_SpolocneStlpce(l_sTab, l_sTab + "_" + l_sSet);
+
             using (IDbTransaction l_tr = _con.BeginTransaction())
             {
                 try
@@ -1379,7 +1383,7 @@ namespace CALLAZA.EFAKTURY.Lib.Install
 
                         // Only columns present in both tables are copied, in the live table's
                         // order. Live columns missing from the backup get their defaults or NULL.
-                        String l_sSpolocne = m_SpolocneStlpce(l_sTab, l_sZal);
+                        String l_sSpolocne = l_dicSpolocne[l_sTab];
                         if (l_sSpolocne.Length == 0)
                         {
                             l_sb.AppendLine(Texty.m_T("  {0} - zaloha nema ani jeden spolocny stlpec, preskocene", l_sTab));
