@@ -477,7 +477,7 @@ namespace CALLAZA.EFAKTURY.Lib.Install
 			// so the table lands in that database and not in the connection's current one.
 			// OBJECT_ID with the three-part name keeps a second call from failing on an existing
 			// table.
-			m_Prikaz("IF OBJECT_ID('" + a_sDb.Replace("'", "''") + ".dbo.CALLAZA_Instalacia') IS NULL " + "EXEC " + m_Quote(a_sDb) + "..sp_executesql N'CREATE TABLE [dbo].[CALLAZA_Instalacia] (" + " [ID] BIGINT IDENTITY(1,1) NOT NULL," + " [Kedy] DATETIME NOT NULL," + " [Verzia] NVARCHAR(50) NULL," + " [Druh] NVARCHAR(30) NULL," + " [Objekt] NVARCHAR(200) NULL," + " [Povodne] NVARCHAR(MAX) NULL," + " CONSTRAINT [PK_CALLAZA_Instalacia] PRIMARY KEY ([ID]))'", null);
+			m_Prikaz("IF OBJECT_ID('" + m_Quote(a_sDb).Replace("'", "''") + ".dbo.CALLAZA_Instalacia') IS NULL " + "EXEC " + m_Quote(a_sDb) + "..sp_executesql N'CREATE TABLE [dbo].[CALLAZA_Instalacia] (" + " [ID] BIGINT IDENTITY(1,1) NOT NULL," + " [Kedy] DATETIME NOT NULL," + " [Verzia] NVARCHAR(50) NULL," + " [Druh] NVARCHAR(30) NULL," + " [Objekt] NVARCHAR(200) NULL," + " [Povodne] NVARCHAR(MAX) NULL," + " CONSTRAINT [PK_CALLAZA_Instalacia] PRIMARY KEY ([ID]))'", null);
 		}
 
 		/// <summary>
