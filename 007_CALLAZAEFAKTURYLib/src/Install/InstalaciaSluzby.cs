@@ -18,6 +18,7 @@ namespace CALLAZA.EFAKTURY.Lib.Install
 
         public static string[] m_Roly(bool a_bAjGenerovanie)
         {
+            if (a_bAjGenerovanie) return new[] { c_sRolaSend, c_sRolaStav, c_sRolaPrijem, c_sRolaGener };
             return new[] { c_sRolaSend, c_sRolaStav, c_sRolaPrijem };
         }
 
