@@ -136,6 +136,7 @@ namespace CALLAZA.EFAKTURY.Lib.Install
             + "   ON c.object_id = ic.object_id AND c.column_id = ic.column_id"
             + " WHERE t.name = '" + a_sTabEsc(a_t.p_Meno) + "'"
             + "   AND i.is_primary_key = 0 AND i.type > 0 AND i.is_hypothetical = 0"
+            + "   AND ic.is_included_column = 0"
             + " ORDER BY i.name, ic.key_ordinal";
          StrukturaIndex l_ix = null;
          foreach (Dictionary<string, object> l_dr in m_Dotaz(a_con, l_sSql))
