@@ -92,6 +92,7 @@ namespace CALLAZA.EFAKTURY.Lib.Xml
 
             if (p_PrilohyPovolene)
             {
+                if (a_set.p_AttachPdf) { m_AddPdf(a_set, lokLst); }
                 if (lokMod == "F" || lokMod == "A")
                 {
                     m_AddDocAttachments(lokMod, lokLst);
