@@ -111,7 +111,7 @@ namespace CALLAZA.EFAKTURY.Lib.Xml
             // Replaces the "CreditNote" entry from m_BuildZoSchemy, and the two orders differ.
             // This one has cac:StatementDocumentReference, cac:OriginatorDocumentReference and
             // cac:ProjectReference after cac:AdditionalDocumentReference. It places
-            // cac:AllowanceCharge before the exchange rates and includes cac:WithholdingTaxTotal.
+            // cac:AllowanceCharge after the exchange rates and includes cac:WithholdingTaxTotal.
             // Because this assignment runs last, these positions are what m_IndexOf reports for a
             // CreditNote.
             d["CreditNote"] = new string[] {
@@ -121,8 +121,8 @@ namespace CALLAZA.EFAKTURY.Lib.Xml
                 "cbc:BuyerReference","cac:InvoicePeriod","cac:DiscrepancyResponse","cac:OrderReference","cac:BillingReference","cac:DespatchDocumentReference",
                 "cac:ReceiptDocumentReference","cac:ContractDocumentReference","cac:AdditionalDocumentReference","cac:StatementDocumentReference","cac:OriginatorDocumentReference",
                 "cac:ProjectReference","cac:Signature","cac:AccountingSupplierParty","cac:AccountingCustomerParty","cac:PayeeParty","cac:BuyerCustomerParty","cac:SellerSupplierParty",
-                "cac:TaxRepresentativeParty","cac:Delivery","cac:DeliveryTerms","cac:PaymentMeans","cac:PaymentTerms","cac:AllowanceCharge","cac:TaxExchangeRate",
-                "cac:PricingExchangeRate","cac:PaymentExchangeRate","cac:PaymentAlternativeExchangeRate","cac:TaxTotal","cac:WithholdingTaxTotal","cac:LegalMonetaryTotal",
+                "cac:TaxRepresentativeParty","cac:Delivery","cac:DeliveryTerms","cac:PaymentMeans","cac:PaymentTerms","cac:TaxExchangeRate",
+                "cac:PricingExchangeRate","cac:PaymentExchangeRate","cac:PaymentAlternativeExchangeRate","cac:AllowanceCharge","cac:TaxTotal","cac:WithholdingTaxTotal","cac:LegalMonetaryTotal",
                 "cac:CreditNoteLine"
             };
 
