@@ -756,6 +756,16 @@ namespace CALLAZA.EFAKTURY
                         CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshDataSupply();
                         CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshItemsValues();
 
+                        // The reloaded credentials are stored encrypted, so they are decrypted
+                        // into the items again as in the load step.
+                        if (CALLAZA_p_Items["CALLAZA_HCRIP"].CALLAZA_p_ValueConverted == "Y")
+                        {
+                            CALLAZA_p_Items["CALLAZA_EPUSR"].CALLAZA_p_ValueConverted = CALLAZA_p_Bussiness.CALLAZA_p_GlobalCrypting.CALLAZA_m_DecryptDataG("G", CALLAZA_p_Items["CALLAZA_EPUSR"].CALLAZA_p_ValueConverted);
+                            CALLAZA_p_Items["CALLAZA_EPUSRS"].CALLAZA_p_ValueConverted = CALLAZA_p_Bussiness.CALLAZA_p_GlobalCrypting.CALLAZA_m_DecryptDataG("G", CALLAZA_p_Items["CALLAZA_EPUSRS"].CALLAZA_p_ValueConverted);
+                            CALLAZA_p_Items["CALLAZA_EHMAP"].CALLAZA_p_ValueConverted = CALLAZA_p_Bussiness.CALLAZA_p_GlobalCrypting.CALLAZA_m_DecryptDataG("G", CALLAZA_p_Items["CALLAZA_EHMAP"].CALLAZA_p_ValueConverted);
+                            CALLAZA_p_Items["CALLAZA_EHEDS"].CALLAZA_p_ValueConverted = CALLAZA_p_Bussiness.CALLAZA_p_GlobalCrypting.CALLAZA_m_DecryptDataG("G", CALLAZA_p_Items["CALLAZA_EHEDS"].CALLAZA_p_ValueConverted);
+                        }
+
                         CALLAZA_p_AddOn.CALLAZA_p_RezimSpracovania = CALLAZA_p_Bussiness.CALLAZA_m_GetNastaveniaAddonu("RezimSpracovania");
 
                     }
@@ -850,9 +860,12 @@ namespace CALLAZA.EFAKTURY
                 callaza_i_bThread = true;
 
                 string dzFolder = CALLAZA_p_AddOn.CALLAZA_m_FolderBrowserDialog(Environment.SpecialFolder.Desktop, CALLAZA_p_Items[callaza_i_sItemUID.Replace("CALLAZA_B", "CALLAZA_L")].CALLAZA_p_SboStaticText.Caption);
-                // The result is written even when empty, so cancelling the dialog clears the
-                // folder field.
-                CALLAZA_p_Bussiness.CALLAZA_m_SetItemValue(CALLAZA_p_SboForm, callaza_i_sItemUID.Replace("CALLAZA_B", "CALLAZA_E"), dzFolder);
+                // Cancelling the dialog returns an empty string, and the field is then left
+                // unchanged.
+                if (dzFolder != "")
+                {
+                    CALLAZA_p_Bussiness.CALLAZA_m_SetItemValue(CALLAZA_p_SboForm, callaza_i_sItemUID.Replace("CALLAZA_B", "CALLAZA_E"), dzFolder);
+                }
             }
             catch (Exception ex)
             {
