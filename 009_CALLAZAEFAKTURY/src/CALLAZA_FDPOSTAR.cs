@@ -118,7 +118,11 @@ namespace CALLAZA.EFAKTURY
                         break;
                 }
             }
-            catch { ; }
+            catch (Exception ex)
+            {
+                BubbleEvent = false;
+                this.CALLAZA_p_AddOn.CALLAZA_p_SboApplication.MessageBox(ex.Message, 1, "", "", "");
+            }
 
             if (BubbleEvent)
             {
@@ -336,6 +340,11 @@ namespace CALLAZA.EFAKTURY
                     //Aktualizuji hodnoty
                     this.CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshDataSupply();
                     this.CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshItemsValues(0);
+                    sPWD = this.CALLAZA_p_Items["CALLAZA_EPWD"].CALLAZA_p_ValueConverted;
+                    if (((this.CALLAZA_p_Items["CALLAZA_HSIFR"].CALLAZA_p_ValueConverted == "Y") & (sPWD != "")))
+                    {
+                        this.CALLAZA_p_Items["CALLAZA_EPWD"].CALLAZA_p_ValueConverted = this.CALLAZA_p_Bussiness.CALLAZA_p_GlobalCrypting.CALLAZA_m_DecryptDataG("G", sPWD);
+                    }
                 }
                 else
                 {
