@@ -192,8 +192,15 @@ namespace CALLAZA.EFAKTURY
                     case "1":
                         if (pVal.FormMode == (int)BoFormMode.fm_UPDATE_MODE)
                         {
-                            this.CALLAZA_m_AktualizujNastavenie();
                             BubbleEvent = false;
+                            try
+                            {
+                                this.CALLAZA_m_AktualizujNastavenie();
+                            }
+                            catch (Exception ex)
+                            {
+                                this.CALLAZA_p_AddOn.CALLAZA_p_SboApplication.MessageBox(ex.Message, 1, this.CALLAZA_p_Bussiness.CALLAZA_p_MessageCancel);
+                            }
                         }
                         break;
                     case "CALLAZA_BIPO":
@@ -749,9 +756,23 @@ namespace CALLAZA.EFAKTURY
                         }
 
                         // The items are reloaded from the database after every update attempt,
-                        // whether it succeeded or not.
+                        // whether it succeeded or not. With the "Y" flag the four encrypted fields
+                        // keep their plain values afterwards.
+                        string[] sCryptItems = new string[] { "CALLAZA_EPUSR", "CALLAZA_EPUSRS", "CALLAZA_EHMAP", "CALLAZA_EHEDS" };
+                        string[] sPlainValues = new string[sCryptItems.Length];
+                        for (int i = 0; i < sCryptItems.Length; i++)
+                        {
+                            sPlainValues[i] = base.CALLAZA_p_Items.Item(sCryptItems[i]).CALLAZA_p_ValueConverted;
+                        }
                         base.CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshDataSupply();
                         base.CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshItemsValues();
+                        if (base.CALLAZA_p_Items.Item("CALLAZA_HCRIP").CALLAZA_p_ValueConverted == "Y")
+                        {
+                            for (int i = 0; i < sCryptItems.Length; i++)
+                            {
+                                base.CALLAZA_p_Items.Item(sCryptItems[i]).CALLAZA_p_ValueConverted = sPlainValues[i];
+                            }
+                        }
 
                         // RezimSpracovania is reread into the add-on even when an update failed.
                         this.CALLAZA_p_AddOn.CALLAZA_p_RezimSpracovania = this.CALLAZA_p_Bussiness.CALLAZA_m_GetNastaveniaAddonu("RezimSpracovania");
@@ -849,7 +870,10 @@ namespace CALLAZA.EFAKTURY
                 // to CALLAZA_EPDFP. A new folder button needs both partner items or the lookup
                 // throws.
                 string sPath = this.CALLAZA_p_AddOn.CALLAZA_m_FolderBrowserDialog(Environment.SpecialFolder.Desktop, base.CALLAZA_p_Items.Item( callaza_i_sItemUID.Replace("CALLAZA_B", "CALLAZA_L")).CALLAZA_p_SboStaticText.Caption );
-                this.CALLAZA_p_Bussiness.CALLAZA_m_SetItemValue(base.CALLAZA_p_SboForm, callaza_i_sItemUID.Replace("CALLAZA_B", "CALLAZA_E"), sPath);
+                if (sPath != "")
+                {
+                    this.CALLAZA_p_Bussiness.CALLAZA_m_SetItemValue(base.CALLAZA_p_SboForm, callaza_i_sItemUID.Replace("CALLAZA_B", "CALLAZA_E"), sPath);
+                }
             }
             catch (Exception ex)
             {
