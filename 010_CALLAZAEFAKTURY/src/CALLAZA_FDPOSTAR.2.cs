@@ -144,7 +144,7 @@ namespace CALLAZA.EFAKTURY
                     BubbleEvent = CALLAZA_m_AktualizujPostara();
                 }
             }
-            catch { }
+            catch { BubbleEvent = false; }
 
             if (BubbleEvent)
             {
@@ -405,6 +405,12 @@ namespace CALLAZA.EFAKTURY
                     // The form is reloaded after the update whether or not it succeeded.
                     this.CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshDataSupply();
                     this.CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshItemsValues(0);
+
+                    sPWD = this.CALLAZA_p_Items.Item("CALLAZA_EPWD").CALLAZA_p_ValueConverted;
+                    if (this.CALLAZA_p_Items.Item("CALLAZA_HSIFR").CALLAZA_p_ValueConverted == "Y" && sPWD != "")
+                    {
+                        this.CALLAZA_p_Items.Item("CALLAZA_EPWD").CALLAZA_p_ValueConverted = this.CALLAZA_p_Bussiness.CALLAZA_p_GlobalCrypting.CALLAZA_m_DecryptDataG("G", sPWD);
+                    }
                 }
                 else
                 {
