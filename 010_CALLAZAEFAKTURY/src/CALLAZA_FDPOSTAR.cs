@@ -220,6 +220,7 @@ namespace CALLAZA.EFAKTURY
 			}
 			catch
 			{
+				BubbleEvent						= false;
 			}
 
 			if (BubbleEvent)
@@ -534,6 +535,13 @@ namespace CALLAZA.EFAKTURY
 					//------------------------------------------------------------- Refresh
 					CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshDataSupply();
 					CALLAZA_p_FormDataSupply.CALLAZA_m_RefreshItemsValues();
+
+					lv_sPwd						= CALLAZA_p_Items.Item("CALLAZA_EPWD").CALLAZA_p_ValueConverted;
+
+					if ((CALLAZA_p_Items.Item("CALLAZA_HSIFR").CALLAZA_p_ValueConverted == "Y") && (lv_sPwd != ""))
+					{
+						CALLAZA_p_Items.Item("CALLAZA_EPWD").CALLAZA_p_ValueConverted	= CALLAZA_p_Bussiness.CALLAZA_p_GlobalCrypting.CALLAZA_m_DecryptDataG("G", lv_sPwd);
+					}
 				}
 				else
 				{
