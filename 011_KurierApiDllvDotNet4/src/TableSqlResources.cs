@@ -125,7 +125,17 @@ namespace KurierApiDllvDotNet4
 					{
 						int iColumnIndex = 0;
 
-						if (existingRows.Length == 0)
+						if (existingRows.Length > 0)
+						{
+							var drPreviousOutputs = dtParameters.Select(
+								$"SqlResources_Code = '{EscapeDataTableFilterValue(sCode)}' AND DruhParam = 'VYSTUP'");
+
+							foreach (var drPrevious in drPreviousOutputs)
+							{
+								drPrevious["Hodnota"] = "";
+							}
+						}
+
 						{
 							while (reader.Read())
 							{
