@@ -179,10 +179,10 @@ namespace CALLAZA.BANKA
                         _sErrMsg = callaza_l_sMessage;
                         CALLAZA_p_Bussiness.CALLAZA_m_SetMatrixCellValue(_sboMatrix, "Col2", callaza_l_iRow, _sNameOld);
                     }
-                    _sCodeOld = "";
-                    _sNameOld = "";
                     if (callaza_l_bInit)
                     {
+                        _sCodeOld = "";
+                        _sNameOld = "";
                         _iOper++;
                         m_RefreshMatrix(true);
                     }

@@ -91,6 +91,12 @@ namespace CALLAZA.EFAKTURY.Tests.Banka
             Assert.Equal("Podla splatnosti|\"DueDate\" ASC", ((SAPbouiCOM.EditText)mx.Columns.Item("Col2").Cells.Item(2).Specific).Value
                 + "|" + ((SAPbouiCOM.EditText)mx.Columns.Item("Col3").Cells.Item(2).Specific).Value);
 
+            // bunka ostala v editacii: opraveny nazov premenuje ten isty riadok, novy nevznikne
+            ((SAPbouiCOM.EditText)mx.Columns.Item("Col2").Cells.Item(2).Specific).Value = "Podla terminu";
+            Assert.True(_f.p_App.m_VyvolajUdalost(sSrt, "CALLAZA_MSort", SAPbouiCOM.BoEventTypes.et_VALIDATE, 2, "Col2"));
+            Assert.Equal("2|Podla terminu", SpustenySegment.m_Hodnota(_f.p_Company,
+                "SELECT COUNT(*) || '|' || MAX(CASE WHEN \"Code\" = '1' THEN \"Name\" END) FROM \"@CALLAZA_BSRTT\""));
+
             mx.Columns.Item("Col1").Cells.Item(2).Click();
             _f.p_App.m_StlacPolozku(sSrt, "CALLAZA_BRen");
             ((SAPbouiCOM.EditText)mx.Columns.Item("Col2").Cells.Item(2).Specific).Value = "Podla datumu";
