@@ -317,6 +317,18 @@ namespace CALLAZA.BANKA
             return callaza_a_bUpper ? callaza_l_s.ToUpperInvariant() : callaza_l_s;
         }
 
+        /// <summary>Charges code for ChrgBr of the ISO 20022 formats: the short codes OUR, BEN and SHA of the text formats become DEBT, CRED and SHAR; any other code stays.</summary>
+        public string CALLAZA_m_KodPoplatkovIso(string callaza_a_sKod)
+        {
+            switch (callaza_a_sKod)
+            {
+                case "OUR": return "DEBT";
+                case "BEN": return "CRED";
+                case "SHA": return "SHAR";
+                default: return callaza_a_sKod;
+            }
+        }
+
         /// <summary>Names and addresses for the text of an XML element: the characters that break it (&amp; &lt; &gt;) become spaces; quotes stay.</summary>
         public string CALLAZA_m_OcistiRetazecPreXML2(string callaza_a_sInput)
         {

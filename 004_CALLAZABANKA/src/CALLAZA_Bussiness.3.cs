@@ -684,23 +684,9 @@ namespace CALLAZA.BANKA
 						callaza_l_StrTMP3 = callaza_l_StrTMP3 + callaza_l_sStrNow + "</InstdAmt>";
 						callaza_l_StrTMP3 = callaza_l_StrTMP3 + "</Amt>";
 						//
-						callaza_l_sStrNow = callaza_l_drPayment["Charges"].ToString();
-						switch( callaza_l_sStrNow )
-						{
-							case "OUR":
-								callaza_l_sStrNow = "DEBT";
-								break;
-
-							case "BEN":
-								callaza_l_sStrNow = "CRED";
-								break;
-
-							case "SHA":
-								callaza_l_sStrNow = "SHAR";
-								break;
-						}
 						// The short charges codes are translated to their ISO 20022 equivalents.
 						// Any other code goes into ChrgBr as stored.
+						callaza_l_sStrNow = CALLAZA_m_KodPoplatkovIso( callaza_l_drPayment["Charges"].ToString() );
 						callaza_l_StrTMP3 = callaza_l_StrTMP3 + "<ChrgBr>" + callaza_l_sStrNow + "</ChrgBr>";
 						//
 						// Data Section 2.....

@@ -298,7 +298,7 @@ namespace CALLAZA.BANKA // Uprav podľa tvojho Addonu na toho konkrétneho záka
 						sX = CALLAZA_m_TransformNumberToString(CALLAZA_m_ParseDecimal(dtRow["Amount"].ToString()), 2);
 						sXmlPmtInf += sX + "</InstdAmt>";
 						sXmlPmtInf += "</Amt>";
-						sParm01 = dtRow["Charges"].ToString();
+						sParm01 = CALLAZA_m_KodPoplatkovIso(dtRow["Charges"].ToString());
 						sXmlPmtInf += "<ChrgBr>" + sParm01 + "</ChrgBr>";
 						sXmlPmtInf += "<CdtrAgt>";
 						sXmlPmtInf += "<FinInstnId>";

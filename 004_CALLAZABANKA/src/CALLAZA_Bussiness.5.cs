@@ -152,7 +152,7 @@ namespace CALLAZA.BANKA
 							if (flag3)
 							{
 								text9 = dataRow["DocCur"].ToString();
-								text10 = dataRow["Charges"].ToString();
+								text10 = CALLAZA_m_KodPoplatkovIso(dataRow["Charges"].ToString());
 								flag3 = false;
 							}
 							text13 = text13 + "<InstdAmt Ccy=" + text5 + text9 + text5 + ">";

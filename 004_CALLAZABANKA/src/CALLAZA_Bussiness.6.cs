@@ -233,7 +233,7 @@ namespace CALLAZA.BANKA
                         ss = ss + pss1 + "</InstdAmt>";
 
                         ss = ss + "</Amt>";
-                        pss1 = itm2["Charges"].ToString();
+                        pss1 = this.CALLAZA_m_KodPoplatkovIso(itm2["Charges"].ToString());
                         ss = ss + "<ChrgBr>" + pss1 + "</ChrgBr>";
 
 

@@ -279,7 +279,7 @@ namespace CALLAZA.BANKA
 							// ChrgBr comes from the Charges column of the first transaction
 							// written in the whole file, and every PmtInf uses that value. If
 							// there are no transactions, the default SHAR stays.
-							callaza_l_sChrgBenefits = r["Charges"].ToString();
+							callaza_l_sChrgBenefits = CALLAZA_m_KodPoplatkovIso(r["Charges"].ToString());
 							callaza_l_bCreateOnlyOneElementRMT = false;
 						}
 						callaza_l_sCdtTrfTxInf += "<InstdAmt Ccy=" + (char)34 + callaza_l_sCurrency + (char)34 + ">";

@@ -272,7 +272,7 @@ namespace CALLAZA.BANKA
 
 							callaza_l_sSelect = callaza_l_sSelect+"</Amt>";
 
-							callaza_l_sTmp = row["Charges"].ToString();
+							callaza_l_sTmp = CALLAZA_m_KodPoplatkovIso(row["Charges"].ToString());
 							callaza_l_sSelect = callaza_l_sSelect+"<ChrgBr>"+callaza_l_sTmp+"</ChrgBr>";
 
 							callaza_l_sSelect = callaza_l_sSelect+"<CdtrAgt>";
