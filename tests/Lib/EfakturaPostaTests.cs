@@ -54,6 +54,33 @@ namespace CALLAZA.EFAKTURY.Tests.Lib
         }
 
         [Fact]
+        public void Odoslanie_SadaSPdf_PdfFakturyIdeDoSpravy()
+        {
+            int iEntry = _p.m_Faktura(1);
+            string sDir = Path.Combine(Path.GetTempPath(), "pdf_" + iEntry);
+            Directory.CreateDirectory(sDir);
+            File.WriteAllText(Path.Combine(sDir, iEntry + ".pdf"), "%PDF-1.4\n%%EOF\n");
+            _p.m_Vykonaj("INSERT INTO \"@CALLAZA_FEXTSPP\" (\"Code\", \"Name\", \"U_CALLAZA_KOD\", \"U_CALLAZA_KLUCTYP\", \"U_CALLAZA_KLUC\", \"U_CALLAZA_PDF\", \"U_CALLAZA_PDFLAY\")"
+                + " VALUES (:p0, 'PDF', 'PDF', 'C', :p1, 'Y', :p2)", iEntry.ToString(), EfakturaDbProstredie.c_sPartner, sDir + "\\{DOCENTRY}.pdf");
+            _p.m_Vykonaj("UPDATE \"@CALLAZA_FNAS\" SET \"U_CALLAZA_PRIL\" = 'Y'");
+            // nastavenia sa citaju raz za kontext: novy kontext uz vidi prikladanie priloh
+            try
+            {
+                EfakturaVysledok odo;
+                using (EfakturaKontext k = EfakturaKontext.m_ZConfigu(_p.p_Company)) odo = new Efaktura(k).m_Odosli("13", iEntry, "");
+                Assert.True(odo.p_Odoslane, odo.p_Log);
+                string sUbl = File.ReadAllText(Path.Combine(_ap.p_Data, "sft", "out", odo.p_IdDokladu + ".xml"));
+                Assert.Contains("filename=\"" + iEntry + ".pdf\"", sUbl);
+            }
+            finally
+            {
+                _p.m_Vykonaj("UPDATE \"@CALLAZA_FNAS\" SET \"U_CALLAZA_PRIL\" = 'N'");
+                _p.m_Vykonaj("DELETE FROM \"@CALLAZA_FEXTSPP\" WHERE \"Code\" = :p0", iEntry.ToString());
+                Directory.Delete(sDir, true);
+            }
+        }
+
+        [Fact]
         public void Stav_ZistiSaAZapiseDoEcm()
         {
             int iEntry = _p.m_Faktura(1);

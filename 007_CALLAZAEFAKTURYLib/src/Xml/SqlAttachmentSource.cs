@@ -138,6 +138,10 @@ namespace CALLAZA.EFAKTURY.Lib.Xml
             // document attachments.
             string o_sMode = (a_set.p_Attachments ?? "N").Trim().ToUpperInvariant();
 
+            if (p_PrilohyPovolene && a_set.p_AttachPdf)
+            {
+                m_AddPdf(a_set, o_lst);
+            }
             if (p_PrilohyPovolene && (o_sMode == "F" || o_sMode == "A"))
             {
                 m_AddDocAttachments(o_sMode, o_lst);
