@@ -66,6 +66,14 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
             Assert.NotEqual("heslo-1", sHeslo);
             Assert.Equal("heslo-1", new CALLAZA_GlobalCrypting("", "").CALLAZA_m_DecryptDataG("G", sHeslo));
 
+            // dalsie ulozenie bez znovuotvorenia nesifruje heslo druhy raz
+            _app.m_ZadajHodnotu(f, "CALLAZA_EHMAP", "mapa-1");
+            _app.m_StlacPolozku(f, "1");
+            _app.m_ZadajHodnotu(f, "CALLAZA_EORSR", "");
+            _app.m_ZadajHodnotu(f, "CALLAZA_EORSR", "OR SR Bratislava I, vl. 1/B");
+            _app.m_StlacPolozku(f, "1");
+            Assert.Equal("mapa-1", new CALLAZA_GlobalCrypting("", "").CALLAZA_m_DecryptDataG("G", m_Db("SELECT \"U_CALLAZA_HESMAP\" FROM \"@CALLAZA_FNAS\"")));
+
             _app.m_StlacPolozku(f, "2");
             _app.m_KlikniMenu("CALLAZA_EF_NastaveniaS");
             string f2 = m_Formular("CALLAZA_FDEFNAS");
@@ -105,6 +113,12 @@ namespace CALLAZA.EFAKTURY.Tests.AddOn
             _app.m_StlacPolozku(p, "1");
 
             Assert.Equal("ORG-9|Y", m_Db("SELECT \"U_CALLAZA_LOGIN\" || '|' || \"U_CALLAZA_SIFR\" FROM \"@CALLAZA_FPOSTAR\" WHERE \"U_CALLAZA_KODP\" = 'SFT'"));
+            Assert.Equal("kluc-9", new CALLAZA_GlobalCrypting("", "").CALLAZA_m_DecryptDataG("G",
+                m_Db("SELECT \"U_CALLAZA_PWD\" FROM \"@CALLAZA_FPOSTAR\" WHERE \"U_CALLAZA_KODP\" = 'SFT'")));
+
+            // druhe ulozenie bez znovuotvorenia nesifruje heslo druhy raz
+            _app.m_ZadajHodnotu(p, "CALLAZA_ELOGIN", "ORG-10");
+            _app.m_StlacPolozku(p, "1");
             Assert.Equal("kluc-9", new CALLAZA_GlobalCrypting("", "").CALLAZA_m_DecryptDataG("G",
                 m_Db("SELECT \"U_CALLAZA_PWD\" FROM \"@CALLAZA_FPOSTAR\" WHERE \"U_CALLAZA_KODP\" = 'SFT'")));
             _app.m_StlacPolozku(p, "2");
