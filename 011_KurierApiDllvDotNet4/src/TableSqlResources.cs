@@ -109,32 +109,22 @@ namespace KurierApiDllvDotNet4
 				bool bIsExecutionCommand = IsExecutionCommand(query);
 				using (var reader = command.ExecuteReader())
 				{
+					// Outputs of an earlier run of the same code are cleared, so every run reads its own results.
+					var drOutputs = dtParameters.Select(
+						$"SqlResources_Code = '{EscapeDataTableFilterValue(sCode)}' AND DruhParam = 'VYSTUP'");
+
+					foreach (var drOutput in drOutputs)
+					{
+						drOutput["Hodnota"] = "";
+					}
+
 					if (bIsExecutionCommand)
 					{
-						var drOutputs = dtParameters.Select(
-							$"SqlResources_Code = '{EscapeDataTableFilterValue(sCode)}' AND DruhParam = 'VYSTUP'");
-
-						foreach (var drOutput in drOutputs)
-						{
-							drOutput["Hodnota"] = "";
-						}
-
 						ProcessExecutionResultSets(reader, drOutputs);
 					}
 					else
 					{
 						int iColumnIndex = 0;
-
-						if (existingRows.Length > 0)
-						{
-							var drPreviousOutputs = dtParameters.Select(
-								$"SqlResources_Code = '{EscapeDataTableFilterValue(sCode)}' AND DruhParam = 'VYSTUP'");
-
-							foreach (var drPrevious in drPreviousOutputs)
-							{
-								drPrevious["Hodnota"] = "";
-							}
-						}
 
 						{
 							while (reader.Read())
