@@ -1328,14 +1328,14 @@ namespace CALLAZA.EFAKTURY.Lib.Install
                 }
             }
 
+            // The released script holds each row's UID as derived for its rad (see m_DoXml).
+            string sRadUid = String.Equals((a_sRad ?? "").Trim(), c_sRadTest, StringComparison.OrdinalIgnoreCase) ? c_sRadTest : "";
             foreach (DodavkaPostar oP in a_res.p_Postari)
             {
                 foreach (DodavkaZaznam oZ in oP.p_Zaznamy)
                 {
                     string sKluc = m_KlucRozdielu(oP.p_Kurier, oZ);
-                    string sUidZ = m_UidPreRad(oZ.p_Uid, m_JeSpolocny(oZ)
-                        || !String.Equals((a_sRad ?? "").Trim(), c_sRadTest, StringComparison.OrdinalIgnoreCase)
-                        ? "" : c_sRadTest).ToString();
+                    string sUidZ = m_UidPreRad(oZ.p_Uid, m_JeSpolocny(oZ) ? "" : sRadUid).ToString();
                     DodavkaZaznam oP2 = null;
                     if (oZ.p_Uid != Guid.Empty) dicUid.TryGetValue(sUidZ, out oP2);
                     if (oP2 == null) dicKluc.TryGetValue(sKluc, out oP2);
