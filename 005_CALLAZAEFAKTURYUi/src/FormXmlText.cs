@@ -593,7 +593,6 @@ namespace CALLAZA.EFAKTURY.Ui {
 				XmlDocument iDoc = new XmlDocument();
 				iDoc.PreserveWhitespace = false;
 				iDoc.LoadXml(a_sXml);
-				StringBuilder iSb = new StringBuilder();
 				XmlWriterSettings iNast = new XmlWriterSettings();
 				iNast.Indent = true;
 				iNast.IndentChars = "  ";
@@ -602,9 +601,8 @@ namespace CALLAZA.EFAKTURY.Ui {
 					using (XmlWriter iZapis = XmlWriter.Create(iPamat, iNast)) {
 						iDoc.Save(iZapis);
 					}
-					iSb.Append(Encoding.UTF8.GetString(iPamat.ToArray()));
+					return Encoding.UTF8.GetString(iPamat.ToArray());
 				}
-				return iSb.ToString();
 			} catch (Exception iChyba) {
 				a_sChyba = iChyba.Message;
 				return a_sXml;

@@ -109,8 +109,7 @@ namespace CALLAZA.EFAKTURY.Lib.Config
          if (l_s.IndexOf("SK", StringComparison.OrdinalIgnoreCase) >= 0
             || l_s.IndexOf("Slovak", StringComparison.OrdinalIgnoreCase) >= 0) return "SK";
          if (l_s.IndexOf("CZ", StringComparison.OrdinalIgnoreCase) >= 0
-            || l_s.IndexOf("Czech", StringComparison.OrdinalIgnoreCase) >= 0
-            || l_s.IndexOf("Cesk", StringComparison.OrdinalIgnoreCase) >= 0) return "CZ";
+            || l_s.IndexOf("Czech", StringComparison.OrdinalIgnoreCase) >= 0) return "CZ";
          return "EN";
       }
 

@@ -271,12 +271,9 @@ namespace CALLAZA.Uni.GlobalCrypting
                         callaza_l_memS.Flush();
 
                         //読込
-                        callaza_l_memS.Position = 0;
-                        StreamReader callaza_l_sR = new StreamReader(callaza_l_memS);
                         callaza_l_sRtnStr = Convert.ToBase64String(callaza_l_memS.GetBuffer(), 0, (int)callaza_l_memS.Length);
 
                         //後処理
-                        callaza_l_sR.Close();
                         callaza_l_sW.Close();
                         callaza_l_memS.Close();
                         callaza_l_cryS.Close();
