@@ -434,9 +434,12 @@ namespace CALLAZA.EFAKTURY.Lib.Install
         }
 
         int iNach;
+        int iZmaz;
+        string sKde = m_KdeNaZmazanie(doc, sTab);
         try
         {
           iNach = m_PocetNasich(sTab);
+          iZmaz = sKde == null ? 0 : m_Scalar("SELECT COUNT(*) FROM \"" + sTab + "\"" + sKde);
         }
         catch (Exception ex)
         {
@@ -444,7 +447,7 @@ namespace CALLAZA.EFAKTURY.Lib.Install
           continue;
         }
 
-        int iNov = m_Riadky(doc, sTab).Count;
+        int iNov = sKde == null ? 0 : m_Riadky(doc, sTab).Count;
         int iCudzich = m_PocetCudzich(sTab);
 
         // Emptiness is judged over the whole package, matching m_Vykonaj, which then does nothing
@@ -453,8 +456,8 @@ namespace CALLAZA.EFAKTURY.Lib.Install
           lst.Add(m_Krok(' ', sTab, "podklad je prazdny - nerobi sa nic; nasich " + iNach.ToString()
             + " zostava, zakaznikovych " + iCudzich.ToString()));
         else
-          lst.Add(m_Krok(iNov == 0 && iNach == 0 ? ' ' : '+', sTab,
-            Texty.m_T("zmaže sa {0} našich (Code < 0), vloží sa {1}; zákazníkových {2} zostáva", iNach, iNov, iCudzich)));
+          lst.Add(m_Krok(iNov == 0 && iZmaz == 0 ? ' ' : '+', sTab,
+            Texty.m_T("zmaže sa {0} našich (Code < 0), vloží sa {1}; zákazníkových {2} zostáva", iZmaz, iNov, iCudzich)));
       }
       return lst;
     }
