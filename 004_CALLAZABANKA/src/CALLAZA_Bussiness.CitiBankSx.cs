@@ -337,13 +337,15 @@ namespace CALLAZA.BANKA
 							callaza_l_sUniversal = callaza_l_htBPInfo["countrycode"].ToString();
 							callaza_l_sCdtTrfTxInf += "<Ctry>" + callaza_l_sUniversal + "</Ctry>";
 
-							callaza_l_sUniversal  = callaza_l_htBPInfo["street"].ToString();
+							callaza_l_sUniversal = CALLAZA_m_PrekodujRetazec( CALLAZA_m_OcistiRetazecPreXML(callaza_l_htBPInfo["street"].ToString()).
+								PadRight(callaza_l_iMESTO, ' ').Substring(0, callaza_l_iMESTO).Trim(), "", false);
 							// Empty street or city lines are skipped rather than written as empty
 							// AdrLine elements.
 							if (callaza_l_sUniversal != "")
 								callaza_l_sCdtTrfTxInf += "<AdrLine>" + callaza_l_sUniversal + "</AdrLine>";
 
-							callaza_l_sUniversal  = callaza_l_htBPInfo["city"].ToString();
+							callaza_l_sUniversal = CALLAZA_m_PrekodujRetazec( CALLAZA_m_OcistiRetazecPreXML(callaza_l_htBPInfo["city"].ToString()).
+								PadRight(callaza_l_iMESTO, ' ').Substring(0, callaza_l_iMESTO).Trim(), "", false);
 							if (callaza_l_sUniversal != "")
 								callaza_l_sCdtTrfTxInf += "<AdrLine>" + callaza_l_sUniversal + "</AdrLine>";
 							callaza_l_sCdtTrfTxInf += "</PstlAdr>";

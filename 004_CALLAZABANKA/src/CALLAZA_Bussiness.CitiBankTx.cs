@@ -179,8 +179,6 @@ namespace CALLAZA.BANKA
 								text13 = text13 + "<Nm>" + text + "</Nm>";
 							}
 							text13 += "<PstlAdr>";
-							text = callaza_a_htBankInfo["countrycode"].ToString();
-							text13 = text13 + "<Ctry>" + text + "</Ctry>";
 							// The spec1 flag on the company bank switches addresses from
 							// structured town and country fields to free address lines.
 							if (hashtable["spec1"].ToString() == "Y")
@@ -189,6 +187,8 @@ namespace CALLAZA.BANKA
 									.Trim(), "", false);
 								text13 = text13 + "<TwnNm>" + text + "</TwnNm>";
 							}
+							text = callaza_a_htBankInfo["countrycode"].ToString();
+							text13 = text13 + "<Ctry>" + text + "</Ctry>";
 							text13 += "</PstlAdr>";
 							text13 += "</FinInstnId>";
 							text13 += "</CdtrAgt>";
@@ -207,15 +207,17 @@ namespace CALLAZA.BANKA
 							if (hashtable["spec1"].ToString() == "Y")
 							{
 								text13 += "<PstlAdr>";
-								text = callaza_a_htBPInfo["city"].ToString();
-								text13 = text13 + "<TwnNm>" + text + "</TwnNm>";
-								text = callaza_a_htBPInfo["countrycode"].ToString();
-								text13 = text13 + "<Ctry>" + text + "</Ctry>";
-								text = callaza_a_htBPInfo["street"].ToString();
+								text = CALLAZA_m_PrekodujRetazec(CALLAZA_m_OcistiRetazecPreXML(callaza_a_htBPInfo["street"].ToString()).PadRight(num3, ' ').Substring(0, num3)
+									.Trim(), "", false);
 								if (text != "")
 								{
 									text13 = text13 + "<StrtNm>" + text + "</StrtNm>";
 								}
+								text = CALLAZA_m_PrekodujRetazec(CALLAZA_m_OcistiRetazecPreXML(callaza_a_htBPInfo["city"].ToString()).PadRight(num3, ' ').Substring(0, num3)
+									.Trim(), "", false);
+								text13 = text13 + "<TwnNm>" + text + "</TwnNm>";
+								text = callaza_a_htBPInfo["countrycode"].ToString();
+								text13 = text13 + "<Ctry>" + text + "</Ctry>";
 								text13 += "</PstlAdr>";
 							}
 							else
@@ -223,12 +225,14 @@ namespace CALLAZA.BANKA
 								text13 += "<PstlAdr>";
 								text = callaza_a_htBPInfo["countrycode"].ToString();
 								text13 = text13 + "<Ctry>" + text + "</Ctry>";
-								text = callaza_a_htBPInfo["street"].ToString();
+								text = CALLAZA_m_PrekodujRetazec(CALLAZA_m_OcistiRetazecPreXML(callaza_a_htBPInfo["street"].ToString()).PadRight(num3, ' ').Substring(0, num3)
+									.Trim(), "", false);
 								if (text != "")
 								{
 									text13 = text13 + "<AdrLine>" + text + "</AdrLine>";
 								}
-								text = callaza_a_htBPInfo["city"].ToString();
+								text = CALLAZA_m_PrekodujRetazec(CALLAZA_m_OcistiRetazecPreXML(callaza_a_htBPInfo["city"].ToString()).PadRight(num3, ' ').Substring(0, num3)
+									.Trim(), "", false);
 								if (text != "")
 								{
 									text13 = text13 + "<AdrLine>" + text + "</AdrLine>";

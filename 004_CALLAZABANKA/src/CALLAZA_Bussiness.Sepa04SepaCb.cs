@@ -327,16 +327,16 @@ namespace CALLAZA.BANKA // Uprav podľa tvojho Addonu na toho konkrétneho záka
 						if (htInfo["spec1"].ToString() == "Y")
 						{
 							sXmlPmtInf += "<PstlAdr>";
+							sParm01 = CALLAZA_m_PrekodujRetazec(CALLAZA_m_OcistiRetazecPreXML(htBPInfo["street"].ToString()).PadRight(iMaxTag, ' ')
+								.Substring(0, iMaxTag)
+								.Trim(), "", false);
+							sXmlPmtInf += "<StrtNm>" + sParm01 + "</StrtNm>";
 							sParm01 = CALLAZA_m_PrekodujRetazec(CALLAZA_m_OcistiRetazecPreXML2(htBPInfo["city"].ToString()).PadRight(iMaxTag, ' ')
 								.Substring(0, iMaxTag)
 								.Trim(), "", false);
 							sXmlPmtInf += "<TwnNm>" + sParm01 + "</TwnNm>";
 							sParm01 = htBPInfo["countrycode"].ToString();
 							sXmlPmtInf += "<Ctry>" + sParm01 + "</Ctry>";
-							sParm01 = CALLAZA_m_PrekodujRetazec(CALLAZA_m_OcistiRetazecPreXML(htBPInfo["street"].ToString()).PadRight(iMaxTag, ' ')
-								.Substring(0, iMaxTag)
-								.Trim(), "", false);
-							sXmlPmtInf += "<StrtNm>" + sParm01 + "</StrtNm>";
 							sXmlPmtInf += "</PstlAdr>";
 						}
 						else

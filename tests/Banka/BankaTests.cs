@@ -210,6 +210,33 @@ namespace CALLAZA.EFAKTURY.Tests.Banka
             Assert.Equal("DE", (string)adresa.Element(c_ns + "Ctry"));
         }
 
+        [Theory]
+        [InlineData("SEPA04", "Y")]
+        [InlineData("CitiBank_TX", "Y")]
+        [InlineData("CitiBank_TX", "N")]
+        [InlineData("CitiBank_SX", "N")]
+        public void Pain001_AdresaVeritela_PoradiePodlaSchemyUlicaOcistena(string a_sFormat, string a_sSpec1)
+        {
+            // ulica partnera so znakmi XML, dlhsia ako 35 znakov
+            SpustenySegment.m_Sql(_f.p_Company, "UPDATE \"OCRD\" SET \"Address\" = 'Haupt & Neben <Hof> Strasse 5, Hinterhaus links' WHERE \"CardCode\" = 'T_D002'");
+            try
+            {
+                XDocument doc = XDocument.Load(m_Export(a_sFormat, a_sSpec1));
+                string[] poradie = { "StrtNm", "BldgNb", "PstCd", "TwnNm", "CtrySubDvsn", "Ctry", "AdrLine" };
+                foreach (XElement adr in doc.Descendants(c_ns + "PstlAdr"))
+                {
+                    int[] aiPoradie = adr.Elements().Select(x => Array.IndexOf(poradie, x.Name.LocalName)).ToArray();
+                    Assert.Equal(aiPoradie.OrderBy(i => i), aiPoradie);
+                }
+                string sUlica = doc.Descendants(c_ns + "Cdtr").Last().Descendants().Where(x => !x.HasElements).Select(x => (string)x).First(s => s.StartsWith("Haupt"));
+                Assert.True(sUlica.Length <= 35 && !sUlica.Contains("<"), sUlica);
+            }
+            finally
+            {
+                SpustenySegment.m_Sql(_f.p_Company, "UPDATE \"OCRD\" SET \"Address\" = 'Hauptstrasse 5' WHERE \"CardCode\" = 'T_D002'");
+            }
+        }
+
         [Fact]
         public void CsobCfa_PriponaKodovanieSumyIban()
         {
