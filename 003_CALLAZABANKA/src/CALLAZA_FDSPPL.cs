@@ -262,9 +262,13 @@ namespace CALLAZA.BANKA
                 CALLAZA_p_FormDataSupply.CALLAZA_m_GetDataSupply(tl_sSqlCode);
                 CALLAZA_p_FormDataSupply.CALLAZA_m_MoveFirst();
 
-                // The stored format and the option descriptions are loaded only when a settings
-                // row exists. callaza_i_dtPopisySpecif is filled only here, and
-                // CALLAZA_m_HandleItem reads it.
+                // The option descriptions are loaded even without a settings row, as
+                // CALLAZA_m_HandleItem reads them whenever a format is picked. Replace is applied
+                // to the field itself, so the language code is substituted on the first call.
+                callaza_i_SelectPopisySpecif = callaza_i_SelectPopisySpecif.Replace("callaza_parameterJAZ", CALLAZA_Lang.CALLAZA_p_MessagesLng);
+                callaza_i_dtPopisySpecif = CALLAZA_p_Bussiness.CALLAZA_m_GetDataTable(callaza_i_SelectPopisySpecif);
+
+                // The stored format is loaded only when a settings row exists.
                 if (CALLAZA_p_FormDataSupply.CALLAZA_p_RecordCount > 0)
                 {
                     string tl_sExportFormat = CALLAZA_p_Items.Item("CALLAZA_EStr").CALLAZA_p_ValueConverted;
@@ -272,11 +276,6 @@ namespace CALLAZA.BANKA
                     {
                         CALLAZA_p_Items.Item("CALLAZA_CFrmOu").CALLAZA_p_ValueConverted = tl_sExportFormat;
                     }
-
-                    // Replace is applied to the field itself, so the language code is substituted
-                    // on the first call. Later calls find no placeholder.
-                    callaza_i_SelectPopisySpecif = callaza_i_SelectPopisySpecif.Replace("callaza_parameterJAZ", CALLAZA_Lang.CALLAZA_p_MessagesLng);
-                    callaza_i_dtPopisySpecif = CALLAZA_p_Bussiness.CALLAZA_m_GetDataTable(callaza_i_SelectPopisySpecif);
 
                     CALLAZA_m_HandleItem("CALLAZA_CFrmOu");
                 }

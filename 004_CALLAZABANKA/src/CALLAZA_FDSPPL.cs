@@ -203,6 +203,8 @@ namespace CALLAZA.BANKA
                 String callaza_l_sSelectOPYM = callaza_i_sSelectOPYM.Replace("callaza_parameter", CALLAZA_m_EscapeSql(callaza_i_sPayMethCod));
                 CALLAZA_p_FormDataSupply.CALLAZA_m_GetDataSupply(callaza_l_sSelectOPYM);
                 CALLAZA_p_FormDataSupply.CALLAZA_m_MoveFirst();
+                callaza_i_SelectPopisySpecif = callaza_i_SelectPopisySpecif.Replace("callaza_parameterJAZ", CALLAZA.Base.CALLAZA_Lang.CALLAZA_p_MessagesLng);
+                callaza_i_dtPopisySpecif = CALLAZA_p_Bussiness.CALLAZA_m_GetDataTable(callaza_i_SelectPopisySpecif);
                 if (CALLAZA_p_FormDataSupply.CALLAZA_p_RecordCount > 0)
                 {
                     String callaza_l_sFolder = CALLAZA_p_Items["CALLAZA_EStr"].CALLAZA_p_ValueConverted;
@@ -210,8 +212,6 @@ namespace CALLAZA.BANKA
                     {
                         CALLAZA_p_Items["CALLAZA_CFrmOu"].CALLAZA_p_ValueConverted = callaza_l_sFolder;
                     }
-                    callaza_i_SelectPopisySpecif = callaza_i_SelectPopisySpecif.Replace("callaza_parameterJAZ", CALLAZA.Base.CALLAZA_Lang.CALLAZA_p_MessagesLng);
-                    callaza_i_dtPopisySpecif = CALLAZA_p_Bussiness.CALLAZA_m_GetDataTable(callaza_i_SelectPopisySpecif);
                     CALLAZA_m_HandleItem("CALLAZA_CFrmOu");
                 }                
                 if (callaza_i_sBankCode != "")
