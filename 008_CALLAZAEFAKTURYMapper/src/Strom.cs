@@ -127,10 +127,9 @@ namespace CALLAZA.EFAKTURY.Mapper {
 			// and Height 300 the top reachable Value is 580, exactly the hidden part.
 			_pas.Maximum= Math.Max(0, iZapisy - iViditeln + _pas.LargeChange);
 
-			// Shrinking the list can leave Value past the new Maximum; pull it back so the first
-			// drawn row stays valid.
-			if (_pas.Value > _pas.Maximum)
-				_pas.Value= Math.Max(0, _pas.Maximum);
+			// Shrinking the list can leave Value past the new reachable maximum; p_Posun pulls it
+			// back, so no top row stays shifted out of view.
+			p_Posun= _pas.Value;
 
 			Invalidate();
 
